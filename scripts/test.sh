@@ -15,4 +15,5 @@ fi
 
 export MONO_IOMAP=all
 dotnet build timetrack.sln
+scripts/db.sh timetrack_test
 dotnet test timetrack.sln --no-build "$@"

@@ -234,6 +234,8 @@ namespace time.track.logic
 
     public class Shared
     {
+        public static log4net.ILog Log => time.track.utils.Shared.Log;
+
         private static System.Collections.Generic.Dictionary<string, string> _Translate = new System.Collections.Generic.Dictionary<string, string>();
 
         public static System.Collections.Generic.Dictionary<string, string> Translate {

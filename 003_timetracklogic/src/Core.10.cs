@@ -1,14 +1,10 @@
 using DataLayer;
-using DevExpress.XtraPrinting.Native.LayoutAdjustment;
 using log4net;
 using Newtonsoft.Json;
-using pteidlib;
 using System;
 using System.Data;
 using System.Data.SqlClient;
 using System.Diagnostics;
-using System.Windows.Forms;
-using time.track.Properties;
 using time.track.utils;
 using Assembly = System.Reflection.Assembly;
 using Data = DataLayer.DataLayer;
@@ -790,7 +786,7 @@ namespace time.track.logic
                                         {
                                             worstScenarioVacDays = worstCaseScenario(idEmployee, date);
                                         }
-                                        valueToUpdateOrInsert += (int)(worstScenarioVacDays * (scheduleDefined == false ? 7.2 : Convert.ToDouble(Convert.ToDateTime(minHorary).Hour + "." + (Convert.ToDateTime(minHorary).Minute / 60 * 100))));//Cálculo de banco de horas de Férias
+                                        valueToUpdateOrInsert += (int)(worstScenarioVacDays * (scheduleDefined == false ? 7.2 : Convert.ToDateTime(minHorary).TimeOfDay.TotalHours));//Cálculo de banco de horas de Férias
                                     }
 
                                     if (isHolidayOrWeekend && holidayHourPercentage > 0)//Feriados

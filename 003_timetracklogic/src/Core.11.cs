@@ -207,7 +207,7 @@ namespace time.track.logic
 			// This applies only when the Monday of the week falls in the previous month. Weekdays
 			// before the first scheduled day are deducted from the target, and the walk stops at
 			// the first scheduled day or at date.
-			if (startDate.Month < date.Month)
+			if (startDate.Month != date.Month)
 			{
 				while (!HasEmployeeSchedule(idEmployee, startDate, out dtEmp, out _, out _) && startDate < date)
 				{

@@ -457,7 +457,7 @@ namespace time.track.logic
                                 endDate = endDate.AddSeconds(-1);
                                 if (dayNumber == -1)
                                 {
-                                    endDate = new DateTime(dateCalc.Year, 1, 1);
+                                    startDate = new DateTime(dateCalc.Year, 1, 1);
                                     endDate = new DateTime(dateCalc.Year, 12, 31);
                                 }
                             }

@@ -80,7 +80,7 @@ namespace time.track.logic
         /// </summary>
         public string CheckReasonsContingent(string idEmployee, string emplNumber,
                                             string reason, DateTime startDate, DateTime endDate,
-                                            bool diasSeguidos, bool insert, bool reasonChanged)
+                                            bool diasSeguidos, bool insert, bool reasonChanged = false)
         {
             try
             {
@@ -588,7 +588,6 @@ namespace time.track.logic
                 {
                     if (isToApprove)
                     {
-                        listIdEmployees = idEmployeeMakesRequest;
                         UpdateApproval(ref listIdEmployees, idEmployeeMakesRequest, ref numberOfApprovals, ref levelOfApproval, 
                             type, idEmployeeForWichIsRequest, approved, idGeneral);
                     }

@@ -1,13 +1,11 @@
 using DataLayer;
 using System;
 using System.Data;
-using Utils = time.track.utils.Utils;
 using time.track.utils;
 using System.Collections.Generic;
 using log4net;
 using System.Collections;
 using System.Linq;
-using Microsoft.ApplicationBlocks.Data;
 
 namespace time.track.logic
 {
@@ -348,17 +346,17 @@ namespace time.track.logic
                     return System.Drawing.Color.FromArgb(231, 78, 52);
                 }
             }
-            else if (text.StartsWith("H- "))
+            else if (text.StartsWith("h-"))
             {
                 // falta justificada refere ao n.º de horas em falta
                 return System.Drawing.Color.FromArgb(234, 132, 62);
             }
-            else if (text.StartsWith("F- "))
+            else if (text.StartsWith("f-"))
             {
                 // falta
                 return System.Drawing.Color.FromArgb(234, 216, 79);
             }
-            else if (text.StartsWith("A- "))
+            else if (text.StartsWith("a-"))
             {
                 // férias
                 return System.Drawing.Color.FromArgb(124, 146, 202);
@@ -382,7 +380,7 @@ namespace time.track.logic
             }
         }
 
-        public void RefreshVacationsResume(string idEmployee, int year, string notes)
+        public void RefreshVacationsResume(string idEmployee, int year, string notes = "-1")
         {
             try
             {

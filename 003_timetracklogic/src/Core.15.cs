@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Diagnostics;
 using System.Linq;
-using DevExpress.XtraPrinting;
-using DevExpress.XtraReports.UI;
 using System.Security.Cryptography;
 using time.track.utils;
 

@@ -1,6 +1,6 @@
 using System;
 using System.Data;
-using time.track.utils.Shared;
+using static time.track.utils.Shared;
 
 namespace time.track.logic
 {
@@ -169,7 +169,7 @@ namespace time.track.logic
                             
                             DateTime scheduleExitTime = new DateTime(date.Year, date.Month, date.Day, schedule.ExitHour.Hour, schedule.ExitHour.Minute, schedule.ExitHour.Second);  
                             
-                            if (utils.Shared.Utils.IsEntryMovement(moveType, false)==true)
+                            if (Utils.IsEntryMovement(moveType, false)==true)
                             {
                                 // A late entry only books an absence if no clocking without a work
                                 // code exists earlier in the schedule day and the clocking is
@@ -198,7 +198,7 @@ namespace time.track.logic
                                     }
                                 }
                             }
-                            else if (utils.Shared.Utils.IsExitMovement(moveType, false) == true)
+                            else if (Utils.IsExitMovement(moveType, false) == true)
                             {
                                 // The early-exit case mirrors the entry case. It needs no later
                                 // clocking without a work code up to the end of the schedule day

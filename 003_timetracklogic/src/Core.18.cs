@@ -321,7 +321,7 @@ namespace time.track.logic {
             // removed, so what remains at the end had no started schedule.
             var employeesSchedules = new ArrayList();
             for (int x = 0; x < _logic.Parameters.AllAuxTab.Employees.Rows.Count; x++) {
-                string idEmp = _logic.Parameters.AllAuxTab.Employees.Rows[x]["id"].ToString();
+                string idEmp = _logic.Parameters.AllAuxTab.Employees.Rows[x]["idEmployees"].ToString();
                 if (!employeesVACANCIES.Contains(idEmp)) {
                     employeesSchedules.Add(idEmp);
                 }

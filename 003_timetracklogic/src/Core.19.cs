@@ -13,6 +13,8 @@ namespace time.track.logic
             {
                 time.track.utils.Shared.Log.Info((_logic.DbMethods.UseCloud ? _logic.DbMethods.AccountID + " " : "") + " Start Recalc statistics " + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
 
+                _logic.Core.DateToday = DateTime.Now;
+
                 if (Operations == null)
                 {
                     Operations = new ArrayList();

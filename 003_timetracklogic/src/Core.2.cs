@@ -3,7 +3,6 @@ using System.Data;
 using System.Linq;
 using DataLayer;
 using log4net;
-using Microsoft.ApplicationBlocks.Data;
 using time.track.utils;
 
 namespace time.track.logic

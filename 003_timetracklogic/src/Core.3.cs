@@ -519,7 +519,7 @@ namespace time.track.logic
         /// <param name="startOfDay">start of the day</param>
         /// <param name="endOfDay">end of the day</param>
         /// <param name="driveHour">if drive hour</param>
-        public bool AutomaticCloseDays(string idEmployee, DateTime date, DataTable dtMoviments, DataTable dtSchedule, DateTime startOfDay, DateTime endOfDay, bool driveHour)
+        public bool AutomaticCloseDays(string idEmployee, DateTime date, DataTable dtMoviments, DataTable dtSchedule, DateTime startOfDay, DateTime endOfDay, bool driveHour = false)
         {
             if (Utils.IsEntryMovement(dtMoviments.Rows[dtMoviments.Rows.Count - 1]["movimentType"].ToString(), false))
             {

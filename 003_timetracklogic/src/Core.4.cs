@@ -1,14 +1,11 @@
 using System;
 using System.Linq;
 using System.Data;
-using Microsoft.ApplicationBlocks.Data;
 using Newtonsoft.Json;
 using System.Drawing.Imaging;
-using System.Windows.Forms;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Net.Http.Formatting;
-using DevExpress.XtraTreeList.Menu;
 using System.Net.Sockets;
 using System.Net.NetworkInformation;
 using time.track.utils;

@@ -54,13 +54,13 @@ public partial class Core {
             var dtTolerance = Convert.ToDateTime(dtSchedule.Rows[0]["toleranceWeekIsento"]);
             tsTolerance = new TimeSpan(dtTolerance.Hour, dtTolerance.Minute, dtTolerance.Second);
         } catch (Exception ex) {
-            utils.Log.Error((_logic.DbMethods.UseCloud ? _logic.DbMethods.AccountID + " " : "") + "Logic", ex);
+            utils.Shared.Log.Error((_logic.DbMethods.UseCloud ? _logic.DbMethods.AccountID + " " : "") + "Logic", ex);
         }
         var dailyHours = tsWorkHours.TotalHours / 5;
         #endregion
 
         #region contar quantos dias ausente tem no mes anterior, caso o mes tenha iniciado em dias de trabalho
-        if (startDate.Month < date.Month) {
+        if (startDate.Month != date.Month) {
             while (!HasEmployeeSchedule(idEmployees, startDate, out var dt, out var hasSplit, out var hasIsento)) {
                 //verificar dias de trabalho antes de inicializar a semana
                 if (startDate >= date) {
@@ -154,7 +154,7 @@ public partial class Core {
             //retirar do ultimo dia e se necessario, dos anteriores, as horas em falta - falta injustificada - quando negativo
             if (endDate > DateTime.Now) {
                 tsDiff = tsDiff * -1;
-                var minPerDay = (int)dailyHours * 60;
+                var minPerDay = (int)(dailyHours * 60);
 
                 dateTemp1 = endDate.Date;
                 while (dateTemp1 >= startDate) {
@@ -175,6 +175,8 @@ public partial class Core {
 
                     //registar as faltas nos dias necessarios para descontar as horas negativas.
                     var message = new DataTable();
+                    message.Columns.Add("start", typeof(DateTime));
+                    message.Columns.Add("stop", typeof(DateTime));
                     var tsTotalAbsences = new TimeSpan();
                     CheckIfCanAddAbsence(idEmployees, stopDate.AddMinutes(-temp), stopDate, "64696ecc-4ffd-4e76-b646-67b947444cbb", false, false, null, ref message, ref tsTotalAbsences);
 
@@ -214,7 +216,7 @@ public partial class Core {
                                 break;
                             }
                         } catch (Exception exc1) {
-                            utils.Log.Error((_logic.DbMethods.UseCloud ? _logic.DbMethods.AccountID + " " : "") + "ApplicationCore (verifyFault) - Verifing mov type.", exc1);
+                            utils.Shared.Log.Error((_logic.DbMethods.UseCloud ? _logic.DbMethods.AccountID + " " : "") + "ApplicationCore (verifyFault) - Verifing mov type.", exc1);
                         }
                     }
                 } else {
@@ -250,7 +252,7 @@ public partial class Core {
                                 break;
                             }
                         } catch (Exception exc1) {
-                            utils.Log.Error((_logic.DbMethods.UseCloud ? _logic.DbMethods.AccountID + " " : "") + "ApplicationCore (verifyFault) - Verifing mov type.", exc1);
+                            utils.Shared.Log.Error((_logic.DbMethods.UseCloud ? _logic.DbMethods.AccountID + " " : "") + "ApplicationCore (verifyFault) - Verifing mov type.", exc1);
                         }
                     }
                 } else {
@@ -320,7 +322,7 @@ public partial class Core {
                         }
                     }
                 } catch (Exception exc1) {
-                    utils.Log.Error((_logic.DbMethods.UseCloud ? _logic.DbMethods.AccountID + " " : "") + "ApplicationCore (verifyFault) - Verifing mov type.", exc1);
+                    utils.Shared.Log.Error((_logic.DbMethods.UseCloud ? _logic.DbMethods.AccountID + " " : "") + "ApplicationCore (verifyFault) - Verifing mov type.", exc1);
                 }
             }
         }
@@ -519,7 +521,7 @@ public partial class Core {
                                     }
                                 }
                             } catch (Exception ex) {
-                                utils.Log.Error((_logic.DbMethods.UseCloud ? _logic.DbMethods.AccountID + " " : "") + "Logic", ex);
+                                utils.Shared.Log.Error((_logic.DbMethods.UseCloud ? _logic.DbMethods.AccountID + " " : "") + "Logic", ex);
                             }
 
                             var delMissedRequest = false; //Remover o pedido de irregularidade caso as configurações permitam descontos

@@ -4,11 +4,7 @@ using System.Linq;
 using time.track.utils;
 using System.Data;
 
-using Microsoft.ApplicationBlocks.Data;
-using time.track.dataaccesstier;
 using log4net;
-using DevExpress.XtraEditors;
-using System.Windows.Forms;
 
 
 namespace time.track.logic
@@ -398,7 +394,7 @@ namespace time.track.logic
             return dtSchedule;
         }
 
-        public DataTable GetCorrectScheduleDay(string idEmployees, DateTime dateMove, DateTime? date)
+        public DataTable GetCorrectScheduleDay(string idEmployees, DateTime dateMove, DateTime? date = null)
         {
             DateTime daySchedule = (!date.HasValue ? dateMove : date.Value);
             DataTable dtScheduleFinal = null;
@@ -716,6 +712,7 @@ namespace time.track.logic
                                 date.Date,//minmonthworkhours
                                 date.Date//tolerancemonthisento
                                 );
+                            dtSchedule = AddColumnsStartAndEndOfDay(dtSchedule, date);
                             schoolSchedule = true;
                             return true;
                         }

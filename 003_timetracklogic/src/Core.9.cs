@@ -6,24 +6,15 @@ using System.Data;
 using System.Diagnostics;
 using System.IO;
 using System.Security.Cryptography.X509Certificates;
-using ErrorHandling;
-using Microsoft.ApplicationBlocks.Data;
-using time.track.entities;
-using time.track.logic.Globals;
+using static time.track.logic.Globals;
 using time.track.utils;
-using time.track.utils.OrganizationHierarchy;
-using DataBase = ErrorHandling.DataBase;
 using DataSet = System.Data.DataSet;
-using MBL = MetadataBatchLogic;
 using Path = System.IO.Path;
-using DBL = DataBaseLogic.DataBaseLogic;
 
 namespace time.track.logic
 {
 	public partial class Core
 	{
-		private readonly Logic _logic;
-
 		/// <summary>
 		/// Splits an absence into one record per day and returns one entry per processed day. The
 		/// entry is the save result, -6 for a locked day or 99 for no vacation balance. A
@@ -229,7 +220,7 @@ namespace time.track.logic
 					tempCycleDate = Convert.ToDateTime(wrDay[0]["date"].ToString());
 				}
 
-				bool hasHoliday = GetHolidayFromWorkResume(wrDay != null && wrDay.Length > 0 ? wrDay[0] : null, startDate.Date, idEmployee);
+				bool hasHoliday = GetHolidayFromWorkResume(wrDay != null && wrDay.Length > 0 ? wrDay[0] : null, tempCycleDate.Date, idEmployee);
 
 				bool correctDay = HasEmployeeSchedule(idEmployee, tempCycleDate, out DataTable dtSchedule, out _, out _);
 

@@ -4,8 +4,7 @@ namespace Data
 
     using System;
     using System.Data;
-    using time.track.connectionBD_Utils.connectionBD;
-    using time.track.utils.Shared;
+    using static time.track.utils.Shared;
 
     #endregion
 
@@ -48,7 +47,7 @@ namespace Data
                 @"SELECT vDev.idVisitorsInDevice ,vDev.idVisitors, vDev.idDevices,v.number as 'visitorNumber', v.name as 'visitorName', vDev.doorsInBio, vDev.privilege, vDev.hasPassword, vDev.hasCard, vDev.hasFingerPrint, vDev.hasFace, vDev.hasPalm, vDev.enable, vDev.number as numberInDevice 
             FROM VisitorsInDevice vDev, Visitors v
             WHERE vDev.deletedAt IS NULL AND vDev.idVisitors = v.idVisitors AND vDev.idDevices = '{0}' AND v.idVisitors = '{1}'",
-                EscapeSql(idVisitors), EscapeSql(idDevice))).Tables[0];
+                EscapeSql(idDevice), EscapeSql(idVisitors))).Tables[0];
         }
 
         public DataTable GetTimeZonesEmployeesSchedulesFromEmployeeAndDeviceAndDate(string idEmployee, DateTime date, string idDevices)
@@ -746,7 +745,7 @@ namespace Data
                                          s.name AS scheduleName, sss.idScalesServicesSchedules, s.name, s.minWorkHours, s.entryHour, s.exitHour, s.startEntryHour, s.stopEntryHour, s.startExitHour, 
                                          s.stopExitHour, s.isento, s.scaleSchedule, s.color, s.minEmpQuant, s.maxEmpQuant, sss.numberOfHoursCompensation
                               FROM ScalesServicesSchedules AS sss INNER JOIN Schedules AS s ON sss.idSchedules = s.idSchedules
-                              WHERE deletedAt IS NULL AND sss.id_ScalesServices= '{0}'";
+                              WHERE sss.deletedAt IS NULL AND sss.id_ScalesServices= '{0}'";
 
             string sqlComm = string.Format(script, EscapeSql(idScaleServices));
 
@@ -793,7 +792,7 @@ namespace Data
         {
             string sqlComm = "SET DATEFORMAT ymd SELECT idEmployees, number, name,  gender, idDepartment, enable, oldEmployee, personalMobilePhone, address, personalEmail, postalCode, idProfile, deviceNumber, photo FROM Employees WHERE ";
 
-            sqlComm += "idEmployees = '" + idUsers;
+            sqlComm += "idEmployees = '" + EscapeSql(idUsers) + "' OR ";
             sqlComm = sqlComm.Substring(0, sqlComm.Length - 3);
 
             sqlComm += " ORDER BY number ";
@@ -827,7 +826,8 @@ namespace Data
                 sqlComm += "idEmployees = '" + EscapeSql(Convert.ToString(idUsers.Rows[i][0])) + "' OR ";
             }
 
-            sqlComm = sqlComm.Substring(0, sqlComm.Length - 3);
+            if (idUsers.Rows.Count > 0)
+                sqlComm = sqlComm.Substring(0, sqlComm.Length - 3);
 
             if (idUsers.Rows.Count > 0)
             {

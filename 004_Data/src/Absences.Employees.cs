@@ -1,6 +1,6 @@
 using System;
 using System.Data;
-using time.track.utils.Shared;
+using static time.track.utils.Shared;
 
 namespace Data
 {
@@ -310,6 +310,7 @@ namespace Data
 
                 WHERE ev.deletedAt IS NULL AND v.deletedAt IS NULL AND ev.idEmployees = '{0}' AND ev.idVacations = v.idVacations AND v.approved = 'true' AND v.approvedBySuperior = 1
                 AND e.idEmployees = '{0}' AND e.idDepartment = d.idDepartment
+                AND v.startDate BETWEEN '{1}' AND '{2}' AND v.endDate BETWEEN '{1}' AND '{2}'
 
                 ORDER BY v.startDate";
             
@@ -491,7 +492,7 @@ namespace Data
 
         public int UpdateVacations(string idVacations, DateTime startDate, DateTime endDate, double numDays, string obs, bool approved, string idTypeVac)
         {
-            string query = string.Format(SQL_UPDATE_Vacations, Parameters.DateTimeToString(startDate, false), Parameters.DateTimeToString(endDate, false), EscapeSqlLiteral(obs), Parameters.BoolToInt(approved), numDays,
+            string query = string.Format(SQL_UPDATE_Vacations, Parameters.DateTimeToString(startDate, false), Parameters.DateTimeToString(endDate, false), EscapeSqlLiteral(obs), Parameters.BoolToInt(approved), numDays.ToString().Replace(',', '.'),
                 EscapeSqlLiteral(idVacations), EscapeSqlLiteral(idTypeVac), Parameters.DateTimeNowToString());
             if (numDays == 0.5)
                 query = query.Replace("numberDays = '0,5'", "numberDays = '0.5'");

@@ -1,7 +1,7 @@
 using System;
 using System.Data;
 using System.Data.SqlClient;
-using time.track.utils.Shared;
+using static time.track.utils.Shared;
 
 namespace Data
 {

@@ -392,7 +392,7 @@ namespace Data
 
             string statement = string.Format("SET DATEFORMAT ymd " +
             "SELECT * FROM AlertsSMS WHERE deletedAt IS NULL AND numberToSend = '{0}' AND messageToSend = '{1}' AND (dateSend IS NULL OR dateSend > '{2}') ",
-                numberToSend, messageToSend, DateTime.Now.AddMinutes(minutes).ToString("yyyy-MM-dd"));
+                numberToSend, messageToSend, Parameters.DateTimeToString(DateTime.Now.AddMinutes(minutes)));
 
             try
             {

@@ -2,14 +2,11 @@ using System;
 using System.Data;
 using System.Text.RegularExpressions;
 
-using time.track.utils.Shared;
+using static time.track.utils.Shared;
 using System.Linq;
 
 namespace Data {
     public partial class Employees : MainObject {
-        private static string EscapeSql(string value) {
-            return value?.Replace("'", "''");
-        }
 
         public DataSet GetVacationsToApproveAdminByDate(string idEmployees, DateTime date) {
             string sql = $@"SET DATEFORMAT ymd SELECT Vacations.idVacations, startDate, endDate, observations, approved, e.number, e.name, e.idEmployees, [numberDays], 

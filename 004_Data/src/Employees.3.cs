@@ -2,7 +2,7 @@ using System;
 using System.Data;
 using System.Data.SqlClient;
 using System.Globalization;
-using time.track.utils.Shared;
+using static time.track.utils.Shared;
 
 namespace Data
 {

@@ -3,7 +3,7 @@ using System;
 using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
-using time.track.utils.Shared;
+using static time.track.utils.Shared;
 
 using log4net;
 using log4net.Config;

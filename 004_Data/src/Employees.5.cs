@@ -1,12 +1,12 @@
 using System.Data;
 using System.Data.SqlClient;
-using time.track.utils.Shared;
+using static time.track.utils.Shared;
 
 namespace Data
 {
-    public class Employees : MainObject
+    public partial class Employees : MainObject
     {
-        private readonly AuxTables aux;
+        private AuxTables aux => new AuxTables(ConnectionString);
 
         //Employees Zones
 
@@ -450,7 +450,7 @@ WHERE p.idProfile = emp.idProfile AND emp.idEmployees <> '2f890c23-f934-4b95-ad6
         /// <returns>employee data table</returns>
         public DataTable GetEmployeeByRfidCardNumber(string cardNumber, bool decrypt)
         {
-            string sql = string.Format(" SELECT idEmployees, number, password, name, photo, paymentDate, lunchAllowed, lunchEntryAllowed FROM Employees WHERE deletedAt IS NULL AND idEmployees = (SELECT idEmployees FROM EmployeesRfidCards WHERE idRfidCards = (SELECT idRfidCards FROM RfidCards WHERE deletedAt IS NULL AND number = '{0}' )) ", EscapeSqlLiteral(cardNumber));
+            string sql = string.Format(" SELECT idEmployees, number, password, name, photo, paymentDate, lunchAllowed, lunchEntryAllowed FROM Employees WHERE deletedAt IS NULL AND idEmployees = (SELECT idEmployees FROM EmployeesRfidCards WHERE deletedAt IS NULL AND idRfidCards = (SELECT idRfidCards FROM RfidCards WHERE deletedAt IS NULL AND number = '{0}' )) ", EscapeSqlLiteral(cardNumber));
             DataTable dt = GetFromDB(sql).Tables[0];
 
 
@@ -551,11 +551,6 @@ WHERE p.idProfile = emp.idProfile AND emp.idEmployees <> '2f890c23-f934-4b95-ad6
             Log.Info(sql);
             Log.Error("Error getting Plate!");
             return null;
-        }
-
-        private static string EscapeSqlLiteral(string value)
-        {
-            return value == null ? null : value.Replace("'", "''");
         }
 
         #endregion

@@ -3,7 +3,7 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
 using Microsoft.ApplicationBlocks.Data;
-using time.track.utils.Shared;
+using static time.track.utils.Shared;
 
 namespace Data
 {
@@ -600,9 +600,9 @@ namespace Data
 
 
 			string sql = string.Format(SQL_UPDATE_EmployeeWithoutWrkHour,
-				number, Literal(name), gender, Parameters.DateTimeToString(dateBirth, false), Literal(idDepartment), Literal(idProfile), Literal(fiscalNumber), Literal(identityTicket), Parameters.DateTimeToString(identityTicketDate, false),
+				number, Literal(name), gender, CryptorEngine.Encrypt(Parameters.DateTimeToString(dateBirth, false)), Literal(idDepartment), Literal(idProfile), Literal(fiscalNumber), Literal(identityTicket), Parameters.DateTimeToString(identityTicketDate, false),
 				Literal(identityTicketCity), Literal(nationality), Literal(address), Literal(postalCode), Literal(city),
-				Literal(personalHousePhone), Literal(personalMobilePhone), Literal(personalEmail), Literal(photo), Parameters.BoolToInt(enable),
+				Literal(personalHousePhone), Literal(CryptorEngine.Encrypt(personalMobilePhone)), Literal(CryptorEngine.Encrypt(personalEmail)), Literal(photo), Parameters.BoolToInt(enable),
 				Literal(socialSecurity), Literal(idAcademicDegree), Literal(minWeekHours),
 				Literal(idEmployee), Literal(codePrimavera), Literal(initials), Literal(idSup), Literal(workCity), showdata, Parameters.DateTimeNowToString());
 

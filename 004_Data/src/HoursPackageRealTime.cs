@@ -2,7 +2,7 @@ using System;
 using System.Data;
 using log4net;
 using Microsoft.ApplicationBlocks.Data;
-using time.track.utils.Shared;
+using static time.track.utils.Shared;
 
 namespace Data
 {
@@ -371,9 +371,9 @@ namespace Data
         {
             string idHoursPackageResume = Guid.NewGuid().ToString();
 
-            string query = string.Format(string.Format(@"INSERT INTO [HoursPackageResume] (idHoursPackageResume, [idEmployee], [total], [date], [day], [month], [year], createdAt, approved, idTypeHourPackageReal, justificationByEmployee)
+            string query = string.Format(@"INSERT INTO [HoursPackageResume] (idHoursPackageResume, [idEmployee], [total], [date], [day], [month], [year], createdAt, approved, idTypeHourPackageReal, justificationByEmployee)
                   VALUES ('{0}','{1}','{2}','{3}','{4}', '{5}', '{6}', '{7}', '{8}', '{9}', '{10}')",
-                                    idHoursPackageResume, SqlText(idEmployee), total, Parameters.DateTimeToString(date, false), date.Day, date.Month, date.Year, Parameters.DateTimeNowToString(), approved, SqlText(idTypeHourPackageReal), Parameters.BoolToInt(justificationByEmployee)));
+                                    idHoursPackageResume, SqlText(idEmployee), total, Parameters.DateTimeToString(date, false), date.Day, date.Month, date.Year, Parameters.DateTimeNowToString(), approved, SqlText(idTypeHourPackageReal), Parameters.BoolToInt(justificationByEmployee));
 
             int result = ExecuteScalar(query);
             if (result >= 0)

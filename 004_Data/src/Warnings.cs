@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Data;
 using System.Data.SqlClient;
-using time.track.utils.Shared;
+using static time.track.utils.Shared;
 
 namespace Data {
     public class Warnings : MainObject {
@@ -310,8 +310,8 @@ namespace Data {
         /// </summary>
         public DataTable GetWarningByublishDate(DateTime InitDate, DateTime EndDate) {
 
-            string sqlquery = string.Format(" SELECT idWarnings,title,description,publishDate,entryDate FROM Warnings WHERE deletedAt IS NULL AND publishDate='{0}'",
-                InitDate, EndDate);
+            string sqlquery = string.Format("SET DATEFORMAT ymd SELECT idWarnings,title,description,publishDate,entryDate FROM Warnings WHERE deletedAt IS NULL AND publishDate BETWEEN '{0}' AND '{1}'",
+                Parameters.DateTimeToString(InitDate), Parameters.DateTimeToString(EndDate));
 
             DataSet ds = GetFromDB(sqlquery);
 

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Collections;
-using time.track.utils.Shared;
+using static time.track.utils.Shared;
 
 namespace Data
 {
@@ -510,7 +510,7 @@ namespace Data
 
         public DataTable GetAllScalesServicesWithSchedule()
         {
-            string query = @"SET DATEFORMAT ymd SELECT ss.id_ScalesServices, ss.id_Father, ss.name, ss.unitary, ss.description, ss.minEmpQuant, ss.maxEmpQuant, ss.switchTimeLimit, ss.preferenceTimeLimit, ss.code, ss.abbreviation, ss.xmlRules, ss.idDepartment, ss.numberOfHoursPerWorkingDay FROM ScalesServices ss WHERE ss.deletedAt IS NULL AND ";
+            string query = @"SET DATEFORMAT ymd SELECT ss.id_ScalesServices, ss.id_Father, ss.name, ss.unitary, ss.description, ss.minEmpQuant, ss.maxEmpQuant, ss.switchTimeLimit, ss.preferenceTimeLimit, ss.code, ss.abbreviation, ss.xmlRules, ss.idDepartment, ss.numberOfHoursPerWorkingDay FROM ScalesServices ss WHERE ss.deletedAt IS NULL AND ss.id_ScalesServices IN (SELECT sss.id_ScalesServices FROM ScalesServicesSchedules sss WHERE sss.deletedAt IS NULL)";
             DataSet ds = GetFromDB(query);
             if (ds != null)
             {

@@ -1,0 +1,8 @@
+namespace time.track.logic
+{
+    public enum Sentido
+    {
+        OriginalFinal,
+        FinalOriginal
+    }
+}

@@ -1,0 +1,7 @@
+namespace time.track.logic
+{
+    public enum SortDirection
+    {
+        Asc
+    }
+}

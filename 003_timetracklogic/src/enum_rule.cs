@@ -1,0 +1,10 @@
+namespace time.track.logic
+{
+    public class enum_rule
+    {
+        public enum Rule
+        {
+            packageHour
+        }
+    }
+}
