@@ -328,6 +328,50 @@ CREATE TABLE [Department] (
 )
 GO
 
+CREATE TABLE [Devices] (
+    [idDevices] uniqueidentifier NOT NULL DEFAULT NEWID(),
+    [number] int NULL DEFAULT 0,
+    [name] nvarchar(255) NULL,
+    [location] nvarchar(255) NULL,
+    [code] nvarchar(50) NULL,
+    [type] uniqueidentifier NULL,
+    [ipAddress] nvarchar(50) NULL,
+    [port] int NULL DEFAULT 0,
+    [portNumber] int NULL DEFAULT 0,
+    [password] int NULL DEFAULT 0,
+    [serialNumber] nvarchar(50) NULL,
+    [ethernet] bit NULL DEFAULT 0,
+    [isGPRS] bit NULL DEFAULT 0,
+    [gprsPort] int NULL DEFAULT 0,
+    [isAdms] bit NULL DEFAULT 0,
+    [timerInterval] int NULL DEFAULT 0,
+    [deviceTimeZone] int NULL DEFAULT 0,
+    [valueAddInSummerTime] int NULL DEFAULT 0,
+    [addHoursInDaylightSavings] bit NULL DEFAULT 0,
+    [communicationLogin] nvarchar(255) NULL,
+    [communicationPassword] nvarchar(255) NULL,
+    [anvizMode] int NULL DEFAULT 0,
+    [supremaMode] int NULL DEFAULT 0,
+    [isTimeDevice] bit NULL DEFAULT 1,
+    [isAccessDevice] bit NULL DEFAULT 1,
+    [allMovsTimeAndAccess] bit NULL DEFAULT 0,
+    [timeAndAccessMovementDefinedInDevice] bit NULL DEFAULT 0,
+    [exclusiveTaskDevice] bit NULL DEFAULT 0,
+    [deleteMovimentsAfterImport] bit NULL DEFAULT 0,
+    [isIntegrated] bit NULL DEFAULT 0,
+    [needCardConversion] bit NULL DEFAULT 0,
+    [needSentTwoCards] bit NULL DEFAULT 0,
+    [numberToAddTwoCards] int NULL DEFAULT 0,
+    [useGroups] bit NULL DEFAULT 0,
+    [idCostCenter] uniqueidentifier NULL,
+    [enable] bit NULL DEFAULT 1,
+    [lastCommunication] datetime NULL,
+    [createdAt] datetime NULL,
+    [updatedAt] datetime NULL,
+    [deletedAt] datetime NULL,
+    CONSTRAINT [PK_Devices] PRIMARY KEY ([idDevices])
+)
+GO
 CREATE TABLE [Documents] (
     [idDocuments] uniqueidentifier NOT NULL DEFAULT NEWID(),
     [name] nvarchar(255) NULL,
@@ -711,6 +755,18 @@ CREATE TABLE [EmployeesNotAllowVacations] (
 )
 GO
 
+CREATE TABLE [EmployeesPackageHours] (
+    [idEmployeesPackageHours] uniqueidentifier NOT NULL DEFAULT NEWID(),
+    [idEmployees] uniqueidentifier NULL,
+    [name] nvarchar(255) NULL,
+    [value] nvarchar(max) NULL,
+    [createdAt] datetime NULL,
+    [updatedAt] datetime NULL,
+    [deletedAt] datetime NULL,
+    CONSTRAINT [PK_EmployeesPackageHours] PRIMARY KEY ([idEmployeesPackageHours])
+)
+GO
+
 CREATE TABLE [EmployeesParameters] (
     [idEmployeesParameters] uniqueidentifier NOT NULL DEFAULT NEWID(),
     [idEmployees] uniqueidentifier NULL,
@@ -887,6 +943,12 @@ GO
 CREATE TABLE [Exceptions] (
     [idExceptions] uniqueidentifier NOT NULL DEFAULT NEWID(),
     [idEmployee] uniqueidentifier NULL,
+    [date] datetime NULL,
+    [idMoviments] uniqueidentifier NULL,
+    [idExceptionsType] uniqueidentifier NULL,
+    [state] int NULL DEFAULT 0,
+    [description] nvarchar(max) NULL,
+    [ignored] bit NULL DEFAULT 0,
     [createdAt] datetime NULL,
     [updatedAt] datetime NULL,
     [deletedAt] datetime NULL,
@@ -939,6 +1001,21 @@ CREATE TABLE [GroupsVisitors] (
 )
 GO
 
+CREATE TABLE [Holidays] (
+    [idHolidays] uniqueidentifier NOT NULL DEFAULT NEWID(),
+    [name] nvarchar(255) NULL,
+    [day] int NULL,
+    [month] int NULL,
+    [year] int NULL,
+    [fixed] bit NULL DEFAULT 0,
+    [halfDay] bit NULL DEFAULT 0,
+    [holidayCity] uniqueidentifier NULL,
+    [createdAt] datetime NULL,
+    [updatedAt] datetime NULL,
+    [deletedAt] datetime NULL,
+    CONSTRAINT [PK_Holidays] PRIMARY KEY ([idHolidays])
+)
+GO
 CREATE TABLE [HoursPackage] (
     [idHoursPackage] uniqueidentifier NOT NULL DEFAULT NEWID(),
     [idEmployee] uniqueidentifier NULL,
@@ -990,6 +1067,17 @@ CREATE TABLE [HoursPackageRealTimeResume] (
     [updatedAt] datetime NULL,
     [deletedAt] datetime NULL,
     CONSTRAINT [PK_HoursPackageRealTimeResume] PRIMARY KEY ([idHoursPackageRealResume])
+)
+GO
+
+CREATE TABLE [HoursPackageReasonsConfigurations] (
+    [idHoursPackageReasonsConfigurations] uniqueidentifier NOT NULL DEFAULT NEWID(),
+    [idReasons] uniqueidentifier NULL,
+    [numberMinutes] int NULL DEFAULT 0,
+    [createdAt] datetime NULL,
+    [updatedAt] datetime NULL,
+    [deletedAt] datetime NULL,
+    CONSTRAINT [PK_HoursPackageReasonsConfigurations] PRIMARY KEY ([idHoursPackageReasonsConfigurations])
 )
 GO
 
@@ -1060,6 +1148,25 @@ GO
 CREATE TABLE [Moviments] (
     [idMoviments] uniqueidentifier NOT NULL DEFAULT NEWID(),
     [idEmployee] uniqueidentifier NULL,
+    [date] datetime NULL,
+    [movimentType] uniqueidentifier NULL,
+    [device] uniqueidentifier NULL,
+    [photo] nvarchar(max) NULL,
+    [idUser] nvarchar(50) NULL,
+    [comments] nvarchar(max) NULL,
+    [workCode] nvarchar(50) NULL,
+    [latitude] nvarchar(50) NULL,
+    [longitude] nvarchar(50) NULL,
+    [approved] bit NULL DEFAULT 1,
+    [aprovmentLevel] int NULL DEFAULT 0,
+    [isTimeMoviment] bit NULL DEFAULT 1,
+    [isAccessMoviment] bit NULL DEFAULT 0,
+    [trated] bit NULL DEFAULT 1,
+    [insertType] int NULL DEFAULT 0,
+    [manualyClassified] bit NULL DEFAULT 0,
+    [justification] nvarchar(max) NULL,
+    [ignoreToBreakTime] bit NULL DEFAULT 0,
+    [ignoreMove] bit NULL DEFAULT 0,
     [createdAt] datetime NULL,
     [updatedAt] datetime NULL,
     [deletedAt] datetime NULL,
@@ -1090,6 +1197,10 @@ GO
 CREATE TABLE [MovimentsLogs] (
     [idMovimentsLogs] uniqueidentifier NOT NULL DEFAULT NEWID(),
     [idEmployee] uniqueidentifier NULL,
+    [date] datetime NULL,
+    [movimentType] uniqueidentifier NULL,
+    [device] uniqueidentifier NULL,
+    [workCode] nvarchar(50) NULL,
     [createdAt] datetime NULL,
     [updatedAt] datetime NULL,
     [deletedAt] datetime NULL,
@@ -1148,6 +1259,16 @@ CREATE TABLE [Palm] (
 )
 GO
 
+CREATE TABLE [Parameters] (
+    [idParameters] uniqueidentifier NOT NULL DEFAULT NEWID(),
+    [name] nvarchar(255) NULL,
+    [value] nvarchar(max) NULL,
+    [createdAt] datetime NULL,
+    [updatedAt] datetime NULL,
+    [deletedAt] datetime NULL,
+    CONSTRAINT [PK_Parameters] PRIMARY KEY ([idParameters])
+)
+GO
 CREATE TABLE [Plates] (
     [idPlates] uniqueidentifier NOT NULL DEFAULT NEWID(),
     [idEmployees] uniqueidentifier NULL,
@@ -1156,6 +1277,30 @@ CREATE TABLE [Plates] (
     [updatedAt] datetime NULL,
     [deletedAt] datetime NULL,
     CONSTRAINT [PK_Plates] PRIMARY KEY ([idPlates])
+)
+GO
+
+CREATE TABLE [Polygons] (
+    [idPolygons] uniqueidentifier NOT NULL DEFAULT NEWID(),
+    [idZones] uniqueidentifier NULL,
+    [type] nvarchar(50) NULL,
+    [radius] nvarchar(50) NULL,
+    [createdAt] datetime NULL,
+    [updatedAt] datetime NULL,
+    [deletedAt] datetime NULL,
+    CONSTRAINT [PK_Polygons] PRIMARY KEY ([idPolygons])
+)
+GO
+
+CREATE TABLE [PolygonsCoordinates] (
+    [idPolygonsCoordinates] uniqueidentifier NOT NULL DEFAULT NEWID(),
+    [idPolygons] uniqueidentifier NULL,
+    [coordinates] nvarchar(100) NULL,
+    [pointOrder] int NULL DEFAULT 0,
+    [createdAt] datetime NULL,
+    [updatedAt] datetime NULL,
+    [deletedAt] datetime NULL,
+    CONSTRAINT [PK_PolygonsCoordinates] PRIMARY KEY ([idPolygonsCoordinates])
 )
 GO
 
@@ -1226,6 +1371,17 @@ INSERT INTO [Reasons] ([idReasons], [code], [name]) VALUES ('64696ecc-4ffd-4e76-
 INSERT INTO [Reasons] ([idReasons], [code], [name]) VALUES ('64696ecc-4ffd-4e76-b646-67b947444cbd', 'AFI', 'Unjustified absence adjustment')
 INSERT INTO [Reasons] ([idReasons], [code], [name]) VALUES ('64696ecc-4ffd-4e76-b646-67b947444cbe', 'AFJ', 'Justified absence adjustment')
 INSERT INTO [Reasons] ([idReasons], [code], [name]) VALUES ('de0032ab-357b-42e9-9188-d61592dbe2c5', 'IHT', 'Working time irregularity')
+GO
+
+CREATE TABLE [ReasonsContingent] (
+    [idReasonsContingent] uniqueidentifier NOT NULL DEFAULT NEWID(),
+    [idReasons] uniqueidentifier NULL,
+    [idContingent] uniqueidentifier NULL,
+    [createdAt] datetime NULL,
+    [updatedAt] datetime NULL,
+    [deletedAt] datetime NULL,
+    CONSTRAINT [PK_ReasonsContingent] PRIMARY KEY ([idReasonsContingent])
+)
 GO
 
 CREATE TABLE [RfidCards] (
@@ -1482,14 +1638,66 @@ CREATE TABLE [SkillsWarnings] (
 )
 GO
 
+CREATE TABLE [SystemAuditType] (
+    [idSystemAuditType] uniqueidentifier NOT NULL DEFAULT NEWID(),
+    [resources] nvarchar(255) NULL,
+    [createdAt] datetime NULL,
+    [updatedAt] datetime NULL,
+    [deletedAt] datetime NULL,
+    CONSTRAINT [PK_SystemAuditType] PRIMARY KEY ([idSystemAuditType])
+)
+GO
 CREATE TABLE [TaskManagement] (
     [idTaskManagement] uniqueidentifier NOT NULL DEFAULT NEWID(),
     [code] nvarchar(50) NULL,
     [name] nvarchar(255) NULL,
+    [barcodeNumber] nvarchar(50) NULL,
+    [idCostCenter] uniqueidentifier NULL,
+    [taskManagementIndexType] int NULL DEFAULT 0,
+    [taskManagementIndexValue] decimal(18,2) NULL DEFAULT 0,
     [createdAt] datetime NULL,
     [updatedAt] datetime NULL,
     [deletedAt] datetime NULL,
     CONSTRAINT [PK_TaskManagement] PRIMARY KEY ([idTaskManagement])
+)
+GO
+
+CREATE TABLE [TaskManagementEmployeesOrMachinesMovements] (
+    [idTaskManagementEmployeesOrMachinesMovements] uniqueidentifier NOT NULL DEFAULT NEWID(),
+    [idEmployees] uniqueidentifier NULL,
+    [idTaskManagement] uniqueidentifier NULL,
+    [startDate] datetime NULL,
+    [endDate] datetime NULL,
+    [createdAt] datetime NULL,
+    [updatedAt] datetime NULL,
+    [deletedAt] datetime NULL,
+    CONSTRAINT [PK_TaskManagementEmployeesOrMachinesMovements] PRIMARY KEY ([idTaskManagementEmployeesOrMachinesMovements])
+)
+GO
+
+CREATE TABLE [TaskManagementMoviments] (
+    [idTaskManagementMoviments] uniqueidentifier NOT NULL DEFAULT NEWID(),
+    [cardNumber] nvarchar(50) NULL,
+    [taskNumber] nvarchar(50) NULL,
+    [date] datetime NULL,
+    [ip] nvarchar(50) NULL,
+    [status] int NULL DEFAULT 0,
+    [createdAt] datetime NULL,
+    [updatedAt] datetime NULL,
+    [deletedAt] datetime NULL,
+    CONSTRAINT [PK_TaskManagementMoviments] PRIMARY KEY ([idTaskManagementMoviments])
+)
+GO
+
+CREATE TABLE [TaskManagementProduction] (
+    [idTaskManagementProduction] uniqueidentifier NOT NULL DEFAULT NEWID(),
+    [idEmployees] uniqueidentifier NULL,
+    [date] datetime NULL,
+    [average] decimal(18,2) NULL DEFAULT 0,
+    [createdAt] datetime NULL,
+    [updatedAt] datetime NULL,
+    [deletedAt] datetime NULL,
+    CONSTRAINT [PK_TaskManagementProduction] PRIMARY KEY ([idTaskManagementProduction])
 )
 GO
 
@@ -1549,9 +1757,16 @@ GO
 
 CREATE TABLE [TrackingRequests] (
     [idTrackingRequests] uniqueidentifier NOT NULL DEFAULT NEWID(),
+    [type] nvarchar(50) NULL,
+    [idGeneral] nvarchar(max) NULL,
+    [date] datetime NULL,
+    [approved] bit NULL DEFAULT 0,
+    [dateApprovedRejected] datetime NULL,
+    [deleted] bit NULL DEFAULT 0,
+    [dateDeleted] datetime NULL,
     [idEmployeesRequest] uniqueidentifier NULL,
-    [idEmployeesApprovedRejected] uniqueidentifier NULL,
-    [idEmployeesDeleted] uniqueidentifier NULL,
+    [idEmployeesApprovedRejected] nvarchar(max) NULL,
+    [idEmployeesDeleted] nvarchar(max) NULL,
     [idEmployeesWhoMadeTheRequest] uniqueidentifier NULL,
     [createdAt] datetime NULL,
     [updatedAt] datetime NULL,
@@ -1637,6 +1852,20 @@ CREATE TABLE [Vacations] (
     [updatedAt] datetime NULL,
     [deletedAt] datetime NULL,
     CONSTRAINT [PK_Vacations] PRIMARY KEY ([idVacations])
+)
+GO
+
+CREATE TABLE [VacationsConfiguration] (
+    [idVacationsConfiguration] uniqueidentifier NOT NULL DEFAULT NEWID(),
+    [firstYear] int NULL DEFAULT 0,
+    [lastYear] int NULL DEFAULT 0,
+    [numberDaysToAdd] int NULL DEFAULT 0,
+    [twoDayForEachMonthOfWork] bit NULL DEFAULT 0,
+    [oneDayForEachMonthOfWork] bit NULL DEFAULT 0,
+    [createdAt] datetime NULL,
+    [updatedAt] datetime NULL,
+    [deletedAt] datetime NULL,
+    CONSTRAINT [PK_VacationsConfiguration] PRIMARY KEY ([idVacationsConfiguration])
 )
 GO
 
@@ -1845,6 +2074,8 @@ GO
 CREATE TABLE [Zones] (
     [idZones] uniqueidentifier NOT NULL DEFAULT NEWID(),
     [name] nvarchar(255) NULL,
+    [startHour] datetime NULL,
+    [endHour] datetime NULL,
     [createdAt] datetime NULL,
     [updatedAt] datetime NULL,
     [deletedAt] datetime NULL,

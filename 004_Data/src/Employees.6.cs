@@ -13,7 +13,7 @@ namespace Data
             FROM EmployeesRfidCards erc, RfidCards r 
             WHERE erc.deletedAt IS NULL AND r.deletedAt IS NULL AND erc.idRfidCards = r.idRfidCards";
 
-        private const string SQL_GET_ProfileToMobile = @"SELECT idProfile, name FROM Profile ORDER BY name";
+        private const string SQL_GET_ProfileToMobile = @"SELECT idProfile, name FROM Profile WHERE deletedAt IS NULL ORDER BY name";
 
         private const string SQL_GET_UsersToMobile = @"SELECT idUsers, idEmployees, name, username FROM Users WHERE deletedAt IS NULL ORDER BY username";
 
