@@ -867,6 +867,19 @@ CREATE TABLE [EmployeesTaskManagementIndex] (
 )
 GO
 
+CREATE TABLE [EmployeesTypeExtraHours] (
+    [idEmployeesTypeExtraHours] uniqueidentifier NOT NULL DEFAULT NEWID(),
+    [idEmployees] uniqueidentifier NULL,
+    [idTypeExtraHours] uniqueidentifier NULL,
+    [factor] decimal(18,2) NULL,
+    [numberHours] int NULL DEFAULT 0,
+    [createdAt] datetime NULL,
+    [updatedAt] datetime NULL,
+    [deletedAt] datetime NULL,
+    CONSTRAINT [PK_EmployeesTypeExtraHours] PRIMARY KEY ([idEmployeesTypeExtraHours])
+)
+GO
+
 CREATE TABLE [EmployeeSuperior] (
     [idEmployeeSuperior] uniqueidentifier NOT NULL DEFAULT NEWID(),
     [idEmployees] uniqueidentifier NULL,
@@ -959,6 +972,11 @@ GO
 CREATE TABLE [ExtraHours] (
     [idExtraHours] uniqueidentifier NOT NULL DEFAULT NEWID(),
     [idEmployees] uniqueidentifier NULL,
+    [date] datetime NULL,
+    [refDate] datetime NULL,
+    [quantity] decimal(18,2) NULL,
+    [idTypeExtraHours] uniqueidentifier NULL,
+    [idTypeExtraHoursByCountry] uniqueidentifier NULL,
     [createdAt] datetime NULL,
     [updatedAt] datetime NULL,
     [deletedAt] datetime NULL,
@@ -1096,6 +1114,7 @@ CREATE TABLE [HoursPackageResume] (
     [manual] bit NULL DEFAULT 0,
     [totalManual] int NULL,
     [notesByEmployee] nvarchar(max) NULL,
+    [worstScenarioVacDays] int NULL DEFAULT 0,
     [createdAt] datetime NULL,
     [updatedAt] datetime NULL,
     [deletedAt] datetime NULL,
@@ -1447,6 +1466,17 @@ GO
 INSERT INTO [Roles] ([idRoles], [name], [onlyIsData]) VALUES ('d6368de2-7c4b-4ca1-a3a1-9f4d8b74ca2d', 'Administrator', 0)
 GO
 
+CREATE TABLE [RolesFunctions] (
+    [idRolesFunctions] uniqueidentifier NOT NULL DEFAULT NEWID(),
+    [idRoles] uniqueidentifier NULL,
+    [idFunctions] uniqueidentifier NULL,
+    [createdAt] datetime NULL,
+    [updatedAt] datetime NULL,
+    [deletedAt] datetime NULL,
+    CONSTRAINT [PK_RolesFunctions] PRIMARY KEY ([idRolesFunctions])
+)
+GO
+
 CREATE TABLE [SalaryType] (
     [idSalaryType] uniqueidentifier NOT NULL DEFAULT NEWID(),
     [name] nvarchar(255) NULL,
@@ -1595,10 +1625,52 @@ CREATE TABLE [Schedules] (
     [scaleSchedule] bit NULL DEFAULT 0,
     [minEmpQuant] int NULL,
     [maxEmpQuant] int NULL,
+    [hourToChangeDay] datetime NULL,
+    [startPreviousDay] bit NULL DEFAULT 0,
+    [ignoreBreakHours] int NULL DEFAULT 0,
+    [weekSchedule] bit NULL DEFAULT 0,
+    [minWeekWorkHours] datetime NULL,
+    [isentoBreakTime] datetime NULL,
+    [fixed1] bit NULL DEFAULT 0,
+    [fixedStart1] datetime NULL,
+    [fixedStop1] datetime NULL,
+    [fixed2] bit NULL DEFAULT 0,
+    [fixedStart2] datetime NULL,
+    [fixedStop2] datetime NULL,
+    [code] nvarchar(50) NULL,
+    [notDiscountBreakIfWorkLessThan] datetime NULL,
+    [availableToAllDepartments] bit NULL DEFAULT 0,
+    [enabled] bit NULL DEFAULT 1,
+    [weeklyComplementaryBreak] bit NULL DEFAULT 0,
+    [weeklyRequiredBreak] bit NULL DEFAULT 0,
+    [toleranceWeekIsento] datetime NULL,
+    [monthIsento] bit NULL DEFAULT 0,
+    [minMonthWorkHours] datetime NULL,
+    [toleranceMonthIsento] datetime NULL,
+    [countAsNightHours] bit NULL DEFAULT 0,
     [createdAt] datetime NULL,
     [updatedAt] datetime NULL,
     [deletedAt] datetime NULL,
     CONSTRAINT [PK_Schedules] PRIMARY KEY ([idSchedules])
+)
+GO
+
+CREATE TABLE [SchedulesBreaks] (
+    [idSchedulesBreaks] uniqueidentifier NOT NULL DEFAULT NEWID(),
+    [idSchedules] uniqueidentifier NULL,
+    [entryHour] datetime NULL,
+    [exitHour] datetime NULL,
+    [duration] datetime NULL,
+    [startEntryHour] datetime NULL,
+    [stopEntryHour] datetime NULL,
+    [startExitHour] datetime NULL,
+    [stopExitHour] datetime NULL,
+    [countToRemoveLunchHour] bit NULL DEFAULT 0,
+    [proccessTimeAndMovs] bit NULL DEFAULT 0,
+    [createdAt] datetime NULL,
+    [updatedAt] datetime NULL,
+    [deletedAt] datetime NULL,
+    CONSTRAINT [PK_SchedulesBreaks] PRIMARY KEY ([idSchedulesBreaks])
 )
 GO
 
@@ -1614,6 +1686,38 @@ CREATE TABLE [SchedulesChanges] (
     [updatedAt] datetime NULL,
     [deletedAt] datetime NULL,
     CONSTRAINT [PK_SchedulesChanges] PRIMARY KEY ([idSchedulesChanges])
+)
+GO
+
+CREATE TABLE [SchoolSchedules] (
+    [idSchoolSchedules] uniqueidentifier NOT NULL DEFAULT NEWID(),
+    [name] nvarchar(255) NULL,
+    [startTime] datetime NULL,
+    [endTime] datetime NULL,
+    [createdAt] datetime NULL,
+    [updatedAt] datetime NULL,
+    [deletedAt] datetime NULL,
+    CONSTRAINT [PK_SchoolSchedules] PRIMARY KEY ([idSchoolSchedules])
+)
+GO
+
+CREATE TABLE [SchoolSchedulesScales] (
+    [idSchoolSchedulesScales] uniqueidentifier NOT NULL DEFAULT NEWID(),
+    [idEmployees] uniqueidentifier NULL,
+    [name] nvarchar(255) NULL,
+    [startDate] datetime NULL,
+    [endDate] datetime NULL,
+    [mondaySchoolSchedules] nvarchar(max) NULL,
+    [tuesdaySchoolSchedules] nvarchar(max) NULL,
+    [wednesdaySchoolSchedules] nvarchar(max) NULL,
+    [thursdaySchoolSchedules] nvarchar(max) NULL,
+    [fridaySchoolSchedules] nvarchar(max) NULL,
+    [saturdaySchoolSchedules] nvarchar(max) NULL,
+    [sundaySchoolSchedules] nvarchar(max) NULL,
+    [createdAt] datetime NULL,
+    [updatedAt] datetime NULL,
+    [deletedAt] datetime NULL,
+    CONSTRAINT [PK_SchoolSchedulesScales] PRIMARY KEY ([idSchoolSchedulesScales])
 )
 GO
 
@@ -1635,6 +1739,43 @@ CREATE TABLE [SkillsWarnings] (
     [updatedAt] datetime NULL,
     [deletedAt] datetime NULL,
     CONSTRAINT [PK_SkillsWarnings] PRIMARY KEY ([idSkillsWarnings])
+)
+GO
+
+CREATE TABLE [Statistics] (
+    [idStatistics] uniqueidentifier NOT NULL DEFAULT NEWID(),
+    [date] datetime NULL,
+    [employeesIN] nvarchar(max) NULL,
+    [employeesLATE] nvarchar(max) NULL,
+    [employeesLATEOUT] nvarchar(max) NULL,
+    [employeesONBREAK] nvarchar(max) NULL,
+    [employeesFAULTS] nvarchar(max) NULL,
+    [employeesVACANCIES] nvarchar(max) NULL,
+    [employeesABCENSES] nvarchar(max) NULL,
+    [employeesEXTRAHOURS] nvarchar(max) NULL,
+    [connectedDevices] nvarchar(max) NULL,
+    [employeesOthers] nvarchar(max) NULL,
+    [createdAt] datetime NULL,
+    [updatedAt] datetime NULL,
+    [deletedAt] datetime NULL,
+    CONSTRAINT [PK_Statistics] PRIMARY KEY ([idStatistics])
+)
+GO
+
+CREATE TABLE [SystemAudit] (
+    [idSystemAudit] uniqueidentifier NOT NULL DEFAULT NEWID(),
+    [idUsers] uniqueidentifier NULL,
+    [idSystemAuditType] uniqueidentifier NULL,
+    [date] datetime NULL,
+    [descriptionPT] nvarchar(max) NULL,
+    [descriptionEN] nvarchar(max) NULL,
+    [descriptionFR] nvarchar(max) NULL,
+    [descriptionES] nvarchar(max) NULL,
+    [app] nvarchar(50) NULL,
+    [createdAt] datetime NULL,
+    [updatedAt] datetime NULL,
+    [deletedAt] datetime NULL,
+    CONSTRAINT [PK_SystemAudit] PRIMARY KEY ([idSystemAudit])
 )
 GO
 
@@ -1796,6 +1937,32 @@ CREATE TABLE [Training] (
     [updatedAt] datetime NULL,
     [deletedAt] datetime NULL,
     CONSTRAINT [PK_Training] PRIMARY KEY ([idTraining])
+)
+GO
+
+CREATE TABLE [TypeExtraHours] (
+    [idTypeExtraHours] uniqueidentifier NOT NULL DEFAULT NEWID(),
+    [code] nvarchar(50) NULL,
+    [name] nvarchar(255) NULL,
+    [factor] decimal(18,2) NULL,
+    [numberHours] int NULL DEFAULT 0,
+    [createdAt] datetime NULL,
+    [updatedAt] datetime NULL,
+    [deletedAt] datetime NULL,
+    CONSTRAINT [PK_TypeExtraHours] PRIMARY KEY ([idTypeExtraHours])
+)
+GO
+
+CREATE TABLE [TypeExtraHoursByCountry] (
+    [idTypeExtraHoursByCountry] uniqueidentifier NOT NULL DEFAULT NEWID(),
+    [idTypeExtraHours] uniqueidentifier NULL,
+    [idCountry] uniqueidentifier NULL,
+    [factor] decimal(18,2) NULL,
+    [numberHours] int NULL DEFAULT 0,
+    [createdAt] datetime NULL,
+    [updatedAt] datetime NULL,
+    [deletedAt] datetime NULL,
+    CONSTRAINT [PK_TypeExtraHoursByCountry] PRIMARY KEY ([idTypeExtraHoursByCountry])
 )
 GO
 
@@ -2031,6 +2198,16 @@ CREATE TABLE [WarningsDocumentsEmployees] (
 )
 GO
 
+CREATE TABLE [WorkInformation] (
+    [idWorkInformation] uniqueidentifier NOT NULL DEFAULT NEWID(),
+    [name] nvarchar(255) NULL,
+    [createdAt] datetime NULL,
+    [updatedAt] datetime NULL,
+    [deletedAt] datetime NULL,
+    CONSTRAINT [PK_WorkInformation] PRIMARY KEY ([idWorkInformation])
+)
+GO
+
 CREATE TABLE [WorkResume] (
     [idWorkResume] uniqueidentifier NOT NULL DEFAULT NEWID(),
     [idEmployee] uniqueidentifier NULL,
@@ -2047,6 +2224,69 @@ CREATE TABLE [WorkResume] (
     [closed] bit NULL DEFAULT 0,
     [closedToEmployees] bit NULL DEFAULT 0,
     [compensatoryBreakSeconds] int NULL DEFAULT 0,
+    [idSchedule] uniqueidentifier NULL,
+    [isOnAbsences] bit NULL DEFAULT 0,
+    [isOnVacancies] bit NULL DEFAULT 0,
+    [changedSchedule] bit NULL DEFAULT 0,
+    [isento] bit NULL DEFAULT 0,
+    [expectedWorkHours] datetime NULL,
+    [efectiveWorkHours] datetime NULL,
+    [extraHours] datetime NULL,
+    [comments] nvarchar(max) NULL,
+    [late] bit NULL DEFAULT 0,
+    [fault] bit NULL DEFAULT 0,
+    [lateTime] datetime NULL,
+    [existExceptions] bit NULL DEFAULT 0,
+    [extraHoursAproved] bit NULL DEFAULT 0,
+    [fundament] nvarchar(max) NULL,
+    [validationObs] nvarchar(max) NULL,
+    [totalEfectiveWorkHours] datetime NULL,
+    [dinner] datetime NULL,
+    [morningEntry] datetime NULL,
+    [breakStart] datetime NULL,
+    [breakEnd] datetime NULL,
+    [eveningExit] datetime NULL,
+    [fixedMovStart1] datetime NULL,
+    [fixedMovStop1] datetime NULL,
+    [fixedMovStart2] datetime NULL,
+    [fixedMovStop2] datetime NULL,
+    [freeMovStart2] datetime NULL,
+    [freeMovStop2] datetime NULL,
+    [afterStart] datetime NULL,
+    [afterRestStart] datetime NULL,
+    [afterEnd] datetime NULL,
+    [freeWorkTime] datetime NULL,
+    [beforeStart] datetime NULL,
+    [beforeEnd] datetime NULL,
+    [calculateCompensatoryEnd] datetime NULL,
+    [compensatoryRestStart] datetime NULL,
+    [holidayRestEnd] datetime NULL,
+    [holidayRestStart] datetime NULL,
+    [compensatoryRestEndTmp] datetime NULL,
+    [compensatoryRestEnd] datetime NULL,
+    [compensatoryRestEndToShow] datetime NULL,
+    [mealCorrect] int NULL DEFAULT 0,
+    [showExtraHoursHourPackage] bit NULL DEFAULT 0,
+    [exceptions] bit NULL DEFAULT 0,
+    [extraHoursStr] nvarchar(50) NULL,
+    [extraHoursToDisplay] datetime NULL,
+    [textColor] nvarchar(50) NULL,
+    [backColor] nvarchar(50) NULL,
+    [absenceInfo] nvarchar(max) NULL,
+    [absenceCompleteInfo] nvarchar(max) NULL,
+    [absenceInfoAbbreviation] nvarchar(max) NULL,
+    [absenceInfoWithHours] nvarchar(max) NULL,
+    [startOfDay] datetime NULL,
+    [endOfDay] datetime NULL,
+    [extraNight] datetime NULL,
+    [extraHoursManual] bit NULL DEFAULT 0,
+    [extraHoursManualValue] datetime NULL,
+    [movimentsToAprove] bit NULL DEFAULT 0,
+    [absencesToAprove] bit NULL DEFAULT 0,
+    [vacationsToAprove] bit NULL DEFAULT 0,
+    [hourspackagesToAprove] bit NULL DEFAULT 0,
+    [isHoliday] bit NULL,
+    [driveHour] bit NULL DEFAULT 0,
     [createdAt] datetime NULL,
     [updatedAt] datetime NULL,
     [deletedAt] datetime NULL,

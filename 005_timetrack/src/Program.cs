@@ -9,6 +9,7 @@ using System.Threading;
 using DeviceConnections;
 using time.track.logic;
 using time.track.utils;
+using Shared = time.track.utils.Shared;
 
 namespace time.track
 {

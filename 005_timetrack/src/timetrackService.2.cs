@@ -146,9 +146,7 @@ namespace time.track
                             if (!Logic.Core.HasEmployeeSchedule(idEmployeesTemp, currentDate, out schedule, out var hasJustification, out var hasHolidayOrWeekEnd))
                                 continue;
 
-                            // reason and start are declared once, outside the employee loop, so
-                            // whatever VerifyHolidays writes through ref carries into later calls.
-                            if (Logic.Core.VerifyHolidays(currentDate, idEmployeesTemp, ref reason, ref start))
+                            if (Logic.Core.VerifyHolidays(currentDate, idEmployeesTemp, out _, out start))
                                 continue;
 
                             // Enum ToString returns the member name, so this English comparison

@@ -4,7 +4,7 @@ using System.Configuration.Install;
 using System.Data;
 using System.Linq;
 using System.ServiceProcess;
-using time.track.utils.Shared;
+using static time.track.utils.Shared;
 
 
 namespace time.track
@@ -445,7 +445,7 @@ namespace time.track
                                                     bool isHoliday = false, isHolidayWorkingDay, proccessTimeWithoutSchedule;
                                                     string holidayName = null;
 
-                                                    if (!Logic.Core.VerifyHolidays(dtUpdateLastProcess, dr["idEmployees"].ToString(), ref isHoliday, ref holidayName) && Logic.Core.HasEmployeeSchedule(dr["idEmployees"].ToString(), dtUpdateLastProcess, out dtSchedules, out isHolidayWorkingDay, out proccessTimeWithoutSchedule))
+                                                    if (!Logic.Core.VerifyHolidays(dtUpdateLastProcess, dr["idEmployees"].ToString(), out isHoliday, out holidayName) && Logic.Core.HasEmployeeSchedule(dr["idEmployees"].ToString(), dtUpdateLastProcess, out dtSchedules, out isHolidayWorkingDay, out proccessTimeWithoutSchedule))
                                                     {
                                                         if (!Convert.ToBoolean(dtSchedules.Rows[0]["isento"]))
                                                         {
@@ -564,7 +564,7 @@ namespace time.track
                                         DataTable dtSchedules;
                                         bool isHolidayWorkingDay = false, proccessTimeWithoutSchedule;
                                         string holidayName = null;
-                                        if (!Logic.Core.VerifyHolidays(dtUpdateLastProcess, dr["idEmployees"].ToString(), ref isHolidayWorkingDay, ref holidayName) && Logic.Core.HasEmployeeSchedule(dr["idEmployees"].ToString(), dtUpdateLastProcess, out dtSchedules, out isHolidayWorkingDay, out proccessTimeWithoutSchedule))
+                                        if (!Logic.Core.VerifyHolidays(dtUpdateLastProcess, dr["idEmployees"].ToString(), out isHolidayWorkingDay, out holidayName) && Logic.Core.HasEmployeeSchedule(dr["idEmployees"].ToString(), dtUpdateLastProcess, out dtSchedules, out isHolidayWorkingDay, out proccessTimeWithoutSchedule))
                                         {
                                             if (!Convert.ToBoolean(dtSchedules.Rows[0]["isento"]))
                                             {
@@ -680,7 +680,7 @@ namespace time.track
                                         string holidayName = null;
                                         int exemption = 0;
                                         string idEmployee = dr["idEmployees"].ToString();
-                                        if (!Logic.Core.VerifyHolidays(dtUpdateLastProcess, idEmployee, ref isHoliday, ref holidayName) && Logic.Core.HasEmployeeSchedule(dr["idEmployees"].ToString(), dtUpdateLastProcess, out dtSchedules, out isHolidayWorkingDay, out proccessTimeWithoutSchedule) && !Logic.Core.IsEmployeeOnVacations(idEmployee, dtUpdateLastProcess, ref exemption))
+                                        if (!Logic.Core.VerifyHolidays(dtUpdateLastProcess, idEmployee, out isHoliday, out holidayName) && Logic.Core.HasEmployeeSchedule(dr["idEmployees"].ToString(), dtUpdateLastProcess, out dtSchedules, out isHolidayWorkingDay, out proccessTimeWithoutSchedule) && !Logic.Core.IsEmployeeOnVacations(idEmployee, dtUpdateLastProcess, out exemption))
                                         {
                                             if (!Convert.ToBoolean(dtSchedules.Rows[0]["isento"]))
                                             {
@@ -947,7 +947,7 @@ namespace time.track
                                         bool isHolidayWorkingDay = false, proccessTimeWithoutSchedule;
                                         string holidayName = null;
                                         int exemption = 0;
-                                        if (!Logic.Core.VerifyHolidays(dtUpdateLastProcess, idEmployee, ref isHolidayWorkingDay, ref holidayName) && Logic.Core.HasEmployeeSchedule(idEmployee, dtUpdateLastProcess, out dtSchedules, out isHolidayWorkingDay, out proccessTimeWithoutSchedule) && !Logic.Core.IsEmployeeOnVacations(idEmployee, dtUpdateLastProcess, ref exemption))
+                                        if (!Logic.Core.VerifyHolidays(dtUpdateLastProcess, idEmployee, out isHolidayWorkingDay, out holidayName) && Logic.Core.HasEmployeeSchedule(idEmployee, dtUpdateLastProcess, out dtSchedules, out isHolidayWorkingDay, out proccessTimeWithoutSchedule) && !Logic.Core.IsEmployeeOnVacations(idEmployee, dtUpdateLastProcess, out exemption))
                                         {
                                             DataRow drSchedule = dtSchedules.Rows[0];
                                             if (!Convert.ToBoolean(drSchedule["isento"]))
@@ -955,7 +955,7 @@ namespace time.track
                                                 DateTime startOfDay = Convert.ToDateTime(drSchedule["startOfDay"]);
                                                 DateTime endOfDay = Convert.ToDateTime(drSchedule["endOfDay"]);
                                                 DataTable dtEmployeeAbsences = null;
-                                                if (Logic.Core.IsEmployeeOnAbsenceForDate(idEmployee, dtUpdateLastProcess, ref dtEmployeeAbsences, startOfDay, endOfDay, false))
+                                                if (Logic.Core.IsEmployeeOnAbsenceForDate(idEmployee, dtUpdateLastProcess, out dtEmployeeAbsences, startOfDay, endOfDay, false))
                                                     continue;
 
                                                 DateTime entryHour = Convert.ToDateTime(drSchedule["entryHour"]);

@@ -8,6 +8,7 @@ using System.ServiceProcess;
 using System.Timers;
 using time.track.logic;
 using time.track.utils;
+using Shared = time.track.utils.Shared;
 
 namespace time.track
 {

@@ -608,12 +608,12 @@ namespace time.track
 
                                                 bool isOnHoliday = false;
                                                 int vacationOffset = 0;
-                                                if (Logic.Core.IsEmployeeOnVacations(idEmployee, dtCurrentDate, ref vacationOffset))
+                                                if (Logic.Core.IsEmployeeOnVacations(idEmployee, dtCurrentDate, out vacationOffset))
                                                 {
                                                     weekWorkHours = weekWorkHours.Subtract(TimeSpan.FromHours(8));
                                                 }
                                                 string holidaysTime = "";
-                                                if (Logic.Core.VerifyHolidays(dtCurrentDate, idEmployee, ref isOnHoliday, ref holidaysTime))
+                                                if (Logic.Core.VerifyHolidays(dtCurrentDate, idEmployee, out isOnHoliday, out holidaysTime))
                                                 {
                                                     weekWorkHours = weekWorkHours.Subtract(TimeSpan.FromHours(8));
                                                 }
@@ -1042,7 +1042,7 @@ namespace time.track
                             try
                             {
                                 DataTable Scheduless;
-                                if (!Logic.Core.VerifyHolidays(previusDay, idEmployee, ref NotToSendEmailMessage, ref dateToSend) &&
+                                if (!Logic.Core.VerifyHolidays(previusDay, idEmployee, out NotToSendEmailMessage, out dateToSend) &&
                                     Logic.Core.HasEmployeeSchedule(idEmployee, previusDay, out Scheduless, out NotToSendEmailMessage, out needToAddToLog))
                                 {
                                     DateTime startDate = Convert.ToDateTime(Scheduless.Rows[0]["startOfDay"]);

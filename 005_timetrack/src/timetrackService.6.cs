@@ -6,6 +6,7 @@ using System.Data.SqlClient;
 using System.Threading;
 using time.track.logic;
 using time.track.utils;
+using Shared = time.track.utils.Shared;
 using time.track.framework;
 using DevExpress.XtraReports.UI;
 using System.Diagnostics;
@@ -325,7 +326,7 @@ namespace time.track
         //   2 - To monitors
         //   3 - To specifec email and sms
         //   4 - To Supperior
-        private void NeedToSendEmails(DataRow drAlert,  DateTime occurrenceDate, string movimentFailure, string alertLimit, string hoursTotal, string daysTotal, string attachPath, bool checkOnlyEmail, bool checkEmailSendOnDate, string documentType = "", bool sendEmailScheduleFailure = true, string deviceName = "", string lateTotalTime = "")
+        private void NeedToSendEmails(DataRow drAlert,  DateTime occurrenceDate, string movimentFailure = "", string alertLimit = "", string hoursTotal = "", string daysTotal = "", string attachPath = "", bool checkOnlyEmail = false, bool checkEmailSendOnDate = false, string documentType = "", bool sendEmailScheduleFailure = true, string deviceName = "", string lateTotalTime = "")
         {
             // This queues the alert for up to three audiences: the employee, the employee's
             // superiors, and the fixed addresses and numbers on the alert. An address or phone

@@ -12,6 +12,7 @@ using time.track.Reporting;
 using time.track.framework;
 using time.track.logic;
 using time.track.utils;
+using Shared = time.track.utils.Shared;
 
 namespace time.track
 {

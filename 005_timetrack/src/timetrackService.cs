@@ -5,6 +5,7 @@ using time.track.logic;
 using time.track.framework;
 using System.Collections.Generic;
 using time.track.utils;
+using Shared = time.track.utils.Shared;
 using System.Threading;
 using System.Diagnostics;
 using DeviceConnections;
