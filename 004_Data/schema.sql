@@ -42,6 +42,27 @@ CREATE TABLE [AcademicDegree] (
 )
 GO
 
+CREATE TABLE [AccessZones] (
+    [idAccessZones] uniqueidentifier NOT NULL DEFAULT NEWID(),
+    [name] nvarchar(255) NULL,
+    [createdAt] datetime NULL,
+    [updatedAt] datetime NULL,
+    [deletedAt] datetime NULL,
+    CONSTRAINT [PK_AccessZones] PRIMARY KEY ([idAccessZones])
+)
+GO
+
+CREATE TABLE [AccessZonesDevices] (
+    [idAccessZonesDevices] uniqueidentifier NOT NULL DEFAULT NEWID(),
+    [idAccessZones] uniqueidentifier NULL,
+    [idDevices] uniqueidentifier NULL,
+    [createdAt] datetime NULL,
+    [updatedAt] datetime NULL,
+    [deletedAt] datetime NULL,
+    CONSTRAINT [PK_AccessZonesDevices] PRIMARY KEY ([idAccessZonesDevices])
+)
+GO
+
 CREATE TABLE [Accounts] (
     [Account_id] nvarchar(50) NOT NULL,
     [AccountType_id] nvarchar(50) NULL,
@@ -161,6 +182,7 @@ INSERT INTO [AlertsType] ([idAlertsType], [name]) VALUES ('08d8268f-7d1f-4cc5-93
 INSERT INTO [AlertsType] ([idAlertsType], [name]) VALUES ('08d8268f-7d1f-4cc5-9380-0238302a9f12', 'Late out')
 INSERT INTO [AlertsType] ([idAlertsType], [name]) VALUES ('08d8268f-7d1f-4cc5-9380-0238302a9f13', 'Device not sync')
 INSERT INTO [AlertsType] ([idAlertsType], [name]) VALUES ('08d8268f-7d1f-4cc5-9380-0238302a9f15', 'Immediate alert')
+INSERT INTO [AlertsType] ([idAlertsType], [name]) VALUES ('08d8268f-7d1f-4cc5-9380-0238302a9f16', 'Temperature')
 INSERT INTO [AlertsType] ([idAlertsType], [name]) VALUES ('08d8268f-7d1f-4cc5-9380-0238302a9f18', 'Schedule outside movement')
 INSERT INTO [AlertsType] ([idAlertsType], [name]) VALUES ('08d8268f-7d1f-4cc5-9380-0238302a9f19', 'Schedule outside movements')
 INSERT INTO [AlertsType] ([idAlertsType], [name]) VALUES ('08d8268f-7d1f-4cc5-9380-0238302a9f24', 'Below lacks')
@@ -258,6 +280,17 @@ CREATE TABLE [CloudService] (
 )
 GO
 
+CREATE TABLE [CloudServiceEmployees] (
+    [idCloudServiceEmployees] uniqueidentifier NOT NULL DEFAULT NEWID(),
+    [idCloudService] uniqueidentifier NULL,
+    [idEmployees] uniqueidentifier NULL,
+    [createdAt] datetime NULL,
+    [updatedAt] datetime NULL,
+    [deletedAt] datetime NULL,
+    CONSTRAINT [PK_CloudServiceEmployees] PRIMARY KEY ([idCloudServiceEmployees])
+)
+GO
+
 CREATE TABLE [CloudServiceType] (
     [idCloudServiceType] uniqueidentifier NOT NULL DEFAULT NEWID(),
     [name] nvarchar(255) NULL,
@@ -288,6 +321,7 @@ GO
 CREATE TABLE [Contingent] (
     [idContingent] uniqueidentifier NOT NULL DEFAULT NEWID(),
     [name] nvarchar(255) NULL,
+    [travelBreak] bit NULL DEFAULT 0,
     [createdAt] datetime NULL,
     [updatedAt] datetime NULL,
     [deletedAt] datetime NULL,
@@ -302,6 +336,19 @@ CREATE TABLE [Contracts] (
     [updatedAt] datetime NULL,
     [deletedAt] datetime NULL,
     CONSTRAINT [PK_Contracts] PRIMARY KEY ([idContract])
+)
+GO
+
+CREATE TABLE [CountPeopleRegister] (
+    [idCountPeopleRegister] uniqueidentifier NOT NULL DEFAULT NEWID(),
+    [idDevices] uniqueidentifier NULL,
+    [entryValue] int NULL DEFAULT 0,
+    [exitValue] int NULL DEFAULT 0,
+    [date] datetime NULL,
+    [createdAt] datetime NULL,
+    [updatedAt] datetime NULL,
+    [deletedAt] datetime NULL,
+    CONSTRAINT [PK_CountPeopleRegister] PRIMARY KEY ([idCountPeopleRegister])
 )
 GO
 
@@ -366,6 +413,7 @@ CREATE TABLE [Devices] (
     [idCostCenter] uniqueidentifier NULL,
     [enable] bit NULL DEFAULT 1,
     [lastCommunication] datetime NULL,
+    [lastEmailSend] datetime NULL,
     [createdAt] datetime NULL,
     [updatedAt] datetime NULL,
     [deletedAt] datetime NULL,
@@ -585,6 +633,7 @@ CREATE TABLE [Employees] (
     [lunchAllowed] bit NULL DEFAULT 0,
     [lunchEntryAllowed] bit NULL DEFAULT 0,
     [allowAllZones] int NULL DEFAULT 0,
+    [proofOfLifeDate] datetime NULL,
     [createdAt] datetime NULL,
     [updatedAt] datetime NULL,
     [deletedAt] datetime NULL,
@@ -684,6 +733,17 @@ CREATE TABLE [EmployeesDataChanged] (
     [updatedAt] datetime NULL,
     [deletedAt] datetime NULL,
     CONSTRAINT [PK_EmployeesDataChanged] PRIMARY KEY ([idEmployeesDataChanged])
+)
+GO
+
+CREATE TABLE [EmployeesDependencies] (
+    [idEmployeesDependencies] uniqueidentifier NOT NULL DEFAULT NEWID(),
+    [idEmployees] uniqueidentifier NULL,
+    [idEmployeesDependency] uniqueidentifier NULL,
+    [createdAt] datetime NULL,
+    [updatedAt] datetime NULL,
+    [deletedAt] datetime NULL,
+    CONSTRAINT [PK_EmployeesDependencies] PRIMARY KEY ([idEmployeesDependencies])
 )
 GO
 
@@ -1122,6 +1182,18 @@ CREATE TABLE [HoursPackageResume] (
 )
 GO
 
+CREATE TABLE [InBioDoors] (
+    [idInBioDoors] uniqueidentifier NOT NULL DEFAULT NEWID(),
+    [idDevices] uniqueidentifier NULL,
+    [door] int NULL,
+    [doorName] nvarchar(255) NULL,
+    [createdAt] datetime NULL,
+    [updatedAt] datetime NULL,
+    [deletedAt] datetime NULL,
+    CONSTRAINT [PK_InBioDoors] PRIMARY KEY ([idInBioDoors])
+)
+GO
+
 CREATE TABLE [MailBox] (
     [idMailBox] uniqueidentifier NOT NULL DEFAULT NEWID(),
     [idEmployees] uniqueidentifier NULL,
@@ -1190,6 +1262,20 @@ CREATE TABLE [Moviments] (
     [updatedAt] datetime NULL,
     [deletedAt] datetime NULL,
     CONSTRAINT [PK_Moviments] PRIMARY KEY ([idMoviments])
+)
+GO
+
+CREATE TABLE [MovimentsDenied] (
+    [idMovimentsDenied] uniqueidentifier NOT NULL DEFAULT NEWID(),
+    [idEmployee] uniqueidentifier NULL,
+    [idVisitors] uniqueidentifier NULL,
+    [device] uniqueidentifier NULL,
+    [doorID] int NULL DEFAULT 0,
+    [date] datetime NULL,
+    [createdAt] datetime NULL,
+    [updatedAt] datetime NULL,
+    [deletedAt] datetime NULL,
+    CONSTRAINT [PK_MovimentsDenied] PRIMARY KEY ([idMovimentsDenied])
 )
 GO
 
@@ -1857,6 +1943,20 @@ CREATE TABLE [TeleworkPictures] (
 )
 GO
 
+CREATE TABLE [TemperatureRecord] (
+    [idTemperatureRecord] uniqueidentifier NOT NULL DEFAULT NEWID(),
+    [idEmployees] uniqueidentifier NULL,
+    [idDevices] uniqueidentifier NULL,
+    [temperature] decimal(5,2) NULL,
+    [abnormal] int NULL DEFAULT 0,
+    [date] datetime NULL,
+    [createdAt] datetime NULL,
+    [updatedAt] datetime NULL,
+    [deletedAt] datetime NULL,
+    CONSTRAINT [PK_TemperatureRecord] PRIMARY KEY ([idTemperatureRecord])
+)
+GO
+
 CREATE TABLE [TimeZonesEmployeesSchedules] (
     [idTimeZonesEmployeesSchedules] uniqueidentifier NOT NULL DEFAULT NEWID(),
     [idEmployees] uniqueidentifier NULL,
@@ -1952,6 +2052,9 @@ CREATE TABLE [TypeExtraHours] (
     CONSTRAINT [PK_TypeExtraHours] PRIMARY KEY ([idTypeExtraHours])
 )
 GO
+INSERT INTO [TypeExtraHours] ([idTypeExtraHours], [code], [name], [factor]) VALUES ('20bc091b-dfce-43d9-b09d-d45a989ff210', 'N', 'Night work', 1)
+INSERT INTO [TypeExtraHours] ([idTypeExtraHours], [code], [name], [factor]) VALUES ('20bc091b-dfce-43d9-b09d-d45a989ff214', 'H', 'Holiday work', 1)
+GO
 
 CREATE TABLE [TypeExtraHoursByCountry] (
     [idTypeExtraHoursByCountry] uniqueidentifier NOT NULL DEFAULT NEWID(),
@@ -1980,6 +2083,8 @@ CREATE TABLE [Users] (
     [deletedAt] datetime NULL,
     CONSTRAINT [PK_Users] PRIMARY KEY ([idUsers])
 )
+GO
+INSERT INTO [Users] ([idUsers], [username], [idRoles]) VALUES ('4a4ba34f-3395-4544-843c-db227dd9c1fb', 'system', 'd6368de2-7c4b-4ca1-a3a1-9f4d8b74ca2d')
 GO
 
 CREATE TABLE [UsersDepartments] (
@@ -2130,6 +2235,18 @@ CREATE TABLE [VisitorsInDevice] (
     [updatedAt] datetime NULL,
     [deletedAt] datetime NULL,
     CONSTRAINT [PK_VisitorsInDevice] PRIMARY KEY ([idVisitorsInDevice])
+)
+GO
+
+CREATE TABLE [VisitorsMoviments] (
+    [idVisitorsMoviments] uniqueidentifier NOT NULL DEFAULT NEWID(),
+    [idVisitors] uniqueidentifier NULL,
+    [device] uniqueidentifier NULL,
+    [date] datetime NULL,
+    [createdAt] datetime NULL,
+    [updatedAt] datetime NULL,
+    [deletedAt] datetime NULL,
+    CONSTRAINT [PK_VisitorsMoviments] PRIMARY KEY ([idVisitorsMoviments])
 )
 GO
 

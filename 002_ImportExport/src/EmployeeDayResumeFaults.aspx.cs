@@ -10,6 +10,8 @@ using time.track.logic;
 using time.track.logic.Resources.Localization;
 using time.track.utils;
 using Shared = time.track.logic.Shared;
+using Resources = time.track.logic.Resources;
+using Reporting = time.track.Reporting;
 
 public class EmployeeDayResumeFaults : BasePage
 {

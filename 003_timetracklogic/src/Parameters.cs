@@ -189,6 +189,14 @@ namespace time.track.logic
 
         public string IpServer { get; set; } = "";
 
+        // E-mail server (SMTP) the alert e-mails are sent through
+        public string SmtpServer { get; set; } = "127.0.0.1";
+        public int SmtpPort { get; set; } = 25;
+        public bool SmtpEnableSsl { get; set; }
+        public string SmtpUser { get; set; } = "";
+        public string SmtpPassword { get; set; } = "";
+        public string EmailFrom { get; set; } = "";
+
         /// <summary>
         /// Reads the auxiliary tables and the parameters of the account.
         /// </summary>

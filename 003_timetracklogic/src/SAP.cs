@@ -17,7 +17,7 @@ namespace time.track.logic
     /// - employees' scales (also the change-scale export): number [0,8) scale code [8,16) beginDate [16,24) endDate [24,32);
     /// - departments: code [0,8) name [8,48) father's code [48,56) (may be left out);
     /// - employees' departments: number [0,8) department code [8,16).
-    /// The number is the employee's SAP personnel number (rhEmployeeNumber); schedules are known by their SAP code (abbreviation).
+    /// The number is the employee's SAP personnel number (rhEmployeeNumber); schedules, scales and departments are known by their SAP code.
     /// </summary>
     public class SAP
     {
@@ -104,10 +104,10 @@ namespace time.track.logic
             return DateTime.ParseExact(text, "yyyyMMdd", CultureInfo.InvariantCulture);
         }
 
-        // HHmm as a time of day on 1900-01-01 (how the schedules keep their hours).
+        // HHmm as a time of day on 1800-01-01 (how the schedules keep their hours).
         private static DateTime ParseHour(string text)
         {
-            return new DateTime(1900, 1, 1).Add(DateTime.ParseExact(text, "HHmm", CultureInfo.InvariantCulture).TimeOfDay);
+            return new DateTime(1800, 1, 1).Add(DateTime.ParseExact(text, "HHmm", CultureInfo.InvariantCulture).TimeOfDay);
         }
 
         /// <summary>

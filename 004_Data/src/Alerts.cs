@@ -63,7 +63,7 @@ namespace Data
         }
         public string GetListOfImmediateAlerts()
         {
-            return "('08d8268f-7d1f-4cc5-9380-0238302a9f10', '08d8268f-7d1f-4cc5-9380-0238302a9f11', '08d8268f-7d1f-4cc5-9380-0238302a9f12', '08d8268f-7d1f-4cc5-9380-0238302a9f13', '08d8268f-7d1f-4cc5-9380-0238302a9f15', '08d8268f-7d1f-4cc5-9380-0238302a9f18', '08d8268f-7d1f-4cc5-9380-0238302a9f19', '08d8268f-7d1f-4cc5-9380-0238302a9f24', '08d8268f-7d1f-4cc5-9380-0238302a9f32', '08d8268f-7d1f-4cc5-9380-0238302a9f33', '08d8268f-7d1f-4cc5-9380-0238302a9f34', '08d8268f-7d1f-4cc5-9380-0238302a9f36')";
+            return "('08d8268f-7d1f-4cc5-9380-0238302a9f10', '08d8268f-7d1f-4cc5-9380-0238302a9f11', '08d8268f-7d1f-4cc5-9380-0238302a9f12', '08d8268f-7d1f-4cc5-9380-0238302a9f13', '08d8268f-7d1f-4cc5-9380-0238302a9f15', '08d8268f-7d1f-4cc5-9380-0238302a9f16', '08d8268f-7d1f-4cc5-9380-0238302a9f18', '08d8268f-7d1f-4cc5-9380-0238302a9f19', '08d8268f-7d1f-4cc5-9380-0238302a9f24', '08d8268f-7d1f-4cc5-9380-0238302a9f32', '08d8268f-7d1f-4cc5-9380-0238302a9f33', '08d8268f-7d1f-4cc5-9380-0238302a9f34', '08d8268f-7d1f-4cc5-9380-0238302a9f36')";
         }
 
 
@@ -132,6 +132,11 @@ namespace Data
             "FROM AlertsEmail ae, Alerts a " +
             "WHERE ae.deletedAt IS NULL AND ae.dateSend IS NULL " +
             "AND ae.idEmployeesAlerts = a.idAlerts " +
+            "UNION " +
+            "SELECT ae.idAlertsEmail, ae.idEmployeesAlerts, ae.emailsToSend, ae.subjecToSend, ae.bodyToSend, ae.attachPath, ae.dateSend, a.idAlertType, a.onlySendOnScheduledTime, a.oneTimePerMonth, a.dayOfMonth, a.repeat, a.daysToRepeat, a.date, a.time " +
+            "FROM AlertsEmail ae, VisitorsAlerts va, Alerts a " +
+            "WHERE ae.deletedAt IS NULL AND ae.dateSend IS NULL " +
+            "AND ae.idEmployeesAlerts = va.idVisitorsAlerts AND va.idAlerts = a.idAlerts " +
             "UNION " +
             "SELECT ae.idAlertsEmail, ae.idEmployeesAlerts, ae.emailsToSend, ae.subjecToSend, ae.bodyToSend, ae.attachPath, ae.dateSend, '00000000-0000-0000-0000-000000000000' as idAlertType, 0 as onlySendOnScheduledTime, 0 as oneTimePerMonth, 1 as dayOfMonth, 0 as repeat, '' as daysToRepeat, GETDATE() as date, '' as time " +
             "FROM AlertsEmail ae " +
@@ -454,7 +459,12 @@ namespace Data
            "SELECT ae.idAlertsSMS, ae.idEmployeesAlerts, ae.numberToSend, ae.messageToSend, ae.dateSend, a.idAlertType " +
            "FROM AlertsSMS ae, EmployeesAlerts ea, Alerts a " +
            "WHERE ae.deletedAt IS NULL AND ae.dateSend IS NULL " +
-           "AND ae.idEmployeesAlerts = ea.idEmployeesAlerts AND ea.idAlerts = a.idAlerts ";
+           "AND ae.idEmployeesAlerts = ea.idEmployeesAlerts AND ea.idAlerts = a.idAlerts " +
+           "UNION " +
+           "SELECT ae.idAlertsSMS, ae.idEmployeesAlerts, ae.numberToSend, ae.messageToSend, ae.dateSend, a.idAlertType " +
+           "FROM AlertsSMS ae, Alerts a " +
+           "WHERE ae.deletedAt IS NULL AND ae.dateSend IS NULL " +
+           "AND ae.idEmployeesAlerts = a.idAlerts ";
             return GetFromDBDataTable(strStatement);
         }
 

@@ -135,21 +135,22 @@ namespace DataLayer
         }
 
         /// <summary>
-        /// Adds the schedule of the SAP code (kept in abbreviation) or updates it; its break, when given, replaces the schedule's breaks.
-        /// The hours are times of day on 1900-01-01. Returns the schedule's id ("-1" on error).
+        /// Adds the schedule of the SAP code or updates it; its break, when given, replaces the schedule's breaks.
+        /// The hours are times of day on 1800-01-01; a new schedule has no tolerances and its day changes at midnight. Returns the schedule's id ("-1" on error).
         /// </summary>
         public string ImportScheduleSAP(string code, string name, DateTime workHours, DateTime entryHour, DateTime exitHour, DateTime? breakEntry, DateTime? breakExit, DateTime? breakDuration)
         {
-            DataTable dt = GetFromDBDataTable("SELECT idSchedules FROM Schedules WHERE deletedAt IS NULL AND abbreviation = @code", 0, new SqlParameter("@code", code));
+            DataTable dt = GetScheduleByCodeSAP(code);
             if (dt == null)
                 return "-1";
 
             string idSchedule = dt.Rows.Count > 0 ? dt.Rows[0]["idSchedules"].ToString() : Guid.NewGuid().ToString();
             string sql = dt.Rows.Count > 0
                 ? @"SET DATEFORMAT ymd UPDATE Schedules SET name = @name, minWorkHours = @minWorkHours, entryHour = @entryHour, exitHour = @exitHour, updatedAt = @now WHERE idSchedules = @idSchedules"
-                : @"SET DATEFORMAT ymd INSERT INTO Schedules (idSchedules, name, abbreviation, entryHour, exitHour, startEntryHour, stopEntryHour, startExitHour, stopExitHour, minWorkHours, isento, createdAt) 
-                    VALUES (@idSchedules, @name, @code, @entryHour, @exitHour, @zero, @zero, @zero, @zero, @minWorkHours, 0, @now)";
-            string zero = Parameters.DateTimeToString(new DateTime(1900, 1, 1));
+                : @"SET DATEFORMAT ymd INSERT INTO Schedules (idSchedules, name, code, entryHour, exitHour, startEntryHour, stopEntryHour, startExitHour, stopExitHour, minWorkHours, 
+                    hourToChangeDay, notDiscountBreakIfWorkLessThan, isento, createdAt) 
+                    VALUES (@idSchedules, @name, @code, @entryHour, @exitHour, @zero, @zero, @zero, @zero, @minWorkHours, @zero, @zero, 0, @now)";
+            string zero = Parameters.DateTimeToString(new DateTime(1800, 1, 1));
             if (ExecuteScalar(sql, new SqlParameter("@idSchedules", idSchedule), new SqlParameter("@name", name), new SqlParameter("@code", code),
                 new SqlParameter("@entryHour", Parameters.DateTimeToString(entryHour)), new SqlParameter("@exitHour", Parameters.DateTimeToString(exitHour)),
                 new SqlParameter("@minWorkHours", Parameters.DateTimeToString(workHours)), new SqlParameter("@zero", zero), new SqlParameter("@now", Parameters.DateTimeNowToString())) < 0)
@@ -173,11 +174,11 @@ namespace DataLayer
         }
 
         /// <summary>
-        /// The schedule whose SAP code (abbreviation) is code.
+        /// The schedule whose SAP code is code.
         /// </summary>
         public DataTable GetScheduleByCodeSAP(string code)
         {
-            return GetFromDBDataTable("SELECT * FROM Schedules WHERE deletedAt IS NULL AND abbreviation = @code", 0, new SqlParameter("@code", code));
+            return GetFromDBDataTable("SELECT * FROM Schedules WHERE deletedAt IS NULL AND code = @code", 0, new SqlParameter("@code", code));
         }
 
         /// <summary>
@@ -296,8 +297,8 @@ namespace DataLayer
         /// </summary>
         public DataTable GetEmployeeSchedulesChangesSAP(string idEmployee, DateTime startDate, DateTime endDate)
         {
-            return GetFromDBDataTable(@"SELECT e.rhEmployeeNumber as number, e.name, sc.[day], sc.[month], sc.[year], sb.abbreviation as codeBefore, sb.name as scheduleBefore, 
-                sa.abbreviation as codeAfter, sa.name as scheduleAfter 
+            return GetFromDBDataTable(@"SELECT e.rhEmployeeNumber as number, e.name, sc.[day], sc.[month], sc.[year], sb.code as codeBefore, sb.name as scheduleBefore, 
+                sa.code as codeAfter, sa.name as scheduleAfter 
                 FROM SchedulesChanges as sc INNER JOIN Employees as e ON e.idEmployees = sc.idEmployee LEFT JOIN Schedules as sb ON sb.idSchedules = sc.idScheduleBefore 
                 LEFT JOIN Schedules as sa ON sa.idSchedules = sc.idScheduleAfter 
                 WHERE sc.deletedAt IS NULL AND sc.idEmployee = @idEmployee AND sc.[year] * 10000 + sc.[month] * 100 + sc.[day] BETWEEN @startDay AND @endDay 

@@ -1054,7 +1054,7 @@ namespace time.track
 
                                                                 if (dependencyPhone != "" && dependencyPhone.Length >= 6)
                                                                 {
-                                                                    Logic.DbMethods.AddAlertsSMS(dtAlerts.Rows[i]["idEmployeesAlerts"].ToString(), dependencyPhone, superiorBody, false);
+                                                                    Logic.DbMethods.AddAlertsSMS(dtAlerts.Rows[i]["idAlerts"].ToString(), dependencyPhone, superiorBody, false);
                                                                 }
                                                             }
                                                         }

@@ -305,7 +305,7 @@ namespace time.track
                                 if (reportsAvailaible.Contains("5"))
                                 {
                                     DataRow dataRow = _dtAccessReport.NewRow();
-                                    dataRow["idEmployee"] = idEmployee;
+                                    dataRow["idEmployees"] = idEmployee;
                                     dataRow["sendToEmployees"] = drEmployeesAlerts["sendToEmployees"].ToString();
                                     dataRow["employeesSubjectTemplate"] = drEmployeesAlerts["employeesSubjectTemplate"].ToString();
                                     dataRow["employeesBodyTemplate"] = drEmployeesAlerts["employeesBodyTemplate"].ToString();
@@ -313,7 +313,7 @@ namespace time.track
                                     dataRow["sendToSuperior"] = drEmployeesAlerts["sendToSuperior"].ToString();
                                     dataRow["superiorSubjectTemplate"] = drEmployeesAlerts["superiorSubjectTemplate"].ToString();
                                     dataRow["superiorBodyTemplate"] = drEmployeesAlerts["superiorBodyTemplate"].ToString();
-                                    dataRow["properties"] = reportsAvailaible;
+                                    dataRow["report"] = reportsAvailaible;
                                     dataRow["sendToSpecificEmail"] = drEmployeesAlerts["sendToSpecificEmail"].ToString();
                                     _dtAccessReport.Rows.Add(dataRow);
                                 }
@@ -329,8 +329,8 @@ namespace time.track
                                             if (dtEmployeeData != null && dtEmployeeData.Rows.Count > 0)
                                             {
                                                 DataRow dataRow = _dtEmployeesReport.NewRow();
-                                                dataRow["idEmployee"] = idEmployee;
-                                                dataRow["idEmployeeSuperior"] = dtSuperior.Rows[i]["idEmployeesSuperior"].ToString();
+                                                dataRow["idEmployees"] = idEmployee;
+                                                dataRow["idSuperior"] = dtSuperior.Rows[i]["idEmployeesSuperior"].ToString();
                                                 dataRow["sendToEmployees"] = drEmployeesAlerts["sendToEmployees"].ToString();
                                                 dataRow["employeesSubjectTemplate"] = drEmployeesAlerts["employeesSubjectTemplate"].ToString();
                                                 dataRow["employeesBodyTemplate"] = drEmployeesAlerts["employeesBodyTemplate"].ToString();
@@ -338,7 +338,7 @@ namespace time.track
                                                 dataRow["sendToSuperior"] = drEmployeesAlerts["sendToSuperior"].ToString();
                                                 dataRow["superiorSubjectTemplate"] = drEmployeesAlerts["superiorSubjectTemplate"].ToString();
                                                 dataRow["superiorBodyTemplate"] = drEmployeesAlerts["superiorBodyTemplate"].ToString();
-                                                dataRow["properties"] = reportsAvailaible;
+                                                dataRow["report"] = reportsAvailaible;
                                                 dataRow["sendToSpecificEmail"] = drEmployeesAlerts["sendToSpecificEmail"].ToString();
                                                 _dtEmployeesReport.Rows.Add(dataRow);
                                             }

@@ -59,89 +59,89 @@ namespace time.track
                         {
                             // This type does no check here; its row is only given a date one year
                             // ahead.
-                            Logic.DbMethods.UpdateEmployeesAlertsLastProcess(dtAlerts.Rows[i]["idVisitorsAlerts"].ToString(), DateTime.Now.AddYears(1));
+                            Logic.DbMethods.UpdateVisitorsAlertsLastProcess(dtAlerts.Rows[i]["idVisitorsAlerts"].ToString(), DateTime.Now.AddYears(1));
                         }
                         else if (tipoAlerta == "76fb09a9-5686-4a33-931c-6aa55d710ecc")
                         {
-                            Logic.DbMethods.UpdateEmployeesAlertsLastProcess(dtAlerts.Rows[i]["idVisitorsAlerts"].ToString(), DateTime.Now.AddYears(1));
+                            Logic.DbMethods.UpdateVisitorsAlertsLastProcess(dtAlerts.Rows[i]["idVisitorsAlerts"].ToString(), DateTime.Now.AddYears(1));
                         }
                         else if (tipoAlerta == "3aea44ce-39e5-4fba-b13c-4493a5fb3071")
                         {
-                            Logic.DbMethods.UpdateEmployeesAlertsLastProcess(dtAlerts.Rows[i]["idVisitorsAlerts"].ToString(), DateTime.Now.AddYears(1));
+                            Logic.DbMethods.UpdateVisitorsAlertsLastProcess(dtAlerts.Rows[i]["idVisitorsAlerts"].ToString(), DateTime.Now.AddYears(1));
                         }
                         else if (tipoAlerta == "a3c091dd-6fb4-44cd-9ee7-561ff38df8e2")
                         {
-                            Logic.DbMethods.UpdateEmployeesAlertsLastProcess(dtAlerts.Rows[i]["idVisitorsAlerts"].ToString(), DateTime.Now.AddYears(1));
+                            Logic.DbMethods.UpdateVisitorsAlertsLastProcess(dtAlerts.Rows[i]["idVisitorsAlerts"].ToString(), DateTime.Now.AddYears(1));
                         }
                         else if (tipoAlerta == "d22cd6a4-51f5-4ad0-b1bf-921ac7d277c5")
                         {
                             // A gated type that turns out to be due is also dated one year ahead,
                             // like the types with no check.
-                            Logic.DbMethods.UpdateEmployeesAlertsLastProcess(dtAlerts.Rows[i]["idVisitorsAlerts"].ToString(), DateTime.Now.AddYears(1));
+                            Logic.DbMethods.UpdateVisitorsAlertsLastProcess(dtAlerts.Rows[i]["idVisitorsAlerts"].ToString(), DateTime.Now.AddYears(1));
                         }
                         else if (tipoAlerta == "a09ef9a1-0b2a-45eb-a11d-9d55572efee1")
                         {
-                            Logic.DbMethods.UpdateEmployeesAlertsLastProcess(dtAlerts.Rows[i]["idVisitorsAlerts"].ToString(), DateTime.Now.AddYears(1));
+                            Logic.DbMethods.UpdateVisitorsAlertsLastProcess(dtAlerts.Rows[i]["idVisitorsAlerts"].ToString(), DateTime.Now.AddYears(1));
                         }
                         else if (tipoAlerta == "85c40452-0eb8-40b8-a3b1-2ab9791e5391")
                         {
-                            Logic.DbMethods.UpdateEmployeesAlertsLastProcess(dtAlerts.Rows[i]["idVisitorsAlerts"].ToString(), DateTime.Now.AddYears(1));
+                            Logic.DbMethods.UpdateVisitorsAlertsLastProcess(dtAlerts.Rows[i]["idVisitorsAlerts"].ToString(), DateTime.Now.AddYears(1));
                         }
                         else if (tipoAlerta == "85651ab8-fb3b-4f41-b106-16970aef36bf")
                         {
-                            Logic.DbMethods.UpdateEmployeesAlertsLastProcess(dtAlerts.Rows[i]["idVisitorsAlerts"].ToString(), DateTime.Now.AddYears(1));
+                            Logic.DbMethods.UpdateVisitorsAlertsLastProcess(dtAlerts.Rows[i]["idVisitorsAlerts"].ToString(), DateTime.Now.AddYears(1));
                         }
                         else if (tipoAlerta == "99212d54-b58a-46dd-9ea5-1459cf96f003")
                         {
-                            Logic.DbMethods.UpdateEmployeesAlertsLastProcess(dtAlerts.Rows[i]["idVisitorsAlerts"].ToString(), DateTime.Now.AddYears(1));
+                            Logic.DbMethods.UpdateVisitorsAlertsLastProcess(dtAlerts.Rows[i]["idVisitorsAlerts"].ToString(), DateTime.Now.AddYears(1));
                         }
                         else if (tipoAlerta == "47234c52-0764-42ae-8202-55e6d168c81e")
                         {
-                            Logic.DbMethods.UpdateEmployeesAlertsLastProcess(dtAlerts.Rows[i]["idVisitorsAlerts"].ToString(), DateTime.Now.AddYears(1));
+                            Logic.DbMethods.UpdateVisitorsAlertsLastProcess(dtAlerts.Rows[i]["idVisitorsAlerts"].ToString(), DateTime.Now.AddYears(1));
                         } 
                         else if (tipoAlerta == "cd5df96e-2a65-42b7-9369-7dde78d2419a")
                         {
-                            Logic.DbMethods.UpdateEmployeesAlertsLastProcess(dtAlerts.Rows[i]["idVisitorsAlerts"].ToString(), DateTime.Now.AddYears(1));
+                            Logic.DbMethods.UpdateVisitorsAlertsLastProcess(dtAlerts.Rows[i]["idVisitorsAlerts"].ToString(), DateTime.Now.AddYears(1));
                         }
                         else if (tipoAlerta == "3610e268-2b8a-44ae-9ece-647569501c4a")
                         {
-                            Logic.DbMethods.UpdateEmployeesAlertsLastProcess(dtAlerts.Rows[i]["idVisitorsAlerts"].ToString(), DateTime.Now.AddYears(1));
+                            Logic.DbMethods.UpdateVisitorsAlertsLastProcess(dtAlerts.Rows[i]["idVisitorsAlerts"].ToString(), DateTime.Now.AddYears(1));
                         }
                         else if (tipoAlerta == "27e955cd-6bda-4490-96e9-c1e7c53a4f1d")
                         {
-                            Logic.DbMethods.UpdateEmployeesAlertsLastProcess(dtAlerts.Rows[i]["idVisitorsAlerts"].ToString(), DateTime.Now.AddYears(1));
+                            Logic.DbMethods.UpdateVisitorsAlertsLastProcess(dtAlerts.Rows[i]["idVisitorsAlerts"].ToString(), DateTime.Now.AddYears(1));
                         }
                         else if (tipoAlerta == "27e955cd-6bda-4490-96e9-c1e7c53a4f1e")
                         {
-                            Logic.DbMethods.UpdateEmployeesAlertsLastProcess(dtAlerts.Rows[i]["idVisitorsAlerts"].ToString(), DateTime.Now.AddYears(1));
+                            Logic.DbMethods.UpdateVisitorsAlertsLastProcess(dtAlerts.Rows[i]["idVisitorsAlerts"].ToString(), DateTime.Now.AddYears(1));
                         }
                         else if (tipoAlerta == "27e955cd-6bda-4490-96e9-c1e7c53a4f1f")
                         {
-                            Logic.DbMethods.UpdateEmployeesAlertsLastProcess(dtAlerts.Rows[i]["idVisitorsAlerts"].ToString(), DateTime.Now.AddYears(1));
+                            Logic.DbMethods.UpdateVisitorsAlertsLastProcess(dtAlerts.Rows[i]["idVisitorsAlerts"].ToString(), DateTime.Now.AddYears(1));
                         }
                         else if (tipoAlerta == "520c60be-a294-4a5d-a37a-e2b20fafb567")
                         {
-                            Logic.DbMethods.UpdateEmployeesAlertsLastProcess(dtAlerts.Rows[i]["idVisitorsAlerts"].ToString(), DateTime.Now.AddYears(1));
+                            Logic.DbMethods.UpdateVisitorsAlertsLastProcess(dtAlerts.Rows[i]["idVisitorsAlerts"].ToString(), DateTime.Now.AddYears(1));
                         }
                         else if (tipoAlerta == "48dedf33-5a46-4842-a112-01c15a3f46bb")
                         {
-                            Logic.DbMethods.UpdateEmployeesAlertsLastProcess(dtAlerts.Rows[i]["idVisitorsAlerts"].ToString(), DateTime.Now.AddYears(1));
+                            Logic.DbMethods.UpdateVisitorsAlertsLastProcess(dtAlerts.Rows[i]["idVisitorsAlerts"].ToString(), DateTime.Now.AddYears(1));
                         }
                         else if (tipoAlerta == "c843159b-7162-46b3-93fa-6620b5e95190")
                         {
-                            Logic.DbMethods.UpdateEmployeesAlertsLastProcess(dtAlerts.Rows[i]["idVisitorsAlerts"].ToString(), DateTime.Now.AddYears(1));
+                            Logic.DbMethods.UpdateVisitorsAlertsLastProcess(dtAlerts.Rows[i]["idVisitorsAlerts"].ToString(), DateTime.Now.AddYears(1));
                         }
                         else if (tipoAlerta == "b73c72d0-0f94-44cd-8a1c-74c43cf1f3fc")
                         {
-                            Logic.DbMethods.UpdateEmployeesAlertsLastProcess(dtAlerts.Rows[i]["idVisitorsAlerts"].ToString(), DateTime.Now.AddYears(1));
+                            Logic.DbMethods.UpdateVisitorsAlertsLastProcess(dtAlerts.Rows[i]["idVisitorsAlerts"].ToString(), DateTime.Now.AddYears(1));
                         }
                         else if (tipoAlerta == "6534b33a-e945-432a-90fa-645669c3eb03")
                         {
-                            Logic.DbMethods.UpdateEmployeesAlertsLastProcess(dtAlerts.Rows[i]["idVisitorsAlerts"].ToString(), DateTime.Now.AddYears(1));
+                            Logic.DbMethods.UpdateVisitorsAlertsLastProcess(dtAlerts.Rows[i]["idVisitorsAlerts"].ToString(), DateTime.Now.AddYears(1));
                         }
                         else if (tipoAlerta == "9b2888f4-b719-4c9c-9201-3964eab4e3e6")
                         {
-                            Logic.DbMethods.UpdateEmployeesAlertsLastProcess(dtAlerts.Rows[i]["idVisitorsAlerts"].ToString(), DateTime.Now.AddYears(1));
+                            Logic.DbMethods.UpdateVisitorsAlertsLastProcess(dtAlerts.Rows[i]["idVisitorsAlerts"].ToString(), DateTime.Now.AddYears(1));
                         }
 
                         else if (tipoAlerta == "c9426b24-ab5c-4660-a798-914547a27bd3")
@@ -283,31 +283,30 @@ namespace time.track
                         }
                         else if (tipoAlerta == "cc298845-8754-4c4b-9227-28c1364be6db")
                         {
-                            Logic.DbMethods.UpdateEmployeesAlertsLastProcess(dtAlerts.Rows[i]["idVisitorsAlerts"].ToString(), DateTime.Now.AddYears(1));
+                            Logic.DbMethods.UpdateVisitorsAlertsLastProcess(dtAlerts.Rows[i]["idVisitorsAlerts"].ToString(), DateTime.Now.AddYears(1));
                         }
                         else if (tipoAlerta == "08d8268f-7d1f-4cc5-9380-0238302a9f14")
                         {
-                            Logic.DbMethods.UpdateEmployeesAlertsLastProcess(dtAlerts.Rows[i]["idVisitorsAlerts"].ToString(), DateTime.Now.AddYears(1));
+                            Logic.DbMethods.UpdateVisitorsAlertsLastProcess(dtAlerts.Rows[i]["idVisitorsAlerts"].ToString(), DateTime.Now.AddYears(1));
                         }
                         else if (tipoAlerta == "ffcf7be3-257b-488b-bca7-2fea19a3353e")
                         {
-                            Logic.DbMethods.UpdateEmployeesAlertsLastProcess(dtAlerts.Rows[i]["idVisitorsAlerts"].ToString(), DateTime.Now.AddYears(1));
+                            Logic.DbMethods.UpdateVisitorsAlertsLastProcess(dtAlerts.Rows[i]["idVisitorsAlerts"].ToString(), DateTime.Now.AddYears(1));
                         }
                         else if (tipoAlerta == "08d8268f-7d1f-4cc5-9380-0238302a9f22")
                         {
-                            Logic.DbMethods.UpdateEmployeesAlertsLastProcess(dtAlerts.Rows[i]["idVisitorsAlerts"].ToString(), DateTime.Now.AddYears(1));
+                            Logic.DbMethods.UpdateVisitorsAlertsLastProcess(dtAlerts.Rows[i]["idVisitorsAlerts"].ToString(), DateTime.Now.AddYears(1));
                         }
                         else if (tipoAlerta == "08d8268f-7d1f-4cc5-9380-0238302a9f23")
                         {
-                            Logic.DbMethods.UpdateEmployeesAlertsLastProcess(dtAlerts.Rows[i]["idVisitorsAlerts"].ToString(), DateTime.Now.AddYears(1));
+                            Logic.DbMethods.UpdateVisitorsAlertsLastProcess(dtAlerts.Rows[i]["idVisitorsAlerts"].ToString(), DateTime.Now.AddYears(1));
                         }
                     }
                     else
                     {
                         // This is reached only by the three gated types when NeedToExecute returns
-                        // false. The row is restamped with today at 04:00 using its
-                        // idEmployeesAlerts value.
-                        Logic.DbMethods.UpdateEmployeesAlertsLastProcess(dtAlerts.Rows[i]["idEmployeesAlerts"].ToString(), dtProxRun);
+                        // false. The row is restamped with today at 04:00.
+                        Logic.DbMethods.UpdateVisitorsAlertsLastProcess(dtAlerts.Rows[i]["idVisitorsAlerts"].ToString(), dtProxRun);
                     }
                 }
             }

@@ -164,7 +164,7 @@ namespace time.track
                         DataTable sortedDt = dv.ToTable();
                         dt = sortedDt.Copy();
 
-                        xr.addData(dtMovs, dt.Copy(), dtFilterReport, dtFilterReport2, "", false);
+                        xr.addData(dt.Copy(), dtMovs, dtFilterReport, dtFilterReport2, "", false);
                         String file = "";
                         Shared.Log.Debug((UseCloud ? ClientId : "") + " Save file to folder " + SaveReportsFiles + " ");
                         // With no save folder configured, no file is written and no email is

@@ -92,7 +92,7 @@ namespace time.track
             }
             catch (Exception ex)
             {
-                Shared.Log.Error((UseCloud ? ClientId : "") + " Error process task: " + serviceRow["idCloudServiceTask"].ToString(), ex);
+                Shared.Log.Error((UseCloud ? ClientId : "") + " Error process task: " + serviceRow["idCloudService"].ToString(), ex);
             }
         }
 
@@ -124,7 +124,7 @@ namespace time.track
                 {
                     foreach (DataRow r in dtEmployees.Rows)
                     {
-                        string idEmployee = r["id"].ToString();
+                        string idEmployee = r["idEmployees"].ToString();
                         for (DateTime date = startDate; date < stopDate; date =date.AddDays(1))
                         {
                             ProcessEmployeeDay(idEmployee, date);

@@ -13,8 +13,8 @@ namespace time.track.logic.Resources.Localization
             {
                 if (resourceMan == null)
                 {
-                    // Manifest name of src/Resources/Localization/Resx.resx under the project's root namespace.
-                    resourceMan = new global::System.Resources.ResourceManager("time.track.logic.src.Resources.Localization.Resx", typeof(Resx).Assembly);
+                    // Manifest name of Resources/Localization/Resx.resx (the project links it without src/) under the project's root namespace.
+                    resourceMan = new global::System.Resources.ResourceManager("time.track.logic.Resources.Localization.Resx", typeof(Resx).Assembly);
                 }
                 return resourceMan;
             }

@@ -567,7 +567,7 @@ namespace time.track_portal.ImportExport
         protected void ButtonCreate_Click(object sender, EventArgs e)
         {
             //Se não tiver funcionários para exportar lança mensagem de erro
-            if (_finalresult24.Rows.Count == 0)
+            if (_finalresult24 == null || _finalresult24.Rows.Count == 0)
             {
                 ShowAlertBox(Resources.Localization.Resx.TheTableHasNoData, "Error", "");
                 return;
@@ -680,7 +680,7 @@ namespace time.track_portal.ImportExport
         protected void ButtonCreate2_Click(object sender, EventArgs e)
         {
             //Se não tiver funcionários para exportar lança mensagem de erro
-            if (_finalresult25.Rows.Count == 0)
+            if (_finalresult25 == null || _finalresult25.Rows.Count == 0)
             {
                 ShowAlertBox(Resources.Localization.Resx.TheTableHasNoData, "Error", "");
                 return;

@@ -9,6 +9,7 @@ using time.track.utils;
 namespace time.track_portal.ImportExport
 {
     using Resources = time.track.logic.Resources;
+    using Shared = time.track.utils.Shared;
 
     public partial class SAPImportSchedules : BasePage
     {

@@ -12,6 +12,7 @@ using System.Text;
 namespace time.track_portal.ImportExport
 {
     using Resources = time.track.logic.Resources;
+    using Shared = time.track.utils.Shared;
 
     public partial class SAPImportVacations : BasePage
     {
@@ -217,6 +218,7 @@ namespace time.track_portal.ImportExport
             {
                 dtExcel15 = importFile(path);
                 ASPxGridView1.DataSource = dtExcel15;
+                ASPxGridView1.DataBind();
             }
             catch (Exception ex)
             {

@@ -1,0 +1,18 @@
+using time.track.logic;
+
+namespace time.track
+{
+    partial class timetrackService
+    {
+        // The SAP helper of the SAP alerts (ProcessAlertsSAP), on the account's Logic.
+        private SAP sap
+        {
+            get { return new SAP(Logic); }
+        }
+    }
+}
+
+// The data-object namespace timetrackService.3.cs imports (no type of it is used).
+namespace DataObj
+{
+}
