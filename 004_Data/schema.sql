@@ -231,6 +231,18 @@ CREATE TABLE [AptitudeExamsEmployee] (
 )
 GO
 
+CREATE TABLE [CanteenMoviments] (
+    [idCanteenMoviments] uniqueidentifier NOT NULL DEFAULT NEWID(),
+    [idEmployees] uniqueidentifier NULL,
+    [date] datetime NULL,
+    [exported] bit NULL DEFAULT 0,
+    [createdAt] datetime NULL,
+    [updatedAt] datetime NULL,
+    [deletedAt] datetime NULL,
+    CONSTRAINT [PK_CanteenMoviments] PRIMARY KEY ([idCanteenMoviments])
+)
+GO
+
 CREATE TABLE [CareerFunction] (
     [idCareerFunction] uniqueidentifier NOT NULL DEFAULT NEWID(),
     [name] nvarchar(255) NULL,
@@ -288,6 +300,17 @@ CREATE TABLE [CloudServiceEmployees] (
     [updatedAt] datetime NULL,
     [deletedAt] datetime NULL,
     CONSTRAINT [PK_CloudServiceEmployees] PRIMARY KEY ([idCloudServiceEmployees])
+)
+GO
+
+CREATE TABLE [CloudServiceTask] (
+    [idCloudServiceTask] uniqueidentifier NOT NULL DEFAULT NEWID(),
+    [idCloudService] uniqueidentifier NULL,
+    [success] bit NULL DEFAULT 0,
+    [createdAt] datetime NULL,
+    [updatedAt] datetime NULL,
+    [deletedAt] datetime NULL,
+    CONSTRAINT [PK_CloudServiceTask] PRIMARY KEY ([idCloudServiceTask])
 )
 GO
 
@@ -1194,6 +1217,17 @@ CREATE TABLE [InBioDoors] (
 )
 GO
 
+CREATE TABLE [Machines] (
+    [idMachines] uniqueidentifier NOT NULL DEFAULT NEWID(),
+    [code] nvarchar(50) NULL,
+    [name] nvarchar(255) NULL,
+    [createdAt] datetime NULL,
+    [updatedAt] datetime NULL,
+    [deletedAt] datetime NULL,
+    CONSTRAINT [PK_Machines] PRIMARY KEY ([idMachines])
+)
+GO
+
 CREATE TABLE [MailBox] (
     [idMailBox] uniqueidentifier NOT NULL DEFAULT NEWID(),
     [idEmployees] uniqueidentifier NULL,
@@ -1561,6 +1595,8 @@ CREATE TABLE [RolesFunctions] (
     [deletedAt] datetime NULL,
     CONSTRAINT [PK_RolesFunctions] PRIMARY KEY ([idRolesFunctions])
 )
+GO
+INSERT INTO [RolesFunctions] ([idRolesFunctions], [idRoles], [idFunctions]) VALUES ('0b9c3a52-6f0e-4c1e-9d56-2f7f3b1a8e01', 'd6368de2-7c4b-4ca1-a3a1-9f4d8b74ca2d', '6ed1555a-481d-41e7-aee1-a5eea3c4b190')
 GO
 
 CREATE TABLE [SalaryType] (

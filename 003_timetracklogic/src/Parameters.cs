@@ -195,7 +195,7 @@ namespace time.track.logic
         public bool SmtpEnableSsl { get; set; }
         public string SmtpUser { get; set; } = "";
         public string SmtpPassword { get; set; } = "";
-        public string EmailFrom { get; set; } = "";
+        public string EmailFrom { get; set; } = "timetrack@localhost";
 
         /// <summary>
         /// Reads the auxiliary tables and the parameters of the account.

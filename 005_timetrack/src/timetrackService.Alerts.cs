@@ -1,5 +1,8 @@
 using time.track.logic;
 
+// The tests run the service's jobs.
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("timetrack.Tests")]
+
 namespace time.track
 {
     partial class timetrackService

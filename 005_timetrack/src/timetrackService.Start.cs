@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Configuration;
 using System.Data;
 using System.Data.SqlClient;
+using System.Linq;
 using System.ServiceProcess;
 using System.Threading;
 using DeviceConnections;
@@ -169,6 +170,7 @@ namespace time.track
         {
             try
             {
+                DataTable previousDevices = Logic.Parameters?.AllAuxTab.Devices;
                 Parameters parameters = new Parameters(Logic.DbMethods);
                 parameters.AllDevices = Logic.Parameters.AllDevices;
                 parameters.AnvizSerialRelations = Logic.Parameters.AnvizSerialRelations ?? new Dictionary<string, string>();
@@ -201,13 +203,26 @@ namespace time.track
                 NetworkCredentialsPassword = GetParameter("NetworkCredentialsPassword", NetworkCredentialsPassword);
                 InfosMULTIFolderLocation = GetParameter("InfosMULTIFolderLocation", InfosMULTIFolderLocation);
 
-                if (Logic.Parameters.AllAuxTab.Devices != null)
+                // The devices are rebuilt only when their table changed: a rebuild empties the list a running import goes through.
+                if (Logic.Parameters.AllAuxTab.Devices != null && (Logic.Parameters.AllDevices == null || !SameRows(previousDevices, Logic.Parameters.AllAuxTab.Devices)))
                     LoadDevices();
             }
             catch (Exception e)
             {
                 Shared.Log.Error($"{(UseCloud ? ClientId : "")} Error loading parameters: " + e.Message, e);
             }
+        }
+
+        private static bool SameRows(DataTable previous, DataTable current)
+        {
+            if (previous == null || previous.Rows.Count != current.Rows.Count)
+                return false;
+            for (int i = 0; i < current.Rows.Count; i++)
+            {
+                if (!previous.Rows[i].ItemArray.SequenceEqual(current.Rows[i].ItemArray))
+                    return false;
+            }
+            return true;
         }
 
         private bool GetParameter(string name, bool defaultValue)
@@ -333,4 +348,9 @@ namespace time.track
 
         #endregion
     }
+}
+
+// The framework namespace the service's files import (no type of it is used by them).
+namespace time.track.framework
+{
 }

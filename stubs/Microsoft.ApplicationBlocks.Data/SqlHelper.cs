@@ -49,6 +49,11 @@ namespace Microsoft.ApplicationBlocks.Data
 
                 foreach (TranslatedStatement statement in statements)
                 {
+                    if (statement.BackupToDisk != null)
+                    {
+                        Backup.ToFile(connection, statement.BackupToDisk, parameters);
+                        continue;
+                    }
                     using (var command = new MySqlCommand(statement.Sql, connection))
                     {
                         if (parameters != null)

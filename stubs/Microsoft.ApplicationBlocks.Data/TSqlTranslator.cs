@@ -59,6 +59,8 @@ namespace Microsoft.ApplicationBlocks.Data
         public bool CountsOnlyIfRows;
         /// <summary>Result columns written CAST(... AS bit): SQL Server returns them as bit (bool).</summary>
         public HashSet<string> BitColumns = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+        /// <summary>BACKUP DATABASE x TO DISK = file: the file (a string, or the name of a @parameter) SqlHelper dumps the tables to.</summary>
+        public string BackupToDisk;
     }
 
     internal static class TSqlTranslator
@@ -315,6 +317,11 @@ namespace Microsoft.ApplicationBlocks.Data
                     "LANGUAGE", "NUMERIC_ROUNDABORT"))
                 return null;
             if (first.Is("USE", "PRINT")) return null;
+            if (first.Is("BACKUP"))
+            {
+                Token disk = st[st.FindIndex(t => t.Is("DISK")) + 2];
+                return new TranslatedStatement { BackupToDisk = disk.Kind == TokenKind.Str ? disk.StrValue : disk.Text };
+            }
             if (first.Is("ALTER") && st.Count > 3 && st.Skip(2).Any(t => t.Is("CHECK", "NOCHECK")) && !st.Any(t => t.Is("ADD")))
                 return null; // ALTER TABLE x CHECK CONSTRAINT y
 

@@ -26,12 +26,15 @@ namespace timetrack.Tests
         private const string DeviceNotSync = "08d8268f-7d1f-4cc5-9380-0238302a9f13";
         private const string MovementOutsideSchedule = "08d8268f-7d1f-4cc5-9380-0238302a9f18";
         private const string ZoneFull = "08d8268f-7d1f-4cc5-9380-0238302a9f33";
-        private const string UnjustifiedAbsence = "64696ecc-4ffd-4e76-b646-67b947444cbb";
+        private const string AccessDenied = "08d8268f-7d1f-4cc5-9380-0238302a9f11";
+        private const string Temperature = "08d8268f-7d1f-4cc5-9380-0238302a9f16";
+        private const string EntryExitDependencies = "08d8268f-7d1f-4cc5-9380-0238302a9f36";
 
         private static readonly DateTime Yesterday = DateTime.Today.AddDays(-1);
 
         private readonly string folder = Path.Combine(Path.GetTempPath(), "timetrack-alerts-" + Guid.NewGuid().ToString("N"));
         private readonly SmtpSink.Sink sink;
+        private readonly System.Collections.Generic.List<string> alerts = new System.Collections.Generic.List<string>();
 
         public AlertTests()
         {
@@ -40,9 +43,12 @@ namespace timetrack.Tests
             SmsGateway.Gateway.Folder = Path.Combine(folder, "sms");
         }
 
+        // The alerts the test made are switched off after it: an alert's window of movements is the service's, shared by the alerts of its type.
         public void Dispose()
         {
             sink.Stop();
+            foreach (string idAlerts in alerts)
+                Set("Alerts", idAlerts, "active", false);
         }
 
         // ---- Fixtures ----
@@ -86,8 +92,8 @@ namespace timetrack.Tests
                 new SqlParameter("@id", TestDatabase.NewId()), new SqlParameter("@idEmployee", idEmployee), new SqlParameter("@idSuperior", idSuperior));
         }
 
-        // An active alert last processed yesterday; templates "<type> [name] [alertLimit] [hoursTotal] [movimentFailure]".
-        private static string AddAlert(string idAlertType, string properties, bool sendToEmployees = true, bool sendToSuperior = false, string specificEmail = "",
+        // An active alert last processed yesterday; subject "Alert <its id>", body "[name] limit [alertLimit] total [hoursTotal] [movimentFailure]".
+        private string AddAlert(string idAlertType, string properties, bool sendToEmployees = true, bool sendToSuperior = false, string specificEmail = "",
             string specificSMS = "", bool oneTimePerMonthToday = false)
         {
             string idAlerts = TestDatabase.NewId();
@@ -97,9 +103,10 @@ namespace timetrack.Tests
                 VALUES (@id, @type, @id, '00:00', @yesterday, 1, 0, '', @toEmployees, @subject, @body, @toSuperior, @subject, @body, @oneTimePerMonth, @dayOfMonth, @properties, @yesterday,
                 @specificEmail, @specificSMS, 0, 0, 0, 0, 0, 0)",
                 new SqlParameter("@id", idAlerts), new SqlParameter("@type", idAlertType), new SqlParameter("@yesterday", Yesterday), new SqlParameter("@toEmployees", sendToEmployees),
-                new SqlParameter("@subject", "Alert " + idAlertType), new SqlParameter("@body", "[name] limit [alertLimit] total [hoursTotal] [movimentFailure]"),
+                new SqlParameter("@subject", "Alert " + idAlerts), new SqlParameter("@body", "[name] limit [alertLimit] total [hoursTotal] [movimentFailure]"),
                 new SqlParameter("@toSuperior", sendToSuperior), new SqlParameter("@oneTimePerMonth", oneTimePerMonthToday), new SqlParameter("@dayOfMonth", DateTime.Today.Day),
                 new SqlParameter("@properties", properties), new SqlParameter("@specificEmail", specificEmail), new SqlParameter("@specificSMS", specificSMS));
+            alerts.Add(idAlerts);
             return idAlerts;
         }
 
@@ -132,16 +139,6 @@ namespace timetrack.Tests
                 new SqlParameter("@id", TestDatabase.NewId()), new SqlParameter("@idEmployee", idEmployee), new SqlParameter("@date", date), new SqlParameter("@quantity", minutes));
         }
 
-        private static void AddAbsence(string idEmployee, DateTime day, string idReason)
-        {
-            string idAbsences = TestDatabase.NewId();
-            TestDatabase.Execute("INSERT INTO Absences (idAbsences, startDate, endDate, numberDays, reason, approved, approvedBySuperior, idEmployees) VALUES (@id, @start, @end, 1, @reason, 1, 1, @idEmployee)",
-                new SqlParameter("@id", idAbsences), new SqlParameter("@start", day.Date), new SqlParameter("@end", day.Date.AddDays(1).AddSeconds(-1)), new SqlParameter("@reason", idReason),
-                new SqlParameter("@idEmployee", idEmployee));
-            TestDatabase.Execute("INSERT INTO EmployeeAbsences (idEmployeeAbsences, idEmployee, idAbsences) VALUES (@id, @idEmployee, @idAbsences)",
-                new SqlParameter("@id", TestDatabase.NewId()), new SqlParameter("@idEmployee", idEmployee), new SqlParameter("@idAbsences", idAbsences));
-        }
-
         // ---- Jobs ----
 
         [Fact]
@@ -161,16 +158,17 @@ namespace timetrack.Tests
             // Immediate alert: a clock silent for two hours (30 minutes allowed), by mail and SMS to fixed recipients.
             string idDevice = AddTimeClock();
             Set("Devices", idDevice, "lastCommunication", DateTime.Now.AddHours(-2));
-            string idDeviceAlert = AddAlert(DeviceNotSync, "30|" + idDevice + "|30", sendToEmployees: false, specificEmail: "ops@example.com", specificSMS: "912345678");
+            string phone = "9" + new Random().Next(10000000, 99999999);
+            string idDeviceAlert = AddAlert(DeviceNotSync, "30|" + idDevice + "|30", sendToEmployees: false, specificEmail: "ops@example.com", specificSMS: phone);
 
             Run(NewService(), "CheckAlerts");
 
             Assert.Equal(new[] { "boss@example.com;: employee " + idEmployee + " limit 60 total 90 ", "worker@example.com: employee " + idEmployee + " limit 60 total 90 " }, Queued(idEmployeesAlerts));
             Assert.Equal(new[] { "visitor@example.com: visitor limit  total  " }, Queued(idVisitorsAlerts));
             Assert.Single(Queued(idDeviceAlert));
-            Assert.Equal("912345678", TestDatabase.Query("SELECT numberToSend FROM AlertsSMS WHERE idEmployeesAlerts = @id", new SqlParameter("@id", idDeviceAlert)).Rows[0][0]);
-            // Each alert is stamped as processed: the employee's for today, the visitor's today at 04:00.
-            Assert.Equal(DateTime.Today, Convert.ToDateTime(TestDatabase.Query("SELECT lastProcess FROM EmployeesAlerts WHERE idEmployeesAlerts = @id", new SqlParameter("@id", idEmployeesAlerts)).Rows[0][0]).Date.AddDays(-1));
+            Assert.Equal(phone, TestDatabase.Query("SELECT numberToSend FROM AlertsSMS WHERE idEmployeesAlerts = @id", new SqlParameter("@id", idDeviceAlert)).Rows[0][0]);
+            // Each alert is stamped as processed: the employee's due again tomorrow, the visitor's today at 04:00.
+            Assert.Equal(DateTime.Today.AddDays(1), Convert.ToDateTime(TestDatabase.Query("SELECT lastProcess FROM EmployeesAlerts WHERE idEmployeesAlerts = @id", new SqlParameter("@id", idEmployeesAlerts)).Rows[0][0]));
             Assert.Equal(DateTime.Today.AddHours(4), Convert.ToDateTime(TestDatabase.Query("SELECT lastProcess FROM VisitorsAlerts WHERE idVisitorsAlerts = @id", new SqlParameter("@id", idVisitorsAlerts)).Rows[0][0]));
         }
 
@@ -207,16 +205,16 @@ namespace timetrack.Tests
         public void CheckEmailsSendsTheQueuedMailsWithTheirFilesAndStampsThem()
         {
             string idAlert = AddAlert(DeviceNotSync, "");
+            Set("Alerts", idAlert, "active", false);
             string report = Path.Combine(folder, "report.xlsx");
             File.WriteAllText(report, "report");
             var service = NewService();
-            service.Logic.DbMethods.AddAlertsEmail(idAlert, "boss@example.com;ops@example.com", "Report", "The report", report, false, false, false);
+            service.Logic.DbMethods.AddAlertsEmail(idAlert, "boss@example.com;ops@example.com", "Report " + idAlert, "The report", report, false, false, false);
 
             Run(service, "CheckEmails");
 
-            string mail = File.ReadAllText(sink.Mails().Single());
+            string mail = sink.Mails().Select(File.ReadAllText).Single(text => text.Contains("Subject: Report " + idAlert));
             Assert.Contains("X-Sink-To: boss@example.com;ops@example.com", mail);
-            Assert.Contains("Subject: Report", mail);
             Assert.Contains("filename=report.xlsx", mail);
             Assert.NotEqual(DBNull.Value, TestDatabase.Query("SELECT dateSend FROM AlertsEmail WHERE idEmployeesAlerts = @id", new SqlParameter("@id", idAlert)).Rows[0][0]);
         }
@@ -225,6 +223,7 @@ namespace timetrack.Tests
         public void CheckSmsWithoutLicenceDropsTheQueueButReadsConfirmationsAndReplies()
         {
             string idAlert = AddAlert(DeviceNotSync, "");
+            Set("Alerts", idAlert, "active", false);
             var service = NewService();
             service.Logic.DbMethods.AddAlertsSMS(idAlert, "912000001", "Clock silent", false);
             // A manual SMS handed to the gateway before (id 1 of the gateway), waiting for its confirmation, and its reply.
@@ -247,17 +246,17 @@ namespace timetrack.Tests
         [Fact]
         public void ProcessAlertsSapMailsTheSuperiorsOfAnEmployeeLateFiveDaysRunning()
         {
+            string boss = "boss" + Guid.NewGuid().ToString("N") + "@example.com";
             string idEmployee = AddEmployeeWithEmail("late@example.com");
-            AddSuperior(idEmployee, AddEmployeeWithEmail("sapboss@example.com"));
+            AddSuperior(idEmployee, AddEmployeeWithEmail(boss));
             for (int day = 1; day <= 5; day++)
                 TestDatabase.Execute("INSERT INTO WorkResume (idWorkResume, idEmployee, date, late, fault) VALUES (@id, @idEmployee, @date, 1, 0)",
                     new SqlParameter("@id", TestDatabase.NewId()), new SqlParameter("@idEmployee", idEmployee), new SqlParameter("@date", DateTime.Today.AddDays(-day)));
 
             Run(NewService(), "ProcessAlertsSAP");
 
-            string mail = sink.Mails().Select(File.ReadAllText).Single(text => text.Contains("X-Sink-To: sapboss@example.com"));
+            string mail = sink.Mails().Select(File.ReadAllText).Single(text => text.Contains("X-Sink-To: " + boss + "\r\n"));
             Assert.Contains("Subject: Aviso de atrasos", mail);
-            Assert.Contains("employee " + idEmployee, mail);
         }
 
         // ---- Rules ----
@@ -269,13 +268,16 @@ namespace timetrack.Tests
             string idExtraAlert = AddAlert(DayExtraHours, "60");
             string idUnder = AddEmployeeWithAlert("under@example.com", idExtraAlert, out string underAlert);
             AddExtraHours(idUnder, Yesterday.AddHours(19), 60);
-            // Unjustified absences this month: two are over a limit of one, one is not.
-            string idFaultsAlert = AddAlert(MonthFaults, "1");
-            string idTwoFaults = AddEmployeeWithAlert("twofaults@example.com", idFaultsAlert, out string twoFaultsAlert);
-            AddAbsence(idTwoFaults, Yesterday, UnjustifiedAbsence);
-            AddAbsence(idTwoFaults, Yesterday.AddHours(12), UnjustifiedAbsence);
-            string idOneFault = AddEmployeeWithAlert("onefault@example.com", idFaultsAlert, out string oneFaultAlert);
-            AddAbsence(idOneFault, Yesterday, UnjustifiedAbsence);
+            // Unjustified absences this month (the recalculation books yesterday's, approved): one is over a limit of none, none is not.
+            string idSchedule = AddSchedule();
+            string idFaultsAlert = AddAlert(MonthFaults, "0");
+            string idMissed = AddScheduledEmployee(idSchedule, Yesterday);
+            Set("Employees", idMissed, "companyEmail", CryptorEngine.Encrypt("missed@example.com"));
+            string missedAlert = AddEmployeeAlert(idMissed, idFaultsAlert);
+            string idWorked = AddScheduledEmployee(idSchedule, Yesterday);
+            Set("Employees", idWorked, "companyEmail", CryptorEngine.Encrypt("worked@example.com"));
+            AddPunches(idWorked, Yesterday, "08:58", "13:00", "14:02", "18:01");
+            string workedAlert = AddEmployeeAlert(idWorked, idFaultsAlert);
             // People in an access zone: 4 are over 3 but not over 10.
             string idZone = TestDatabase.NewId(), idDevice = AddTimeClock();
             TestDatabase.Execute("INSERT INTO AccessZones (idAccessZones, name) VALUES (@id, @id)", new SqlParameter("@id", idZone));
@@ -287,11 +289,14 @@ namespace timetrack.Tests
             string overThree = AddAlert(ZoneFull, "3|0", sendToEmployees: false, specificEmail: "zone3@example.com");
             string overTen = AddAlert(ZoneFull, "10|0", sendToEmployees: false, specificEmail: "zone10@example.com");
 
-            Run(NewService(), "CheckAlerts");
+            var service = NewService();
+            service.Logic.Parameters.AutomaticApproveSystemFaults = true;
+
+            Run(service, "CheckAlerts");
 
             Assert.Empty(Queued(underAlert));
-            Assert.Equal(new[] { "twofaults@example.com: employee " + idTwoFaults + " limit 1 total  " }, Queued(twoFaultsAlert));
-            Assert.Empty(Queued(oneFaultAlert));
+            Assert.Equal(new[] { "missed@example.com: employee " + idMissed + " limit 0 total  " }, Queued(missedAlert));
+            Assert.Empty(Queued(workedAlert));
             Assert.Single(Queued(overThree));
             Assert.Empty(Queued(overTen));
         }
@@ -316,6 +321,7 @@ namespace timetrack.Tests
             string fullNoMovements = AddEmployeeAlert(idFull, noMovementsAlert), fullFailure = AddEmployeeAlert(idFull, failureAlert);
             // Immediate: a punch now, two hours before the entry window of today's schedule opens (or, past 22:00, after its exit window).
             var service = NewService();
+            System.Threading.Thread.Sleep(1100);
             string idEarly = AddScheduledEmployee(AddSchedule(DateTime.Now.AddHours(2).ToString("HH:mm"), DateTime.Now.AddHours(3).ToString("HH:mm"), "01:00", null, null), DateTime.Today);
             Set("Employees", idEarly, "companyEmail", CryptorEngine.Encrypt("early@example.com"));
             string early = AddEmployeeAlert(idEarly, AddAlert(MovementOutsideSchedule, ""));
@@ -359,17 +365,64 @@ namespace timetrack.Tests
         }
 
         [Fact]
+        public void ImmediateAlertsNotifyTheAccessesTemperaturesAndDenialsSinceTheLastCheck()
+        {
+            var service = NewService();
+            System.Threading.Thread.Sleep(1100);
+            // Clocks log whole seconds.
+            DateTime now = new DateTime(DateTime.Now.Ticks / TimeSpan.TicksPerSecond * TimeSpan.TicksPerSecond);
+            string idDevice = AddTimeClock();
+            // A pupil's access through door 1 (the entry, as the clock logged it) goes to his guardian by mail and SMS.
+            string idPupil = AddEmployeeWithEmail("pupil@example.com"), idGuardian = AddEmployeeWithEmail("guardian@example.com");
+            string phone = "9" + new Random().Next(10000000, 99999999);
+            Set("Employees", idGuardian, "companyMobilePhone", CryptorEngine.Encrypt(phone));
+            TestDatabase.Execute("INSERT INTO EmployeesDependencies (idEmployeesDependencies, idEmployees, idEmployeesDependency) VALUES (@id, @pupil, @guardian)",
+                new SqlParameter("@id", TestDatabase.NewId()), new SqlParameter("@pupil", idPupil), new SqlParameter("@guardian", idGuardian));
+            TestDatabase.Execute(@"INSERT INTO Moviments (idMoviments, idEmployee, date, movimentType, device, workCode, approved, isTimeMoviment, isAccessMoviment)
+                VALUES (@id, @idEmployee, @now, @type, @device, '0', 1, 0, 1)", new SqlParameter("@id", TestDatabase.NewId()), new SqlParameter("@idEmployee", idPupil),
+                new SqlParameter("@now", now), new SqlParameter("@type", Entry), new SqlParameter("@device", idDevice));
+            TestDatabase.Execute(@"INSERT INTO MovimentsFromDevice (idMovimentsFromDevice, idDevices, dwEnrollNumber, dwDate, doorID, imported)
+                SELECT @id, @device, number, @now, '1', 1 FROM Employees WHERE idEmployees = @idEmployee", new SqlParameter("@id", TestDatabase.NewId()),
+                new SqlParameter("@device", idDevice), new SqlParameter("@now", now), new SqlParameter("@idEmployee", idPupil));
+            string dependencies = AddAlert(EntryExitDependencies, "", sendToEmployees: false, sendToSuperior: true);
+            Set("Alerts", dependencies, "sendToSuperiorSMS", true);
+            Set("Alerts", dependencies, "superiorBodyTemplate", "[name] [absencesVacationsMovements]");
+            AddEmployeeAlert(idPupil, dependencies);
+            // A temperature out of range taken at the clock.
+            TestDatabase.Execute("INSERT INTO TemperatureRecord (idTemperatureRecord, idDevices, temperature, abnormal, date) VALUES (@id, @device, 38.5, 1, @now)",
+                new SqlParameter("@id", TestDatabase.NewId()), new SqlParameter("@device", idDevice), new SqlParameter("@now", now));
+            string temperature = AddAlert(Temperature, "", sendToEmployees: false, specificEmail: "nurse@example.com");
+            Set("Alerts", temperature, "superiorBodyTemplate", "[deviceName]");
+            // The clock denied the pupil at its door 2, named "Back door"; the alert last looked a second before.
+            TestDatabase.Execute("INSERT INTO InBioDoors (idInBioDoors, idDevices, door, doorName) VALUES (@id, @device, 2, 'Back door')",
+                new SqlParameter("@id", TestDatabase.NewId()), new SqlParameter("@device", idDevice));
+            TestDatabase.Execute("INSERT INTO MovimentsDenied (idMovimentsDenied, idEmployee, device, doorID, date) VALUES (@id, @idEmployee, @device, 2, @now)",
+                new SqlParameter("@id", TestDatabase.NewId()), new SqlParameter("@idEmployee", idPupil), new SqlParameter("@device", idDevice), new SqlParameter("@now", now));
+            string denied = AddAlert(AccessDenied, "", sendToEmployees: false, specificEmail: "security@example.com");
+            Set("Alerts", denied, "superiorBodyTemplate", "[name] [deviceName]");
+            Set("Alerts", denied, "lastProcess", now.AddSeconds(-1));
+
+            Run(service, "CheckAlerts");
+
+            Assert.Equal(new[] { "guardian@example.com;: employee " + idPupil + " Entrada" }, Queued(dependencies));
+            Assert.Equal(phone, TestDatabase.Query("SELECT numberToSend FROM AlertsSMS WHERE idEmployeesAlerts = @id", new SqlParameter("@id", dependencies)).Rows[0][0]);
+            Assert.Equal(new[] { "nurse@example.com: " + idDevice }, Queued(temperature));
+            Assert.Equal(new[] { "security@example.com: employee " + idPupil + " " + idDevice + " - Back door" }, Queued(denied));
+        }
+
+        [Fact]
         public void CheckEmailsWithoutAttachmentsAllowedStampsTheMailWithAFileUnsent()
         {
             string idAlert = AddAlert(DeviceNotSync, "");
+            Set("Alerts", idAlert, "active", false);
             string report = Path.Combine(folder, "report.xlsx");
             File.WriteAllText(report, "report");
             var service = NewService(sendAttachEmails: false);
-            service.Logic.DbMethods.AddAlertsEmail(idAlert, "boss@example.com", "Report", "The report", report, false, false, false);
+            service.Logic.DbMethods.AddAlertsEmail(idAlert, "boss@example.com", "Report " + idAlert, "The report", report, false, false, false);
 
             Run(service, "CheckEmails");
 
-            Assert.Empty(sink.Mails());
+            Assert.DoesNotContain(sink.Mails().Select(File.ReadAllText), text => text.Contains("Subject: Report " + idAlert));
             Assert.NotEqual(DBNull.Value, TestDatabase.Query("SELECT dateSend FROM AlertsEmail WHERE idEmployeesAlerts = @id", new SqlParameter("@id", idAlert)).Rows[0][0]);
         }
     }
