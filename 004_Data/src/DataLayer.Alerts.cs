@@ -16,10 +16,15 @@ namespace DataLayer
         private static string InParameters(string ids, string name, List<SqlParameter> parameters)
         {
             string[] values = (ids ?? "").Split(',').Select(id => id.Trim().Trim('\'').Trim()).Where(id => id != "").ToArray();
-            if (values.Length == 0)
-                return "NULL";
+            return values.Length == 0 ? "NULL" : InParameters(values, name, parameters);
+        }
 
-            for (int i = 0; i < values.Length; i++)
+        /// <summary>
+        /// The values as parameters @name0, @name1, ... for an IN (...).
+        /// </summary>
+        private static string InParameters(IList<string> values, string name, List<SqlParameter> parameters)
+        {
+            for (int i = 0; i < values.Count; i++)
                 parameters.Add(new SqlParameter("@" + name + i, values[i]));
             return string.Join(", ", values.Select((id, i) => "@" + name + i));
         }

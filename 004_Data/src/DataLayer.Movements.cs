@@ -214,17 +214,12 @@ namespace DataLayer
         public DataTable GetMovimentsFromIntervalByEmp(List<string> employees, DateTime startDate, DateTime endDate)
         {
             List<SqlParameter> parameters = new List<SqlParameter>();
-            List<string> names = new List<string>();
-            for (int i = 0; i < employees.Count; i++)
-            {
-                names.Add("@idEmployees" + i);
-                parameters.Add(new SqlParameter("@idEmployees" + i, employees[i]));
-            }
+            string names = InParameters(employees, "idEmployees", parameters);
             parameters.Add(new SqlParameter("@startDate", Parameters.DateTimeToString(startDate)));
             parameters.Add(new SqlParameter("@endDate", Parameters.DateTimeToString(endDate)));
 
             string sql = @"SET DATEFORMAT ymd SELECT m.*, e.idEmployees, e.number, e.name FROM Moviments m, Employees e 
-                WHERE m.deletedAt IS NULL AND m.idEmployee = e.idEmployees AND m.idEmployee IN (" + string.Join(", ", names) + @") 
+                WHERE m.deletedAt IS NULL AND m.idEmployee = e.idEmployees AND m.idEmployee IN (" + names + @") 
                 AND m.date BETWEEN @startDate AND @endDate ORDER BY m.date";
 
             return GetFromDBDataTable(sql, 0, parameters.ToArray());

@@ -9,6 +9,7 @@ using Data;
 using time.track;
 using Xunit;
 using static timetrack.Tests.LogicFixture;
+using static timetrack.Tests.ServiceTests;
 
 namespace timetrack.Tests
 {
@@ -61,21 +62,11 @@ namespace timetrack.Tests
             service.Logic.Parameters.SmtpPort = sink.Port;
             service.Logic.Parameters.EmailFrom = "timetrack@example.com";
             Directory.CreateDirectory(Path.Combine(folder, "reports"));
-            SetField(service, "SaveReportsFiles", Path.Combine(folder, "reports"));
-            SetField(service, "SendAttachEmails", sendAttachEmails);
-            SetField(service, "ProccessReceivedSMS", true);
-            SetField(service, "ClientSMS", "test");
+            Field("SaveReportsFiles").SetValue(service, Path.Combine(folder, "reports"));
+            Field("SendAttachEmails").SetValue(service, sendAttachEmails);
+            Field("ProccessReceivedSMS").SetValue(service, true);
+            Field("ClientSMS").SetValue(service, "test");
             return service;
-        }
-
-        private static void SetField(timetrackService service, string name, object value)
-        {
-            typeof(timetrackService).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(service, value);
-        }
-
-        private static void Run(timetrackService service, string method)
-        {
-            typeof(timetrackService).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(service, null);
         }
 
         // An employee whose company e-mail (stored encrypted) is email.
@@ -161,7 +152,7 @@ namespace timetrack.Tests
             string phone = "9" + new Random().Next(10000000, 99999999);
             string idDeviceAlert = AddAlert(DeviceNotSync, "30|" + idDevice + "|30", sendToEmployees: false, specificEmail: "ops@example.com", specificSMS: phone);
 
-            Run(NewService(), "CheckAlerts");
+            Call(NewService(), "CheckAlerts");
 
             Assert.Equal(new[] { "boss@example.com;: employee " + idEmployee + " limit 60 total 90 ", "worker@example.com: employee " + idEmployee + " limit 60 total 90 " }, Queued(idEmployeesAlerts));
             Assert.Equal(new[] { "visitor@example.com: visitor limit  total  " }, Queued(idVisitorsAlerts));
@@ -185,7 +176,7 @@ namespace timetrack.Tests
             string dayReport = AddEmployeeAlert(idEmployee, AddAlert(ReportsAvailaible, "1;", sendToEmployees: false, sendToSuperior: true, oneTimePerMonthToday: true));
             string accessReport = AddEmployeeAlert(idEmployee, AddAlert(ReportsAvailaible, "5", sendToEmployees: false, specificEmail: "security@example.com", oneTimePerMonthToday: true));
 
-            Run(NewService(), "CheckAlerts");
+            Call(NewService(), "CheckAlerts");
 
             DataRow dayMail = TestDatabase.Query("SELECT emailsToSend, attachPath FROM AlertsEmail WHERE idEmployeesAlerts = @id", new SqlParameter("@id", dayReport)).Rows[0];
             Assert.Equal("boss@example.com;", dayMail["emailsToSend"]);
@@ -211,7 +202,7 @@ namespace timetrack.Tests
             var service = NewService();
             service.Logic.DbMethods.AddAlertsEmail(idAlert, "boss@example.com;ops@example.com", "Report " + idAlert, "The report", report, false, false, false);
 
-            Run(service, "CheckEmails");
+            Call(service, "CheckEmails");
 
             string mail = sink.Mails().Select(File.ReadAllText).Single(text => text.Contains("Subject: Report " + idAlert));
             Assert.Contains("X-Sink-To: boss@example.com;ops@example.com", mail);
@@ -233,7 +224,7 @@ namespace timetrack.Tests
                 new SqlParameter("@id", idManualSMS), new SqlParameter("@gatewayId", sent.Id.ToString()), new SqlParameter("@now", DateTime.Now));
             SmsGateway.Gateway.AddReply("912000002", "Yes");
 
-            Run(service, "CheckSMS");
+            Call(service, "CheckSMS");
 
             // No licence: the alert SMS is deleted, not sent.
             Assert.NotEqual(DBNull.Value, TestDatabase.Query("SELECT deletedAt FROM AlertsSMS WHERE idEmployeesAlerts = @id", new SqlParameter("@id", idAlert)).Rows[0][0]);
@@ -253,7 +244,7 @@ namespace timetrack.Tests
                 TestDatabase.Execute("INSERT INTO WorkResume (idWorkResume, idEmployee, date, late, fault) VALUES (@id, @idEmployee, @date, 1, 0)",
                     new SqlParameter("@id", TestDatabase.NewId()), new SqlParameter("@idEmployee", idEmployee), new SqlParameter("@date", DateTime.Today.AddDays(-day)));
 
-            Run(NewService(), "ProcessAlertsSAP");
+            Call(NewService(), "ProcessAlertsSAP");
 
             string mail = sink.Mails().Select(File.ReadAllText).Single(text => text.Contains("X-Sink-To: " + boss + "\r\n"));
             Assert.Contains("Subject: Aviso de atrasos", mail);
@@ -292,7 +283,7 @@ namespace timetrack.Tests
             var service = NewService();
             service.Logic.Parameters.AutomaticApproveSystemFaults = true;
 
-            Run(service, "CheckAlerts");
+            Call(service, "CheckAlerts");
 
             Assert.Empty(Queued(underAlert));
             Assert.Equal(new[] { "missed@example.com: employee " + idMissed + " limit 0 total  " }, Queued(missedAlert));
@@ -327,7 +318,7 @@ namespace timetrack.Tests
             string early = AddEmployeeAlert(idEarly, AddAlert(MovementOutsideSchedule, ""));
             AddPunches(idEarly, DateTime.Today, DateTime.Now.ToString("HH:mm:ss"));
 
-            Run(service, "CheckAlerts");
+            Call(service, "CheckAlerts");
 
             Assert.Single(Queued(absent));
             Assert.Equal(new[] { "odd@example.com: employee " + idOdd + " limit  total  " + Entry }, Queued(odd));
@@ -356,7 +347,7 @@ namespace timetrack.Tests
             foreach (string idEmployee in new[] { idHoliday, idVacation })
                 Set("Employees", idEmployee, "companyEmail", CryptorEngine.Encrypt("off@example.com"));
 
-            Run(NewService(), "CheckAlerts");
+            Call(NewService(), "CheckAlerts");
 
             Assert.Empty(Queued(holiday));
             Assert.Empty(Queued(vacation));
@@ -402,7 +393,7 @@ namespace timetrack.Tests
             Set("Alerts", denied, "superiorBodyTemplate", "[name] [deviceName]");
             Set("Alerts", denied, "lastProcess", now.AddSeconds(-1));
 
-            Run(service, "CheckAlerts");
+            Call(service, "CheckAlerts");
 
             Assert.Equal(new[] { "guardian@example.com;: employee " + idPupil + " Entrada" }, Queued(dependencies));
             Assert.Equal(phone, TestDatabase.Query("SELECT numberToSend FROM AlertsSMS WHERE idEmployeesAlerts = @id", new SqlParameter("@id", dependencies)).Rows[0][0]);
@@ -420,7 +411,7 @@ namespace timetrack.Tests
             var service = NewService(sendAttachEmails: false);
             service.Logic.DbMethods.AddAlertsEmail(idAlert, "boss@example.com", "Report " + idAlert, "The report", report, false, false, false);
 
-            Run(service, "CheckEmails");
+            Call(service, "CheckEmails");
 
             Assert.DoesNotContain(sink.Mails().Select(File.ReadAllText), text => text.Contains("Subject: Report " + idAlert));
             Assert.NotEqual(DBNull.Value, TestDatabase.Query("SELECT dateSend FROM AlertsEmail WHERE idEmployeesAlerts = @id", new SqlParameter("@id", idAlert)).Rows[0][0]);

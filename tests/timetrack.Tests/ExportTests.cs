@@ -8,6 +8,7 @@ using ClosedXML.Excel;
 using time.track;
 using Xunit;
 using static timetrack.Tests.LogicFixture;
+using static timetrack.Tests.ServiceTests;
 
 namespace timetrack.Tests
 {
@@ -48,7 +49,7 @@ namespace timetrack.Tests
         {
             var service = new timetrackService(TestDatabase.ConnectionString, false, "");
             for (int i = 0; i < fieldValuePairs.Length; i += 2)
-                typeof(timetrackService).GetField((string)fieldValuePairs[i], BindingFlags.NonPublic | BindingFlags.Instance).SetValue(service, fieldValuePairs[i + 1]);
+                Field((string)fieldValuePairs[i]).SetValue(service, fieldValuePairs[i + 1]);
             return service;
         }
 
@@ -60,11 +61,6 @@ namespace timetrack.Tests
             row["name"] = name;
             row["value"] = value;
             parameters.Rows.Add(row);
-        }
-
-        private static void Run(timetrackService service, string method, params object[] arguments)
-        {
-            typeof(timetrackService).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(service, arguments);
         }
 
         // A scheduled service of the type for the employees given, read back as the service reads it (inactive: a tick of another test leaves it).
@@ -154,7 +150,7 @@ namespace timetrack.Tests
                 new SqlParameter("@id", TestDatabase.NewId()), new SqlParameter("@idEmployee", idEmployee), new SqlParameter("@date", Yesterday10), new SqlParameter("@idType", NightExtraHours));
             var service = NewService("PrimaveraFolderLocation", folder, "PrimaveraFilename", "primavera.txt");
 
-            Run(service, "ExecuteServiceTask", AddService(ExportFiles, "Primavera export", new[] { idEmployee }, daysBack: 2));
+            Call(service, "ExecuteServiceTask", AddService(ExportFiles, "Primavera export", new[] { idEmployee }, daysBack: 2));
 
             Assert.Equal(new[] { "H;" + rh + ";" + Yesterday10.ToString("dd-MM-yyyy") + ";N;2.50;1;0;0;0;0" }, File.ReadAllLines(Path.Combine(folder, "primavera.txt")));
         }
@@ -167,7 +163,7 @@ namespace timetrack.Tests
             var service = NewService("NeedNetworkCredentials", true);
             DataRow row = AddService(ExportFiles, "InfosMULTI " + Guid.NewGuid(), new[] { idEmployee }, companyCode: "7", fileName: folder + "\\infos_yyyyMMdd.txt");
 
-            Run(service, "ExecuteServiceTask", row);
+            Call(service, "ExecuteServiceTask", row);
 
             string file = Path.Combine(folder, "infos_" + DateTime.Now.ToString("yyyyMMdd") + ".txt");
             Assert.Equal(new[] { "@C0B11" + Yesterday10.ToString("yyMMddHHmm") + "0000000" + "07" + "00042" }, File.ReadAllLines(file));
@@ -182,7 +178,7 @@ namespace timetrack.Tests
             var service = NewService("NeedNetworkCredentials", true);
             DataRow row = AddService(ExportFiles, "InfosMULTI " + Guid.NewGuid(), new[] { idEmployee }, fileName: @"\\fileserver\share\infos.txt");
 
-            Run(service, "ExecuteServiceTask", row);
+            Call(service, "ExecuteServiceTask", row);
 
             Assert.Equal("0", Scalar("SELECT COUNT(*) FROM CloudServiceTask WHERE idCloudService = @id", new SqlParameter("@id", row["idCloudService"])));
         }
@@ -200,7 +196,7 @@ namespace timetrack.Tests
             AddMoviment(idEmployee, Yesterday10.AddHours(8), Exit, idDevice, DateTime.Now.AddMinutes(-90));
             AddMoviment(idEmployee, DateTime.Today, Entry, idDevice, DateTime.Now.AddMinutes(-30));
 
-            Run(NewService(), "ExecuteServiceTask", row);
+            Call(NewService(), "ExecuteServiceTask", row);
 
             Assert.Equal(new[] { Yesterday10.AddHours(8).ToString("yyMMddHHmm") }, File.ReadAllLines(Path.Combine(folder, "infos.txt")).Select(l => l.Substring(6, 10)));
         }
@@ -212,7 +208,7 @@ namespace timetrack.Tests
             var service = NewService();
             Setting(service, "BackupFolder", folder);
 
-            Run(service, "ExecuteServiceTask", AddService(Backup, "Backup", new string[0]));
+            Call(service, "ExecuteServiceTask", AddService(Backup, "Backup", new string[0]));
 
             string dump = File.ReadAllText(Directory.GetFiles(folder, "timetrack_*.bak").Single());
             Assert.Contains("CREATE TABLE", dump);
@@ -227,7 +223,7 @@ namespace timetrack.Tests
             AddMoviment(idEmployee, Yesterday10.AddDays(-5), Entry, AddDevice("1", 1), DateTime.Now);
             string file = Path.Combine(folder, "movements.csv");
 
-            Run(NewService(), "ExecuteServiceTask", AddService(MovementsCsv, "CSV", new[] { idEmployee }, daysBack: 2, fileName: file));
+            Call(NewService(), "ExecuteServiceTask", AddService(MovementsCsv, "CSV", new[] { idEmployee }, daysBack: 2, fileName: file));
 
             Assert.Equal(new[] { NumberOf(idEmployee) + ";employee " + idEmployee + ";" + Yesterday10.ToString("yyyy-MM-dd") + ";10:00:00" }, File.ReadAllLines(file));
         }
@@ -241,7 +237,7 @@ namespace timetrack.Tests
             using (var talentia = new Talentia.TalentiaServer(url, folder, "api", "secret"))
             {
                 talentia.Start();
-                Run(NewService(), "ExecuteServiceTask", AddService(TalentiaEmployees, "Talentia", new string[0], apiUrl: url, login: "api", password: "secret"));
+                Call(NewService(), "ExecuteServiceTask", AddService(TalentiaEmployees, "Talentia", new string[0], apiUrl: url, login: "api", password: "secret"));
             }
 
             Assert.Equal("Ana Talentia", Scalar("SELECT name FROM Employees WHERE rhEmployeeNumber = @rh", new SqlParameter("@rh", rh)));
@@ -256,10 +252,10 @@ namespace timetrack.Tests
             using (var talentia = new Talentia.TalentiaServer(url, folder, "api", "secret"))
             {
                 talentia.Start();
-                Run(NewService(), "ExecuteServiceTask", AddService(TalentiaMovements, "Talentia", new[] { idEmployee }, apiUrl: url, login: "api", password: "wrong"));
+                Call(NewService(), "ExecuteServiceTask", AddService(TalentiaMovements, "Talentia", new[] { idEmployee }, apiUrl: url, login: "api", password: "wrong"));
                 Assert.Empty(Directory.GetFiles(folder, "movements_*.json"));
 
-                Run(NewService(), "ExecuteServiceTask", AddService(TalentiaMovements, "Talentia", new[] { idEmployee }, apiUrl: url, login: "api", password: "secret"));
+                Call(NewService(), "ExecuteServiceTask", AddService(TalentiaMovements, "Talentia", new[] { idEmployee }, apiUrl: url, login: "api", password: "secret"));
             }
 
             Assert.Equal("[{\"number\":\"" + NumberOf(idEmployee) + "\",\"date\":\"" + Yesterday10.ToString("yyyy-MM-ddTHH:mm:ss") + "\"}]",
@@ -273,7 +269,7 @@ namespace timetrack.Tests
             string code = "T" + new Random().Next(100000, 999999);
             TestDatabase.Execute("INSERT INTO u_tasks (code, name) VALUES (@code, 'Assembly')", new SqlParameter("@code", code));
 
-            Run(NewService(), "ExecuteServiceTask", row);
+            Call(NewService(), "ExecuteServiceTask", row);
 
             Assert.Equal("Assembly", Scalar("SELECT name FROM TaskManagement WHERE deletedAt IS NULL AND code = @code", new SqlParameter("@code", code)));
         }
@@ -285,7 +281,7 @@ namespace timetrack.Tests
             string code = "M" + new Random().Next(100000, 999999);
             TestDatabase.Execute("INSERT INTO u_machines (code, name) VALUES (@code, 'Press')", new SqlParameter("@code", code));
 
-            Run(NewService(), "ExecuteServiceTask", row);
+            Call(NewService(), "ExecuteServiceTask", row);
 
             Assert.Equal("Press", Scalar("SELECT name FROM Machines WHERE deletedAt IS NULL AND code = @code", new SqlParameter("@code", code)));
         }
@@ -297,7 +293,7 @@ namespace timetrack.Tests
             string idEmployee = AddEmployee();
             TestDatabase.Execute("INSERT INTO u_canteenemployees (number, lunchAllowed, lunchEntryAllowed) VALUES (@number, 1, 0)", new SqlParameter("@number", NumberOf(idEmployee)));
 
-            Run(NewService(), "ExecuteServiceTask", row);
+            Call(NewService(), "ExecuteServiceTask", row);
 
             Assert.Equal("True", Scalar("SELECT lunchAllowed FROM Employees WHERE idEmployees = @id", new SqlParameter("@id", idEmployee)));
             Assert.Equal("False", Scalar("SELECT lunchEntryAllowed FROM Employees WHERE idEmployees = @id", new SqlParameter("@id", idEmployee)));
@@ -311,7 +307,7 @@ namespace timetrack.Tests
             TestDatabase.Execute("INSERT INTO u_canteenpayments (number, paymentDate) VALUES (@number, @date)", new SqlParameter("@number", NumberOf(idEmployee)),
                 new SqlParameter("@date", new DateTime(2030, 1, 31)));
 
-            Run(NewService(), "ExecuteServiceTask", row);
+            Call(NewService(), "ExecuteServiceTask", row);
 
             Assert.Equal(new DateTime(2030, 1, 31), Convert.ToDateTime(Scalar("SELECT paymentDate FROM Employees WHERE idEmployees = @id", new SqlParameter("@id", idEmployee))));
         }
@@ -324,8 +320,8 @@ namespace timetrack.Tests
             TestDatabase.Execute("INSERT INTO CanteenMoviments (idCanteenMoviments, idEmployees, date, exported) VALUES (@id, @idEmployee, @date, 0)",
                 new SqlParameter("@id", TestDatabase.NewId()), new SqlParameter("@idEmployee", idEmployee), new SqlParameter("@date", Yesterday10.AddHours(2)));
 
-            Run(NewService(), "ExecuteServiceTask", row);
-            Run(NewService(), "ExecuteServiceTask", row);
+            Call(NewService(), "ExecuteServiceTask", row);
+            Call(NewService(), "ExecuteServiceTask", row);
 
             DataTable meals = TestDatabase.Query("SELECT date FROM u_canteenmeals WHERE number = @number", new SqlParameter("@number", NumberOf(idEmployee)));
             Assert.Equal(new[] { Yesterday10.AddHours(2) }, meals.Rows.Cast<DataRow>().Select(r => Convert.ToDateTime(r["date"])));
@@ -343,7 +339,7 @@ namespace timetrack.Tests
                 new SqlParameter("@idTask", idTask), new SqlParameter("@start", Yesterday10), new SqlParameter("@end", Yesterday10.AddHours(2)));
             string file = Path.Combine(folder, "sgm.csv");
 
-            Run(NewService(), "ExecuteServiceTask", AddService(SgmTasks, "SGM", new string[0], fileName: file));
+            Call(NewService(), "ExecuteServiceTask", AddService(SgmTasks, "SGM", new string[0], fileName: file));
 
             Assert.Contains(code + ";" + NumberOf(idEmployee) + ";" + Yesterday10.ToString("yyyy-MM-dd HH:mm:ss") + ";" + Yesterday10.AddHours(2).ToString("yyyy-MM-dd HH:mm:ss"),
                 File.ReadAllLines(file));
@@ -358,10 +354,10 @@ namespace timetrack.Tests
             Setting(service, "SgmFolder", folder);
             string file = Path.Combine(folder, "Tasks_" + DateTime.Today.AddDays(-1).ToString("yyyyMMdd") + ".csv");
 
-            Run(service, "CheckExportTaksSGM");
+            Call(service, "CheckExportTaksSGM");
             Assert.True(File.Exists(file));
             File.Delete(file);
-            Run(service, "CheckExportTaksSGM");
+            Call(service, "CheckExportTaksSGM");
 
             Assert.False(File.Exists(file));
         }
@@ -374,7 +370,7 @@ namespace timetrack.Tests
             var service = NewService();
             Setting(service, "SAPFolder", folder);
 
-            Run(service, "CheckFolderSAP");
+            Call(service, "CheckFolderSAP");
 
             Assert.Equal("Production", Scalar("SELECT name FROM Department WHERE deletedAt IS NULL AND code = @code", new SqlParameter("@code", code)));
             Assert.True(File.Exists(Path.Combine(folder, "Processed", "Departments_1.txt")));
@@ -399,7 +395,7 @@ namespace timetrack.Tests
             var service = NewService();
             Setting(service, "RensanexFolder", folder);
 
-            Run(service, "CheckRensanexExcel");
+            Call(service, "CheckRensanexExcel");
 
             Assert.Equal("Rui Rensanex", Scalar("SELECT name FROM Employees WHERE rhEmployeeNumber = @rh", new SqlParameter("@rh", rh)));
             Assert.True(File.Exists(Path.Combine(folder, "Processed", "employees.xlsx")));
@@ -416,7 +412,7 @@ namespace timetrack.Tests
             using (var sap = new SapWebService.SapWebServiceServer(url, folder))
             {
                 sap.Start();
-                Run(service, "CheckSapWS");
+                Call(service, "CheckSapWS");
             }
 
             Assert.Equal("Sara Sap", Scalar("SELECT name FROM Employees WHERE rhEmployeeNumber = @rh", new SqlParameter("@rh", rh)));
@@ -431,7 +427,7 @@ namespace timetrack.Tests
             var service = NewService();
             Setting(service, "EticadataConnectionString", TestDatabase.ConnectionString);
 
-            Run(service, "CheckImportEticadata");
+            Call(service, "CheckImportEticadata");
 
             Assert.Equal("Eva Eticadata", Scalar("SELECT name FROM Employees WHERE rhEmployeeNumber = @rh", new SqlParameter("@rh", rh)));
         }
@@ -457,7 +453,7 @@ namespace timetrack.Tests
             AddMoviment(idEmployee, Yesterday10, Exit, AddDevice("7", 1), DateTime.Now);
             var service = NewService("FolderRenovaExport", folder, "NameFileRenova", "renova.txt", "ConvertCardRenova", convertCard);
 
-            Run(service, "ExecuteServiceTask", AddService(ExportFiles, "Renova export", new[] { idEmployee }));
+            Call(service, "ExecuteServiceTask", AddService(ExportFiles, "Renova export", new[] { idEmployee }));
 
             Assert.Equal(new[] { "0007" + expectedCard + "S" + Yesterday10.ToString("yyMMdd") + "100000" }, File.ReadAllLines(Path.Combine(folder, "renova.txt")));
         }
@@ -474,7 +470,7 @@ namespace timetrack.Tests
             AddMoviment(idEmployee, Yesterday10, movimentType, AddDevice("1", deviceNumber), DateTime.Now.AddMinutes(-5));
             var service = NewService("InfosMULTIFolderLocation", folder);
 
-            Run(service, "ExecuteServiceTask", AddService(ExportFiles, "InfosMULTI " + Guid.NewGuid(), new[] { idEmployee }, companyCode: companyCode, fileName: "infos.txt"));
+            Call(service, "ExecuteServiceTask", AddService(ExportFiles, "InfosMULTI " + Guid.NewGuid(), new[] { idEmployee }, companyCode: companyCode, fileName: "infos.txt"));
 
             Assert.Equal(new[] { string.Format(expected, Yesterday10.ToString("yyMMddHHmm")) }, File.ReadAllLines(Path.Combine(folder, "infos.txt")));
         }

@@ -48,12 +48,12 @@ namespace timetrack.Tests
             }
         }
 
-        private static object Call(timetrackService service, string method, params object[] args)
+        internal static object Call(timetrackService service, string method, params object[] args)
         {
             return typeof(timetrackService).GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Invoke(service, args);
         }
 
-        private static FieldInfo Field(string name)
+        internal static FieldInfo Field(string name)
         {
             return typeof(timetrackService).GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
         }
