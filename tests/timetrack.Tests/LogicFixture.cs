@@ -24,6 +24,20 @@ namespace timetrack.Tests
         // The Parameters rows are read when the Logic is built; they are removed again so the next Logic has the defaults.
         public static Logic NewLogic(params string[] nameValuePairs)
         {
+            string[] ids = AddParameters(nameValuePairs);
+            try
+            {
+                return new Logic(TestDatabase.ConnectionString);
+            }
+            finally
+            {
+                RemoveParameters(ids);
+            }
+        }
+
+        // Rows of the Parameters table (name, value pairs); returns their ids.
+        public static string[] AddParameters(params string[] nameValuePairs)
+        {
             var ids = new string[nameValuePairs.Length / 2];
             for (int i = 0; i < ids.Length; i++)
             {
@@ -31,15 +45,13 @@ namespace timetrack.Tests
                 TestDatabase.Execute("INSERT INTO Parameters (idParameters, name, value) VALUES (@id, @name, @value)", new SqlParameter("@id", ids[i]),
                     new SqlParameter("@name", nameValuePairs[2 * i]), new SqlParameter("@value", nameValuePairs[2 * i + 1]));
             }
-            try
-            {
-                return new Logic(TestDatabase.ConnectionString);
-            }
-            finally
-            {
-                foreach (string id in ids)
-                    TestDatabase.Execute("DELETE FROM Parameters WHERE idParameters = @id", new SqlParameter("@id", id));
-            }
+            return ids;
+        }
+
+        public static void RemoveParameters(string[] ids)
+        {
+            foreach (string id in ids)
+                TestDatabase.Execute("DELETE FROM Parameters WHERE idParameters = @id", new SqlParameter("@id", id));
         }
 
         // Times of day and durations are stored on 1800-01-01.

@@ -30,21 +30,14 @@ namespace timetrack.Tests
         // The service of the test database; the Parameters rows stay while action runs (the jobs read them again).
         private static void WithService(Action<timetrackService> action, params string[] nameValuePairs)
         {
-            var ids = new string[nameValuePairs.Length / 2];
-            for (int i = 0; i < ids.Length; i++)
-            {
-                ids[i] = TestDatabase.NewId();
-                TestDatabase.Execute("INSERT INTO Parameters (idParameters, name, value) VALUES (@id, @name, @value)", new SqlParameter("@id", ids[i]),
-                    new SqlParameter("@name", nameValuePairs[2 * i]), new SqlParameter("@value", nameValuePairs[2 * i + 1]));
-            }
+            string[] ids = AddParameters(nameValuePairs);
             try
             {
                 action(new timetrackService(TestDatabase.ConnectionString, false, ""));
             }
             finally
             {
-                foreach (string id in ids)
-                    TestDatabase.Execute("DELETE FROM Parameters WHERE idParameters = @id", new SqlParameter("@id", id));
+                RemoveParameters(ids);
             }
         }
 
