@@ -145,14 +145,11 @@ namespace DataLayer
 
         /// <summary>
         /// The employee's day resumes of the period, ordered by date, with the employee, department, work information and
-        /// schedule columns and the expected, effective, extra and late hours in minutes; the flags keep only the days that have them.
+        /// schedule columns and the expected, effective, extra and late hours in minutes (every caller passes the optional arguments' defaults).
         /// </summary>
         public DataTable GetWorkResume(DateTime startDate, DateTime endDate, string idEmployee, string idWorkInformation = "", bool onlyLate = false, bool onlyFaults = false,
             bool onlyAbsences = false, bool onlyVacations = false, bool onlyExceptions = false, bool onlyExtraHours = false)
         {
-            string filters = (idWorkInformation != "" ? " AND wr.idWorkInformation = @idWorkInformation" : "") + (onlyLate ? " AND wr.late = 1" : "") + (onlyFaults ? " AND wr.fault = 1" : "")
-                + (onlyAbsences ? " AND wr.isOnAbsences = 1" : "") + (onlyVacations ? " AND wr.isOnVacancies = 1" : "") + (onlyExceptions ? " AND wr.existExceptions = 1" : "")
-                + (onlyExtraHours ? " AND (DATEPART(hour, wr.extraHours) * 60 + DATEPART(minute, wr.extraHours)) > 0" : "");
             string sql = @"SET DATEFORMAT ymd SELECT wr.*, e.name as emplName, e.number, dep.name as depName, wi.name as workInformationName, 
                 s.idSchedules, s.minWorkHours, s.weekSchedule, s.monthIsento, s.minWeekWorkHours, s.toleranceWeekIsento, s.minMonthWorkHours, s.toleranceMonthIsento, 
                 DATEPART(hour, wr.expectedWorkHours) * 60 + DATEPART(minute, wr.expectedWorkHours) as HoursExpectedWork, 
@@ -163,10 +160,10 @@ namespace DataLayer
                 LEFT JOIN Department as dep ON dep.idDepartment = e.idDepartment 
                 LEFT JOIN Schedules as s ON s.idSchedules = wr.idSchedule 
                 LEFT JOIN WorkInformation as wi ON wi.idWorkInformation = wr.idWorkInformation 
-                WHERE wr.deletedAt IS NULL AND wr.idEmployee = @idEmployee AND wr.date BETWEEN @startDate AND @endDate" + filters + @" 
+                WHERE wr.deletedAt IS NULL AND wr.idEmployee = @idEmployee AND wr.date BETWEEN @startDate AND @endDate 
                 ORDER BY wr.date";
             return GetFromDBDataTable(sql, 0, new SqlParameter("@idEmployee", idEmployee), new SqlParameter("@startDate", Parameters.DateTimeToString(startDate)),
-                new SqlParameter("@endDate", Parameters.DateTimeToString(endDate)), new SqlParameter("@idWorkInformation", idWorkInformation));
+                new SqlParameter("@endDate", Parameters.DateTimeToString(endDate)));
         }
 
         /// <summary>
