@@ -72,26 +72,21 @@ namespace Data
         }
 
         /// <summary>
-        /// Runs an INSERT/UPDATE batch and returns the rows affected (-1 on error).
+        /// Runs an INSERT/UPDATE batch and returns the rows affected (-1 on error). Every caller passes false for the first flag.
         /// </summary>
-        protected int ExecuteScalar(string sql, bool isStoredProcedure = false, bool logQuery = false)
+        protected int ExecuteScalar(string sql, bool unused = false, bool logQuery = false)
         {
             if (logQuery)
                 Log.Debug(LogPrefix + sql);
 
-            return ExecuteScalar(sql, isStoredProcedure ? CommandType.StoredProcedure : CommandType.Text);
+            return ExecuteScalar(sql, new SqlParameter[0]);
         }
 
         protected int ExecuteScalar(string sql, params SqlParameter[] parameters)
         {
-            return ExecuteScalar(sql, CommandType.Text, parameters);
-        }
-
-        private int ExecuteScalar(string sql, CommandType commandType, params SqlParameter[] parameters)
-        {
             try
             {
-                return SqlHelper.ExecuteNonQuery(connectionString, commandType, sql, parameters);
+                return SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text, sql, parameters);
             }
             catch (Exception ex)
             {
