@@ -10,4 +10,6 @@ fi
 dotnet build 005_timetrack/timetrack.csproj -v q -nologo
 bindir="$PWD/005_timetrack/bin/Debug/net48"
 mkdir -p "$bindir/Devices"
+# The code names its files with "\" (Windows paths): MONO_IOMAP maps them.
+export MONO_IOMAP=all
 exec mono-service -d:"$bindir" -l:"$bindir/timetrack.lock" --no-daemon "$bindir/timetrack.exe"

@@ -529,8 +529,8 @@ namespace time.track.logic {
                 DataTable movment = _logic.DbMethods.GetLastEmployeeMovimentsWithoutWorkCodeFrominterval(emp, DateTime.Now.Date, DateTime.Now, false);
                 if (movment != null) {
                     if (movment.Rows.Count != 0) {
-                        string movType = movment.Rows[0]["movimentType"].ToString();
-                        DateTime movDate = Convert.ToDateTime(movment.Rows[0]["date"]);
+                        string movType = movment.Rows[movment.Rows.Count - 1]["movimentType"].ToString();
+                        DateTime movDate = Convert.ToDateTime(movment.Rows[movment.Rows.Count - 1]["date"]);
 
                         if (movDate < DateTime.Now.Date.AddDays(-1)) {
                             employeesOthers.Add(emp);

@@ -179,7 +179,7 @@ namespace time.track
                             dt.Rows[dt.Rows.Count - 1]["Duracao"] = hours.ToString().Replace('.', ',');
                             dt.Rows[dt.Rows.Count - 1]["Horas"] = 1;
 
-                            if (Convert.ToInt32(absences.Rows[j]["numberDays"].ToString()) < 8)
+                            if (Convert.ToInt32(absences.Rows[j]["numberDays"]) < 8)
                             {
                                 subsAlimento = 1;
                             }

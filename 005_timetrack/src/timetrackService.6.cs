@@ -25,15 +25,15 @@ namespace time.track
         {
             // Each visitor alert row is handled once per call. Most type ids only get their row
             // dated one year ahead, while five ids run a visitor check and are restamped with
-            // today at 04:00. Errors inside each check are swallowed. An exception thrown outside
+            // the next day's 04:00. Errors inside each check are swallowed. An exception thrown outside
             // those blocks jumps to the outer catch and leaves the remaining rows for the next
             // call.
             try
             {
                 DateTime dtNow = DateTime.Now;
                 // This is the stamp for rows checked today and for gated rows that were not due:
-                // today's date at 04:00.
-                DateTime dtProxRun = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, 4, 0, 0);
+                // the next day's 04:00.
+                DateTime dtProxRun = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, 4, 0, 0).AddDays(1);
                 
 
                 for (int i = 0; i < dtAlerts.Rows.Count; i++)
@@ -305,7 +305,7 @@ namespace time.track
                     else
                     {
                         // This is reached only by the three gated types when NeedToExecute returns
-                        // false. The row is restamped with today at 04:00.
+                        // false. The row is restamped with the next day's 04:00.
                         Logic.DbMethods.UpdateVisitorsAlertsLastProcess(dtAlerts.Rows[i]["idVisitorsAlerts"].ToString(), dtProxRun);
                     }
                 }

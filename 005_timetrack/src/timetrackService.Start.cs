@@ -316,23 +316,28 @@ namespace time.track
                     DeviceConnection device = (DeviceConnection)Logic.Parameters.AllDevices[i];
                     if (!device.Enable)
                         continue;
-                    try
+                    // Tasks due in the same tick run on their own threads over the same clock objects:
+                    // one task at a time holds a clock from its connect to its disconnect.
+                    lock (device)
                     {
-                        if (!device.Connected)
-                            device.ConnectEthernet();
+                        try
+                        {
+                            if (!device.Connected)
+                                device.ConnectEthernet();
 
-                        if (device.Connected)
-                            task(device);
-                        else
-                            Shared.Log.Info((UseCloud ? ClientId : "") + " The device " + device.Name + " is not connected.");
-                    }
-                    catch (Exception e)
-                    {
-                        Shared.Log.Error((UseCloud ? ClientId : "") + " Error " + taskName + ", device " + device.Name + ": " + e.Message, e);
-                    }
-                    finally
-                    {
-                        device.Disconnect();
+                            if (device.Connected)
+                                task(device);
+                            else
+                                Shared.Log.Info((UseCloud ? ClientId : "") + " The device " + device.Name + " is not connected.");
+                        }
+                        catch (Exception e)
+                        {
+                            Shared.Log.Error((UseCloud ? ClientId : "") + " Error " + taskName + ", device " + device.Name + ": " + e.Message, e);
+                        }
+                        finally
+                        {
+                            device.Disconnect();
+                        }
                     }
                 }
             }

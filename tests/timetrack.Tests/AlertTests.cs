@@ -158,9 +158,12 @@ namespace timetrack.Tests
             Assert.Equal(new[] { "visitor@example.com: visitor limit  total  " }, Queued(idVisitorsAlerts));
             Assert.Single(Queued(idDeviceAlert));
             Assert.Equal(phone, TestDatabase.Query("SELECT numberToSend FROM AlertsSMS WHERE idEmployeesAlerts = @id", new SqlParameter("@id", idDeviceAlert)).Rows[0][0]);
-            // Each alert is stamped as processed: the employee's due again tomorrow, the visitor's today at 04:00.
+            // Each alert is stamped as processed: the employee's due again tomorrow, the visitor's tomorrow at 04:00; the next tick queues neither again.
             Assert.Equal(DateTime.Today.AddDays(1), Convert.ToDateTime(TestDatabase.Query("SELECT lastProcess FROM EmployeesAlerts WHERE idEmployeesAlerts = @id", new SqlParameter("@id", idEmployeesAlerts)).Rows[0][0]));
-            Assert.Equal(DateTime.Today.AddHours(4), Convert.ToDateTime(TestDatabase.Query("SELECT lastProcess FROM VisitorsAlerts WHERE idVisitorsAlerts = @id", new SqlParameter("@id", idVisitorsAlerts)).Rows[0][0]));
+            Assert.Equal(DateTime.Today.AddDays(1).AddHours(4), Convert.ToDateTime(TestDatabase.Query("SELECT lastProcess FROM VisitorsAlerts WHERE idVisitorsAlerts = @id", new SqlParameter("@id", idVisitorsAlerts)).Rows[0][0]));
+            Call(NewService(), "CheckAlerts");
+            Assert.Equal(2, Queued(idEmployeesAlerts).Length);
+            Assert.Single(Queued(idVisitorsAlerts));
         }
 
         [Fact]

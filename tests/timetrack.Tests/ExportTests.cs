@@ -141,18 +141,24 @@ namespace timetrack.Tests
         // ---- Scheduled services ----
 
         [Fact]
-        public void PrimaveraExportWritesTheExtraHoursOfTheWindow()
+        public void PrimaveraExportWritesTheExtraHoursAndVacationDaysOfTheWindow()
         {
             string idEmployee = AddEmployee();
             string rh = "RH" + new Random().Next(100000, 999999);
             Set("Employees", idEmployee, "rhEmployeeNumber", rh);
             TestDatabase.Execute("INSERT INTO ExtraHours (idExtraHours, idEmployees, date, quantity, idTypeExtraHours) VALUES (@id, @idEmployee, @date, 2.5, @idType)",
                 new SqlParameter("@id", TestDatabase.NewId()), new SqlParameter("@idEmployee", idEmployee), new SqlParameter("@date", Yesterday10), new SqlParameter("@idType", NightExtraHours));
+            // A one-day vacation on a working day of the window, in the employee's schedule of 8 hours.
+            DateTime weekday = Enumerable.Range(1, 3).Select(n => DateTime.Today.AddDays(-n)).First(day => day.DayOfWeek != DayOfWeek.Saturday && day.DayOfWeek != DayOfWeek.Sunday);
+            string onVacation = AddScheduledEmployee(AddSchedule(), weekday);
+            Set("Employees", onVacation, "rhEmployeeNumber", rh + "V");
+            AddVacationDay(onVacation, weekday);
             var service = NewService("PrimaveraFolderLocation", folder, "PrimaveraFilename", "primavera.txt");
 
-            Call(service, "ExecuteServiceTask", AddService(ExportFiles, "Primavera export", new[] { idEmployee }, daysBack: 2));
+            Call(service, "ExecuteServiceTask", AddService(ExportFiles, "Primavera export", new[] { idEmployee, onVacation }, daysBack: 3));
 
-            Assert.Equal(new[] { "H;" + rh + ";" + Yesterday10.ToString("dd-MM-yyyy") + ";N;2.50;1;0;0;0;0" }, File.ReadAllLines(Path.Combine(folder, "primavera.txt")));
+            Assert.Equal(new[] { "F;" + rh + "V;" + weekday.ToString("dd-MM-yyyy") + ";F50;8;1;1;0;0;0", "H;" + rh + ";" + Yesterday10.ToString("dd-MM-yyyy") + ";N;2.50;1;0;0;0;0" },
+                File.ReadAllLines(Path.Combine(folder, "primavera.txt")).OrderBy(line => line));
         }
 
         [Fact]

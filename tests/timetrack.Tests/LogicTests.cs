@@ -123,6 +123,22 @@ namespace timetrack.Tests
         }
 
         [Fact]
+        public void StatisticsOfTodayJudgeTheEmployeesWithoutAScheduleByTheirLastPunch()
+        {
+            string wentOut = AddEmployee(), stillIn = AddEmployee();
+            TimeSpan third = new TimeSpan((DateTime.Now - DateTime.Today).Ticks / 3);
+            AddPunches(wentOut, DateTime.Today, third.ToString(@"hh\:mm\:ss"), (third + third).ToString(@"hh\:mm\:ss"));
+            AddPunches(stillIn, DateTime.Today, third.ToString(@"hh\:mm\:ss"));
+
+            NewLogic().Core.calcStatistics();
+
+            DataRow statistics = TestDatabase.Query("SELECT employeesIN, employeesOthers FROM [Statistics] WHERE deletedAt IS NULL AND date >= @today ORDER BY date DESC", new SqlParameter("@today", DateTime.Today)).Rows[0];
+            Assert.Contains(stillIn, statistics["employeesIN"].ToString());
+            Assert.DoesNotContain(wentOut, statistics["employeesIN"].ToString());
+            Assert.Contains(wentOut, statistics["employeesOthers"].ToString());
+        }
+
+        [Fact]
         public void VacationsResumeOfTheYearTakesTheDaysLeftFromLastYear()
         {
             Logic logic = NewLogic("VacationsDays", "25");

@@ -214,10 +214,14 @@ namespace timetrack.Tests
             string code = random.Next(10000, 99999).ToString();
             TestDatabase.Execute("INSERT INTO TaskManagement (idTaskManagement, code, name) VALUES (@id, @code, 'Assembly')", new SqlParameter("@id", TestDatabase.NewId()), new SqlParameter("@code", code));
 
+            // Due in the same minute, the tick runs the three at once, each on its own thread over the same clocks.
+            string[] idServices = new[] { SyncDevicesTime, SendTasksToDevices, DeleteDeviceMovements }.Select(type => AddService(type, DateTime.Now.AddMinutes(-1))).ToArray();
             WithService(service =>
             {
-                foreach (string type in new[] { SyncDevicesTime, SendTasksToDevices, DeleteDeviceMovements })
-                    Call(service, "ExecuteServiceTask", Service(AddService(type, null)));
+                WorkerRunning(service);
+                service.ProcessService();
+                foreach (string idService in idServices)
+                    WaitForRun(service, idService);
             });
 
             string log = ClockLog(address);
