@@ -102,12 +102,18 @@ namespace DataLayer
         public int deleteEmployeeContingentValues(string idEmployeesContingentValues) => deleteEmployeesContingentValues(idEmployeesContingentValues);
 
         /// <summary>
-        /// Adds an approved vacation (Vacations) and links it to the employee (EmployeeVacations); 0 when written.
+        /// Adds an approved vacation (Vacations), links it to the employee (EmployeeVacations) and adds its days to the year's used days
+        /// (VacationsResume, when the year has its row); 0 when written.
         /// </summary>
         public int addEmployeeVacations(string idEmployee, DateTime startDate, DateTime endDate, double numberDays, string comments, bool approved, string idUser, ref string message, bool approvedBySuperior)
         {
             message = "";
-            return AddEmployeeVacations(idEmployee, AddVacation(startDate, endDate, numberDays, comments, approved, "", approvedBySuperior));
+            int result = AddEmployeeVacations(idEmployee, AddVacation(startDate, endDate, numberDays, comments, approved, "", approvedBySuperior));
+            DataTable resume = GetEmployeeYearVacationsResume(idEmployee, startDate.Year);
+            if (resume != null && resume.Rows.Count > 0)
+                UpdateVacationsResume(resume.Rows[0]["idVacationsResume"].ToString(), idEmployee, startDate.Year, Convert.ToDouble(resume.Rows[0]["total"]), Convert.ToDouble(resume.Rows[0]["used"]) + numberDays,
+                    Convert.ToDouble(resume.Rows[0]["older"]), resume.Rows[0]["code"].ToString(), resume.Rows[0]["notes"].ToString());
+            return result;
         }
 
         public int addEmployeeVacations(string idEmployee, DateTime startDate, DateTime endDate, double numberDays, string comments, bool approved, string idUser, out string message)

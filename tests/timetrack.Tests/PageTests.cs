@@ -160,7 +160,7 @@ namespace timetrack.Tests
         }
 
         // The vacations import (the SAP console's; the vacations page's, behind the licence check, is the same): a day is booked when the
-        // employee has no vacation that day and his balance of the year (total + older when approved - used) is at least one day.
+        // employee has no vacation that day and his balance of the year (total + older when approved - used) is at least one day; each day booked is used.
         [Fact]
         public void VacationsImportBooksTheFreeDaysOfTheEmployeesWithBalance()
         {
@@ -179,11 +179,13 @@ namespace timetrack.Tests
             string read = browser.Post("ImportExport/ConfigSAP.aspx", page, "ButtonUpload7", "Load", "FileUpload6", new UploadedFile("vacations.txt", Latin1.GetBytes(file)));
             string imported = browser.Post("ImportExport/ConfigSAP.aspx", read, "ASPxButton6", "Import");
 
-            Assert.Contains("Imported 5!", imported);
+            Assert.Contains("Imported 3!", imported);
             Assert.Equal(new[] { "2023-06-05", "2023-06-06", "2023-06-07" }, VacationDays(withBalance));
             Assert.Empty(VacationDays(olderNotApproved));
-            Assert.Equal(new[] { "2023-06-05", "2023-06-06", "2023-06-07" }, VacationDays(olderApproved));
+            Assert.Equal(new[] { "2023-06-05" }, VacationDays(olderApproved));
             Assert.Empty(VacationDays(usedUp));
+            Assert.Equal(new[] { 2.0, 1.0, 21.5 }, new[] { withBalance, olderApproved, usedUp }.Select(id => Convert.ToDouble(LogicFixture.Scalar(
+                "SELECT used FROM VacationsResume WHERE idEmployee = @id AND year = 2023", new SqlParameter("@id", id)))));
         }
 
         // ---- Rows the tests write ----
