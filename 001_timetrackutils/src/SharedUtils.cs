@@ -56,7 +56,7 @@ namespace time.track.utils
                     if (repeatTime)
                     {
                         var next = nextPossibleDateTime;
-                        while (next < nextPossibleDateTime + tsRepeatDuration)
+                        while (next == nextPossibleDateTime || next < nextPossibleDateTime + tsRepeatDuration)
                         {
                             if (next > now)
                             {

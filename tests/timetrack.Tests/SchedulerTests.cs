@@ -35,6 +35,14 @@ namespace timetrack.Tests
         }
 
         [Fact]
+        public void RepeatEveryMinutesWithoutDurationStillRunsAtTheBaseTime()
+        {
+            var tomorrow = DateTime.Now.Date.AddDays(1);
+            var day = ((int)tomorrow.DayOfWeek + 1).ToString();
+            Assert.Equal(tomorrow, SharedUtils.GetNextRunDate(true, DateTime.MinValue, day, "00:00", true, "00:15", ""));
+        }
+
+        [Fact]
         public void RepeatWithNoDaysListedIsPushedFiftyYearsAway()
         {
             var next = SharedUtils.GetNextRunDate(true, DateTime.Now, "", "10:00", false, "", "");
