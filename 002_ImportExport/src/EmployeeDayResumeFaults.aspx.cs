@@ -246,6 +246,7 @@ public class EmployeeDayResumeFaults : BasePage
         catch (Exception e)
         {
             time.track.utils.Shared.Log.Error("", e);
+            throw;
         }
     }
 
@@ -853,7 +854,7 @@ public class EmployeeDayResumeFaults : BasePage
                                 }
                                 else
                                 {
-                                    if (extraHours.Minute > (minTrunc * (j)) && extraHours.Minute < ((minTrunc * (j + 1)) - 1))
+                                    if (extraHours.Minute > (minTrunc * (j)) && extraHours.Minute < (minTrunc * (j + 1)))
                                     {
                                         int totalMin = extraHours.Minute;
                                         extraHours = extraHours.AddMinutes((minTrunc * j) - totalMin);
@@ -871,7 +872,7 @@ public class EmployeeDayResumeFaults : BasePage
                         diff = wHour + ":" + minutes;
                         if (diff == "0:00" && expectedHours == estimatedHours)
                         {
-                            if (!extraInfo.Contains("Férias"))
+                            if (!extraInfo.Contains("Férias") && !extraInfo.Contains(Resources.Localization.Resx.Vacations))
                             {
                                 extraInfo = "Normal";
                             }
