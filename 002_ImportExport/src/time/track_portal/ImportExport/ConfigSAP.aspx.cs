@@ -55,6 +55,8 @@ namespace time.track_portal.ImportExport
 
         protected void UploadFile2(object sender, EventArgs e)
         {
+            if (!FileUpload1.HasFile)
+                return;
             string fileName = Path.GetFileName(FileUpload1.FileName);
             string savePath = tempPath + "\\" + fileName;
             FileUpload1.SaveAs(savePath);
@@ -72,6 +74,9 @@ namespace time.track_portal.ImportExport
             catch (Exception errorImport)
             {
                 time.track.utils.Shared.Log.Error("Error import employees from SAP: " + errorImport.Message, errorImport);
+                dtExcel10 = null;
+                ASPxButton1.Enabled = false;
+                ShowAlertBox(Resources.Localization.Resx.ErrorImportingFile, "Error", "");
             }
         }
         public DataTable importFile(string path)
@@ -157,6 +162,8 @@ namespace time.track_portal.ImportExport
 
         protected void UploadFile3(object sender, EventArgs e)
         {
+            if (!FileUpload2.HasFile)
+                return;
             string fileName = Path.GetFileName(FileUpload2.FileName);
             string savePath = tempPath + "\\" + fileName;
             FileUpload2.SaveAs(savePath);
@@ -174,6 +181,9 @@ namespace time.track_portal.ImportExport
             catch (Exception errorImport)
             {
                 time.track.utils.Shared.Log.Error("Error import employees from SAP: " + errorImport.Message, errorImport);
+                dtExcel11 = null;
+                ASPxButton2.Enabled = false;
+                ShowAlertBox(Resources.Localization.Resx.ErrorImportingFile, "Error", "");
             }
         }
 
@@ -217,6 +227,8 @@ namespace time.track_portal.ImportExport
 
         protected void UploadFile4(object sender, EventArgs e)
         {
+            if (!FileUpload3.HasFile)
+                return;
             string fileName = Path.GetFileName(FileUpload3.FileName);
             string savePath = tempPath + "\\" + fileName;
             FileUpload3.SaveAs(savePath);
@@ -234,6 +246,9 @@ namespace time.track_portal.ImportExport
             catch (Exception errorImport)
             {
                 time.track.utils.Shared.Log.Error("Error import employees from SAP: " + errorImport.Message, errorImport);
+                dtExcel12 = null;
+                ASPxButton3.Enabled = false;
+                ShowAlertBox(Resources.Localization.Resx.ErrorImportingFile, "Error", "");
             }
         }
 
@@ -278,6 +293,8 @@ namespace time.track_portal.ImportExport
 
         protected void UploadFile5(object sender, EventArgs e)
         {
+            if (!FileUpload4.HasFile)
+                return;
             string fileName = Path.GetFileName(FileUpload4.FileName);
             string savePath = tempPath + "\\" + fileName;
             FileUpload4.SaveAs(savePath);
@@ -295,6 +312,9 @@ namespace time.track_portal.ImportExport
             catch (Exception errorImport)
             {
                 time.track.utils.Shared.Log.Error("Error import employees from SAP: " + errorImport.Message, errorImport);
+                dtExcel13 = null;
+                ASPxButton4.Enabled = false;
+                ShowAlertBox(Resources.Localization.Resx.ErrorImportingFile, "Error", "");
             }
         }
 
@@ -338,6 +358,8 @@ namespace time.track_portal.ImportExport
 
         protected void UploadFile6(object sender, EventArgs e)
         {
+            if (!FileUpload5.HasFile)
+                return;
             string fileName = Path.GetFileName(FileUpload5.FileName);
             string savePath = tempPath + "\\" + fileName;
             FileUpload5.SaveAs(savePath);
@@ -355,6 +377,9 @@ namespace time.track_portal.ImportExport
             catch (Exception errorImport)
             {
                 time.track.utils.Shared.Log.Error("Error import employees from SAP: " + errorImport.Message, errorImport);
+                dtExcel14 = null;
+                ASPxButton5.Enabled = false;
+                ShowAlertBox(Resources.Localization.Resx.ErrorImportingFile, "Error", "");
             }
         }
         public int importDataTable(DataTable dtResult)
@@ -459,6 +484,8 @@ namespace time.track_portal.ImportExport
 
         protected void UploadFile7(object sender, EventArgs e)
         {
+            if (!FileUpload6.HasFile)
+                return;
             string fileName = Path.GetFileName(FileUpload6.FileName);
             string savePath = tempPath + "\\" + fileName;
             FileUpload6.SaveAs(savePath);
@@ -476,6 +503,9 @@ namespace time.track_portal.ImportExport
             catch (Exception errorImport)
             {
                 time.track.utils.Shared.Log.Error("Error import employees from SAP: " + errorImport.Message, errorImport);
+                dtExcel15 = null;
+                ASPxButton6.Enabled = false;
+                ShowAlertBox(Resources.Localization.Resx.ErrorImportingFile, "Error", "");
             }
         }
         public DataTable importFile2(string path)
