@@ -28,9 +28,9 @@ namespace time.track.logic
                         {
                             DateTime startDate = Convert.ToDateTime(rowContingent["startDate"]);
                             DateTime endDate = Convert.ToDateTime(rowContingent["endDate"]);
-                            // Both bounds are exclusive: a date equal to startDate or endDate
-                            // leaves that quota row untouched.
-                            if (date > startDate && date < endDate)
+                            // Both bounds are inclusive: a date equal to startDate or endDate
+                            // also recalculates that quota row.
+                            if (date >= startDate && date <= endDate)
                             {
                                 double used = 0;
                                 bool justDays = false;
@@ -648,7 +648,7 @@ namespace time.track.logic
                                     ((type == "vacations" && _logic.Parameters.ApprovalByLevelsVacations) ||
                                     (type == "absences" && _logic.Parameters.ApprovalByLevelsAbsences) ||
                                     (type == "moviments" && _logic.Parameters.ApprovalByLevelsMoviments) ||
-                                    (type == "extraHours" && _logic.Parameters.ApprovalExtraHoursRequired)))
+                                    (type == "extraHours" && _logic.Parameters.ApprovalByLevelsExtraHours)))
                                     || (numberOfApprovals && _logic.Parameters.RequiredNumberOfApprovals);
         }
 
