@@ -288,7 +288,10 @@ namespace time.track.logic
                     endHour = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, endHour.Hour, endHour.Minute, endHour.Second);
                     if (endHour < startHour)
                     {
-                        endHour = endHour.AddDays(1);
+                        if (DateTime.Now <= endHour)
+                            startHour = startHour.AddDays(-1);
+                        else
+                            endHour = endHour.AddDays(1);
                     }
                     if (DateTime.Now >= startHour && DateTime.Now <= endHour)
                     {
