@@ -584,7 +584,7 @@ namespace time.track.logic
                             }
                         }
                     }
-                    else
+                    else if (dtMovFromStartOfDay != null)
                     {
                         var movementType = dtMovFromStartOfDay.Rows[dtMovFromStartOfDay.Rows.Count - 1]["movimentType"].ToString();
 
