@@ -90,12 +90,12 @@ namespace time.track.logic
                 {
                     if (cs.Schedule.Rows.Count > 0 && Convert.ToBoolean(cs.Schedule.Rows[0]["isento"]))
                     {
-                        if (cs.Date.Day < _logic.Core.DateToday.Day)
+                        if (cs.Date.Date < _logic.Core.DateToday.Date)
                         {
                             continue;
                         }
 
-                        if (cs.Date.Day > _logic.Core.DateToday.Day)
+                        if (cs.Date.Date > _logic.Core.DateToday.Date)
                         {
                             idsRemoveFromStatistics.Add(cs.Id);
                         }
