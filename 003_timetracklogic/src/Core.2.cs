@@ -217,7 +217,7 @@ namespace time.track.logic
                         idScheduleDetail = dtSchedule.Rows[0]["idSchedules"].ToString();
                         absenceIsento = Convert.ToBoolean(dtSchedule.Rows[0]["isento"]);
                         hourToChangeDay = Convert.ToDateTime(dtSchedule.Rows[0]["hourToChangeDay"]);
-                        scheduleStartDayYesterday = dtSchedule.Rows[0]["startPreviousDay"] != null && Convert.ToBoolean(dtSchedule.Rows[0]["startPreviousDay"]);
+                        scheduleStartDayYesterday = dtSchedule.Rows[0]["startPreviousDay"] != null && dtSchedule.Rows[0]["startPreviousDay"] != DBNull.Value && Convert.ToBoolean(dtSchedule.Rows[0]["startPreviousDay"]);
                         minWorkTime = Convert.ToDateTime(dtSchedule.Rows[0]["minWorkHours"]);
                         
                         DateTime notDiscountBreakIfWorkLessThan = Convert.ToDateTime(dtSchedule.Rows[0]["notDiscountBreakIfWorkLessThan"]);
