@@ -95,6 +95,8 @@ namespace time.track.logic
                 {
                     effectiveWorkHours = new TimeSpan(0, 0, 0);
                 }
+
+                tsEffectiveWorkhours = new DateTime(1800, 1, 1, effectiveWorkHours.Hours, effectiveWorkHours.Minutes, effectiveWorkHours.Seconds);
             }
 
             var emptyTs = new DateTime(1800, 1, 1);
@@ -1060,7 +1062,8 @@ namespace time.track.logic
                                                 }
 
                                                 tsEffectiveWorkhours = new DateTime(1800, 1, 1, effectiveWorkHours.Hours, effectiveWorkHours.Minutes, effectiveWorkHours.Seconds);
-                                                tsExtraHours = new DateTime(1800, 1, 1 + extraHours.Days, extraHours.Hours, extraHours.Minutes, extraHours.Seconds);
+                                                var discountedExtraHours = tsExtraHours.Add(-timeToDiscountFromExtraHours);
+                                                tsExtraHours = discountedExtraHours < emptyTs ? emptyTs : discountedExtraHours;
                                                 tsTotalEffectiveWorkhours = new DateTime(1800, 1, 1, tsFullEffectiveWorkHours.Hours, tsFullEffectiveWorkHours.Minutes, tsFullEffectiveWorkHours.Seconds);
                                             }
                                         }
@@ -1099,8 +1102,9 @@ namespace time.track.logic
                         }
                     }
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    Shared.Log.Error((_logic.DbMethods.UseCloud ? _logic.DbMethods.AccountID + " " : "") + "Error reading employee parameters, for employee(id):  " + idEmployee, ex);
                 }                
             }
 
@@ -1384,7 +1388,7 @@ namespace time.track.logic
 
                     if ((totalWorkedExtraMinutes + tsExtraHours.TimeOfDay.TotalMinutes) > totalMinutesToCompare)
                     {
-                        int diffOfAvailableMinutes = totalMinutesToCompare - totalExtraMinutes;
+                        int diffOfAvailableMinutes = Math.Max(0, totalMinutesToCompare - totalExtraMinutes);
 
                         tsExtraHours = tsExtraHours.AddHours(-tsExtraHours.Hour);
                         tsExtraHours = tsExtraHours.AddMinutes(-tsExtraHours.Minute);
@@ -1420,7 +1424,7 @@ namespace time.track.logic
 
                     if ((totalWorkedExtraMinutes + tsExtraHours.TimeOfDay.TotalMinutes) > totalMinutesToCompare)
                     {
-                        int diffOfAvailableMinutes = totalMinutesToCompare - totalExtraMinutes;
+                        int diffOfAvailableMinutes = Math.Max(0, totalMinutesToCompare - totalExtraMinutes);
 
                         tsExtraHours = tsExtraHours.AddHours(-tsExtraHours.Hour);
                         tsExtraHours = tsExtraHours.AddMinutes(-tsExtraHours.Minute);
@@ -1456,7 +1460,7 @@ namespace time.track.logic
 
                     if ((totalWorkedExtraMinutes + tsExtraHours.TimeOfDay.TotalMinutes) > totalMinutesToCompare)
                     {
-                        int diffOfAvailableMinutes = totalMinutesToCompare - totalExtraMinutes;
+                        int diffOfAvailableMinutes = Math.Max(0, totalMinutesToCompare - totalExtraMinutes);
 
                         tsExtraHours = tsExtraHours.AddHours(-tsExtraHours.Hour);
                         tsExtraHours = tsExtraHours.AddMinutes(-tsExtraHours.Minute);
@@ -2084,7 +2088,7 @@ namespace time.track.logic
                     var scheduleEntryHour = Convert.ToDateTime(dtScheduleTomorrow.Rows[0]["entryHour"]);
                     var scheduleEntryHourTomorrow = new DateTime(tomorrowDate.Year, tomorrowDate.Month, tomorrowDate.Day, scheduleEntryHour.Hour, scheduleEntryHour.Minute, scheduleEntryHour.Second);
                     var scheduleHourToChangeDay = Convert.ToDateTime(dtScheduleTomorrow.Rows[0]["hourToChangeDay"]);
-                    bool scheduleStartPeviousDay = dtScheduleTomorrow.Rows[0]["startPreviousDay"] != null ? Convert.ToBoolean(dtScheduleTomorrow.Rows[0]["startPreviousDay"]) : false;
+                    bool scheduleStartPeviousDay = dtScheduleTomorrow.Rows[0]["startPreviousDay"] != null && dtScheduleTomorrow.Rows[0]["startPreviousDay"] != DBNull.Value ? Convert.ToBoolean(dtScheduleTomorrow.Rows[0]["startPreviousDay"]) : false;
                     var scheduleEntryHourTomorrowStartDay = new DateTime(tomorrowDate.Year, tomorrowDate.Month, tomorrowDate.Day, 0, 0, 0);
                     scheduleEntryHourTomorrowStartDay = scheduleEntryHourTomorrowStartDay.AddHours(scheduleHourToChangeDay.Hour);
                     scheduleEntryHourTomorrowStartDay = scheduleEntryHourTomorrowStartDay.AddMinutes(scheduleHourToChangeDay.Minute);
@@ -2322,8 +2326,9 @@ namespace time.track.logic
                             tsTotalEffectiveWorkhours = tsTotalEffectiveWorkhours.AddMinutes((Convert.ToInt32(absenceTmp["hours"]) * 60 + Convert.ToInt32(absenceTmp["minutes"])));
                         }
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
+                        Shared.Log.Error((_logic.DbMethods.UseCloud ? _logic.DbMethods.AccountID + " " : "") + "Error adding absence time to effective hours, for employee(id):  " + idEmployee, ex);
                     }
                 }
             }

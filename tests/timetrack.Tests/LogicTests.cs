@@ -261,6 +261,20 @@ namespace timetrack.Tests
                 new SqlParameter("@id", idEmployee), new SqlParameter("@type", type)));
         }
 
+        // Extra hours over the week's cap are cut to nothing once the days before have used it up.
+        [Fact]
+        public void WeekCapOfExtraHoursLeavesNoneOnceTheEarlierDaysUsedItUp()
+        {
+            string idEmployee = AddScheduledEmployee(AddSchedule(), Monday, Monday.AddDays(1));
+            AddPunches(idEmployee, Monday, "09:00", "13:00", "14:00", "19:30");
+            AddPunches(idEmployee, Monday.AddDays(1), "09:00", "13:00", "14:00", "19:30");
+            Recalc(NewLogic(), idEmployee, Monday);
+
+            DataRow tuesday = Recalc(NewLogic("MaxExtraHoursWeek", "1"), idEmployee, Monday.AddDays(1));
+
+            Assert.Equal("0:00", HoursMinutes(tuesday["extraHours"]));
+        }
+
         // A week (40 h) or month (16 h) schedule puts the time worked over its total into the hour bank at the end of the period:
         // two days of 8 h + 1 h extra each give 2 h over the month; five such days give 5 h over the week.
         [Theory]
