@@ -115,7 +115,7 @@ namespace time.track.logic
                                             absenceStartDate = todayScheduleEntryHour.Add(newTotalTime);
                                         }
 
-                                        newTotalTime = newTotalTime.Add(-CheckIfCanAddAbsence(idEmployee, todayScheduleEntryHour, absenceStartDate.AddMinutes(-1), "64696ecc-4ffd-4e76-b646-67b947444cbb", false, false, todaySchedule, ref dtAbsencessAdded, ref tsTotalAbsences));
+                                        newTotalTime = newTotalTime.Add(-CheckIfCanAddAbsence(idEmployee, todayScheduleEntryHour, absenceStartDate, "64696ecc-4ffd-4e76-b646-67b947444cbb", false, false, todaySchedule, ref dtAbsencessAdded, ref tsTotalAbsences));
                                         if (newTotalTime.TotalMinutes <= 0)
                                         {
                                             break;
@@ -125,7 +125,7 @@ namespace time.track.logic
                                 if (newTotalTime.TotalMinutes > 0)
                                 {
                                     endAbsenceFault = Convert.ToDateTime(dtSchedule.Rows[0]["exitHour"]);
-                                    startAbsenceFault = endAbsenceFault.AddMinutes(-ts.TotalMinutes);
+                                    startAbsenceFault = endAbsenceFault.AddMinutes(-newTotalTime.TotalMinutes);
                                 }
                                 else
                                 {
@@ -408,7 +408,7 @@ namespace time.track.logic
             {
                 startDay = Convert.ToDateTime(dtSchedule.Rows[0]["startOfDay"]);
                 endDay = Convert.ToDateTime(dtSchedule.Rows[0]["endOfDay"]);
-                if (dateMove > startDay && dateMove < endDay)
+                if (dateMove >= startDay && dateMove <= endDay)
                 {
                     foundSchedule = true;
                     dtScheduleFinal = dtSchedule;
@@ -424,7 +424,7 @@ namespace time.track.logic
                     {
                         DateTime startDay1 = Convert.ToDateTime(dtScheduleAux.Rows[0]["startOfDay"]);
                         DateTime endDay2 = Convert.ToDateTime(dtScheduleAux.Rows[0]["endOfDay"]);
-                        if (dateMove > startDay1 && dateMove < endDay2)
+                        if (dateMove >= startDay1 && dateMove <= endDay2)
                         {
                             dtScheduleFinal = dtScheduleAux.Copy();
                         }
@@ -437,7 +437,7 @@ namespace time.track.logic
                     {
                         DateTime startDay1 = Convert.ToDateTime(dtScheduleBeforeAux.Rows[0]["startOfDay"]);
                         DateTime endDay2 = Convert.ToDateTime(dtScheduleBeforeAux.Rows[0]["endOfDay"]);
-                        if (dateMove > startDay1 && dateMove < endDay2)
+                        if (dateMove >= startDay1 && dateMove <= endDay2)
                         {
                             dtScheduleFinal = dtScheduleBeforeAux.Copy();
                         }
@@ -450,7 +450,7 @@ namespace time.track.logic
                     {
                         DateTime startDay1 = Convert.ToDateTime(dtScheduleBeforeAux.Rows[0]["startOfDay"]);
                         DateTime endDay2 = Convert.ToDateTime(dtScheduleBeforeAux.Rows[0]["endOfDay"]);
-                        if (dateMove > startDay1 && dateMove < endDay2)
+                        if (dateMove >= startDay1 && dateMove <= endDay2)
                         {
                             dtScheduleFinal = dtScheduleBeforeAux.Copy();
                         }
@@ -462,7 +462,7 @@ namespace time.track.logic
                         {
                             DateTime startDay1 = Convert.ToDateTime(dtScheduleAux.Rows[0]["startOfDay"]);
                             DateTime endDay2 = Convert.ToDateTime(dtScheduleAux.Rows[0]["endOfDay"]);
-                            if (dateMove > startDay1 && dateMove < endDay2)
+                            if (dateMove >= startDay1 && dateMove <= endDay2)
                             {
                                 dtScheduleFinal = dtScheduleAux.Copy();
                             }
