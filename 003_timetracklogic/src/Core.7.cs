@@ -1651,12 +1651,20 @@ namespace time.track.logic
                                                 dateNextMoviment = dateNextMoviment.AddMilliseconds(-dateNextMoviment.Millisecond);
                                             }
 
-                                            // Only a break longer than the scheduled TsDuration is
+                                            // Only a break shorter than the scheduled TsDuration is
                                             // examined.
-                                            if ((dateNextMoviment - dateMoviment) > schedulebreak.TsDuration)
+                                            if ((dateNextMoviment - dateMoviment) < schedulebreak.TsDuration)
                                             {
                                                 DateTime breakStart = new DateTime(date.Year, date.Month, date.Day, schedulebreak.EntryHour.Hour, schedulebreak.EntryHour.Minute, schedulebreak.EntryHour.Second);
+                                                if (breakStart < startDay)
+                                                    breakStart = breakStart.AddDays(1);
+                                                if (breakStart > endDay)
+                                                    breakStart = breakStart.AddDays(-1);
                                                 DateTime breakEnd = new DateTime(date.Year, date.Month, date.Day, schedulebreak.ExitHour.Hour, schedulebreak.ExitHour.Minute, schedulebreak.ExitHour.Second);
+                                                if (breakEnd < startDay)
+                                                    breakEnd = breakEnd.AddDays(1);
+                                                if (breakEnd > endDay)
+                                                    breakEnd = breakEnd.AddDays(-1);
 
                                                 // Leaving for the break after its scheduled start:
                                                 // the minutes worked from breakStart up to the
@@ -2023,6 +2031,8 @@ namespace time.track.logic
                                     TimeSpan differenceTime = lastTime - endNight;
 
                                     double quantityToRemove = differenceTime.TotalHours;
+                                    if (quantityToRemove > quantity)
+                                        quantityToRemove = quantity;
 
                                     quantity -= quantityToRemove;
                                     totalExtraHours += quantityToRemove;
