@@ -9,6 +9,8 @@ namespace time.track.logic
     {
         private int idCoreSchedulesCount = 0;
 
+        private bool _holidayCheckFailed;
+
         private readonly Logic _logic;
 
         public bool IgnoredRecalc { get; set; }
@@ -26,7 +28,7 @@ namespace time.track.logic
 
             result = VerifyHolidays(date, idEmployee, out var halfDay, out var name);
 
-            if (drWorkResume != null)
+            if (drWorkResume != null && !_holidayCheckFailed)
                 _logic.DbMethods.UpdateWorkResumeIsHoliday(drWorkResume["idWorkResume"].ToString(), result);
             return result;
         }
@@ -35,6 +37,7 @@ namespace time.track.logic
         {
             halfDay = false;
             name = "";
+            _holidayCheckFailed = false;
             try
             {
                 bool ignoreHolidays = _logic.Parameters.IgnoreHolidays;
@@ -59,6 +62,7 @@ namespace time.track.logic
             }
             catch (Exception e)
             {
+                _holidayCheckFailed = true;
                 Shared.Log.Error(_logic.DbMethods.UseCloud ? _logic.DbMethods.AccountID + " " : "", e);
             }
             return false;
