@@ -81,8 +81,7 @@ namespace Data
         public int DeleteEmployeeFaceVisibleLightAll(string idEmployee)
         {
             string sql = string.Format(@"SET DATEFORMAT ymd UPDATE EmployeesFaceVisibleLight SET deletedAt = '{1}' WHERE deletedAt IS NULL AND idEmployees = '{0}' ", idEmployee, Parameters.DateTimeNowToString());
-            ExecuteScalar(sql);
-            return 0;
+            return ExecuteScalar(sql);
         }
 
         public int DeleteEmployeeBioPhotoAll(string idEmployee)
@@ -311,13 +310,11 @@ namespace Data
 
         public void AddEmployeesQRCode(string text, byte[] picture, string idEmployee)
         {
-            DeleteEmployeesQRCode(idEmployee);
-
             if (picture != null && text != "")
             {
                 string idQRCode = System.Guid.NewGuid().ToString();
 
-                string sql = string.Format(@"INSERT INTO EmployeesQRCode (idEmployeesQRCode, [idEmployees], [imageName], [imageBytes], createdAt) VALUES ('{0}', '{1}', {2}, {3}, '{4}')", idQRCode, idEmployee, "@imageName", "@imageBytes", Parameters.DateTimeNowToString());
+                string sql = string.Format(@"SET XACT_ABORT ON SET DATEFORMAT ymd BEGIN TRANSACTION UPDATE EmployeesQRCode SET deletedAt = '{4}' WHERE deletedAt IS NULL AND idEmployees = '{1}' INSERT INTO EmployeesQRCode (idEmployeesQRCode, [idEmployees], [imageName], [imageBytes], createdAt) VALUES ('{0}', '{1}', {2}, {3}, '{4}') COMMIT TRANSACTION", idQRCode, idEmployee, "@imageName", "@imageBytes", Parameters.DateTimeNowToString());
 
                 try
                 {
@@ -338,6 +335,10 @@ namespace Data
                     Log.Info(sql);
                     Log.Error("Error add new absences!", ex);
                 }
+            }
+            else
+            {
+                DeleteEmployeesQRCode(idEmployee);
             }
         }
 
@@ -451,7 +452,8 @@ WHERE p.idProfile = emp.idProfile AND emp.idEmployees <> '2f890c23-f934-4b95-ad6
         public DataTable GetEmployeeByRfidCardNumber(string cardNumber, bool decrypt)
         {
             string sql = string.Format(" SELECT idEmployees, number, password, name, photo, paymentDate, lunchAllowed, lunchEntryAllowed FROM Employees WHERE deletedAt IS NULL AND idEmployees = (SELECT idEmployees FROM EmployeesRfidCards WHERE deletedAt IS NULL AND idRfidCards = (SELECT idRfidCards FROM RfidCards WHERE deletedAt IS NULL AND number = '{0}' )) ", EscapeSqlLiteral(cardNumber));
-            DataTable dt = GetFromDB(sql).Tables[0];
+            DataSet ds = GetFromDB(sql);
+            DataTable dt = ds != null && ds.Tables.Count > 0 ? ds.Tables[0] : null;
 
 
 
@@ -497,7 +499,7 @@ WHERE p.idProfile = emp.idProfile AND emp.idEmployees <> '2f890c23-f934-4b95-ad6
 
         public string UpdatePlate(string plate, string idEmployee, string idPlates)
         {
-            string idPlate = System.Guid.NewGuid().ToString();
+            string idPlate = idPlates;
             string sql = string.Format(@"UPDATE Plates SET idEmployees = '{0}', plate = '{1}' WHERE idPlates = '{2}'", EscapeSqlLiteral(idEmployee), EscapeSqlLiteral(plate.ToUpper()), EscapeSqlLiteral(idPlates));
 
             if (ExecuteScalar(sql) >= 0)
