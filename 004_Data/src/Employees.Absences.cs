@@ -286,7 +286,7 @@ AND a.reason = r.idReasons
                 DataTable reasons = aux.GetAllReasons().Tables[0];
                 for (int i = 0; i < reasons.Rows.Count; i++)
                 {
-                    if (reasons.Rows[i][1].ToString() == reason)
+                    if (reasons.Rows[i][1].ToString().Equals(reason, StringComparison.OrdinalIgnoreCase))
                     {
                         idreason = reasons.Rows[i][0].ToString();
                         break;
