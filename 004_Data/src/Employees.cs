@@ -328,11 +328,9 @@ namespace Data
         /// <param name="idEmployee">idEmployee</param>
         public void savePictureToDatabase(string filename, byte[] picture, string idEmployee)
         {
-            deleteEmployeePictureFromDatabase(idEmployee);
-
             string idEmployeesPictures = Guid.NewGuid().ToString();
 
-            string sql = string.Format("INSERT INTO EmployeesPicture (idEmployeesPictures, [idEmployee],[imageName],[imageBytes], createdAt) VALUES (@idEmployeesPictures, @idEmployee, @imageName, {0}, '{1}')", "@imageBytes", Parameters.DateTimeNowToString());
+            string sql = string.Format("INSERT INTO EmployeesPicture (idEmployeesPictures, [idEmployee],[imageName],[imageBytes], createdAt) VALUES (@idEmployeesPictures, @idEmployee, @imageName, {0}, '{1}') IF @@ERROR = 0 DELETE FROM EmployeesPicture WHERE idEmployee = @idEmployee AND idEmployeesPictures <> @idEmployeesPictures", "@imageBytes", Parameters.DateTimeNowToString());
 
             try
             {
@@ -809,7 +807,19 @@ namespace Data
             string sql = string.Format(@"SET DATEFORMAT ymd UPDATE EmployeeWorkResume SET deletedAt = '{3}' WHERE deletedAt IS NULL AND idEmployee = '{0}' AND  Month = '{1}' AND Year = '{2}'",
                         Literal(idEmployee), month, year, Parameters.DateTimeNowToString());
 
-            ExecuteScalar(sql, false, false);
+            sql += @" INSERT INTO EmployeeWorkResume (idEmployeeWorkResume, idEmployee, EmployeeName, MinWorkHours, EffectiveWorkHours,
+                                    ExtraHours, BalanceHours, PackageHours, IgnoredHours, LateTimeHours, CompensationHours,
+                                    Approved, Validated, HasErrors, Recalculated, Month, Year, createdAt)
+                                    VALUES (@idEmployeeWorkResume, @idEmployee, @EmployeeName, @MinWorkHours, @EffectiveWorkHours, @ExtraHours, @BalanceHours,
+                                    @PackageHours, @IgnoredHours, @LateTimeHours, @CompensationHours, @Approved, @Validated, @HasErrors, @Recalculated, @Month, @Year, @createdAt)";
+
+            ExecuteScalar(sql, new SqlParameter("@idEmployeeWorkResume", Guid.NewGuid().ToString()), new SqlParameter("@idEmployee", idEmployee),
+                new SqlParameter("@EmployeeName", EmployeeName), new SqlParameter("@MinWorkHours", MinWorkHours), new SqlParameter("@EffectiveWorkHours", EffectiveWorkHours),
+                new SqlParameter("@ExtraHours", ExtraHours), new SqlParameter("@BalanceHours", BalanceHours), new SqlParameter("@PackageHours", PackageHours),
+                new SqlParameter("@IgnoredHours", IgnoredHours), new SqlParameter("@LateTimeHours", LateTimeHours), new SqlParameter("@CompensationHours", CompensationHours),
+                new SqlParameter("@Approved", Parameters.BoolToInt(Approved)), new SqlParameter("@Validated", Parameters.BoolToInt(Validated)),
+                new SqlParameter("@HasErrors", Parameters.BoolToInt(HasErrors)), new SqlParameter("@Recalculated", Parameters.BoolToInt(Recalculated)),
+                new SqlParameter("@Month", month), new SqlParameter("@Year", year), new SqlParameter("@createdAt", Parameters.DateTimeNowToString()));
             return 0;
         }
 
