@@ -623,6 +623,7 @@ namespace time.track
         /// </summary>
         private void ExecuteTasks()
         {
+            ManualResetEvent doneEvent = m_shutdownEvent;
 
             CheckFolderSAP();
 
@@ -644,7 +645,7 @@ namespace time.track
             CheckExportTaksSGM();
             // Setting the event marks this run as done. ProcessService starts the next worker only
             // after that.
-            m_shutdownEvent.Set();
+            doneEvent.Set();
             Shared.Log.Debug($"{(this.UseCloud ? this.ClientId : "")} End running thread: {DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")}");
         }
 
