@@ -25,7 +25,7 @@ namespace time.track
                     var dayOfMonth = Convert.ToInt32(dr["dayOfMonth"]);
                     if (dateToStart.Day == dayOfMonth)
                     {
-                        return true;
+                        res = true;
                     }
                 }
                 else
@@ -74,15 +74,15 @@ namespace time.track
                             res = true;
                         }
                     }
-                    if (res)
+                }
+                if (res)
+                {
+                    var allTime = dr["time"].ToString();
+                    var time = allTime.Split(':');
+                    var realTime = new DateTime(dateToStart.Year, dateToStart.Month, dateToStart.Day, time.Length > 0 ? Convert.ToInt32(time[0]) : 0, time.Length > 1 ? Convert.ToInt32(time[1]) : 0, time.Length > 2 ? Convert.ToInt32(time[2]) : 0);
+                    if (realTime.Hour == dateToStart.Hour && realTime.Minute == dateToStart.Minute)
                     {
-                        var allTime = dr["time"].ToString();
-                        var time = allTime.Split(':');
-                        var realTime = new DateTime(dateToStart.Year, dateToStart.Month, dateToStart.Day, time.Length > 0 ? Convert.ToInt32(time[0]) : 0, time.Length > 1 ? Convert.ToInt32(time[1]) : 0, time.Length > 2 ? Convert.ToInt32(time[2]) : 0);
-                        if (realTime.Hour == dateToStart.Hour && realTime.Minute == dateToStart.Minute)
-                        {
-                            return true;
-                        }
+                        return true;
                     }
                 }
             }
@@ -186,6 +186,7 @@ namespace time.track
             {
                 foreach (DataRow dr in dtDocuments.Rows)
                 {
+                    if (dr.IsNull(dateColumnName) || string.IsNullOrWhiteSpace(dr[dateColumnName].ToString())) continue;
                     var date = Convert.ToDateTime(dr[dateColumnName]);
                     if (date.Date == warningDate.Date)
                     {

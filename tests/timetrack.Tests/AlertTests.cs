@@ -83,17 +83,19 @@ namespace timetrack.Tests
                 new SqlParameter("@id", TestDatabase.NewId()), new SqlParameter("@idEmployee", idEmployee), new SqlParameter("@idSuperior", idSuperior));
         }
 
-        // An active alert last processed yesterday; subject "Alert <its id>", body "[name] limit [alertLimit] total [hoursTotal] [movimentFailure]".
+        // An active alert last processed yesterday (a monthly one is due today at the current minute); subject "Alert <its id>", body "[name] limit [alertLimit] total [hoursTotal] [movimentFailure]".
         private string AddAlert(string idAlertType, string properties, bool sendToEmployees = true, bool sendToSuperior = false, string specificEmail = "",
             string specificSMS = "", bool oneTimePerMonthToday = false)
         {
             string idAlerts = TestDatabase.NewId();
+            while (oneTimePerMonthToday && DateTime.Now.Second >= 50)
+                System.Threading.Thread.Sleep(1000);
             TestDatabase.Execute(@"INSERT INTO Alerts (idAlerts, idAlertType, name, time, date, active, repeat, daysToRepeat, sendToEmployees, employeesSubjectTemplate, employeesBodyTemplate,
                 sendToSuperior, superiorSubjectTemplate, superiorBodyTemplate, oneTimePerMonth, dayOfMonth, properties, lastProcess, sendToSpecificEmail, sendToSpecificSMS,
                 sendToEmployeesSMS, sendToSuperiorSMS, associateWithNewEmployees, onlySendIfEmployeeHasFingerPrint, onlySendOnScheduledTime, mergeEmailsIntoOne)
-                VALUES (@id, @type, @id, '00:00', @yesterday, 1, 0, '', @toEmployees, @subject, @body, @toSuperior, @subject, @body, @oneTimePerMonth, @dayOfMonth, @properties, @yesterday,
+                VALUES (@id, @type, @id, @time, @yesterday, 1, 0, '', @toEmployees, @subject, @body, @toSuperior, @subject, @body, @oneTimePerMonth, @dayOfMonth, @properties, @yesterday,
                 @specificEmail, @specificSMS, 0, 0, 0, 0, 0, 0)",
-                new SqlParameter("@id", idAlerts), new SqlParameter("@type", idAlertType), new SqlParameter("@yesterday", Yesterday), new SqlParameter("@toEmployees", sendToEmployees),
+                new SqlParameter("@id", idAlerts), new SqlParameter("@type", idAlertType), new SqlParameter("@time", oneTimePerMonthToday ? DateTime.Now.ToString("HH:mm") : "00:00"), new SqlParameter("@yesterday", Yesterday), new SqlParameter("@toEmployees", sendToEmployees),
                 new SqlParameter("@subject", "Alert " + idAlerts), new SqlParameter("@body", "[name] limit [alertLimit] total [hoursTotal] [movimentFailure]"),
                 new SqlParameter("@toSuperior", sendToSuperior), new SqlParameter("@oneTimePerMonth", oneTimePerMonthToday), new SqlParameter("@dayOfMonth", DateTime.Today.Day),
                 new SqlParameter("@properties", properties), new SqlParameter("@specificEmail", specificEmail), new SqlParameter("@specificSMS", specificSMS));
@@ -178,6 +180,10 @@ namespace timetrack.Tests
             Recalc(NewLogic(), idEmployee, Yesterday);
             string dayReport = AddEmployeeAlert(idEmployee, AddAlert(ReportsAvailaible, "1;", sendToEmployees: false, sendToSuperior: true, oneTimePerMonthToday: true));
             string accessReport = AddEmployeeAlert(idEmployee, AddAlert(ReportsAvailaible, "5", sendToEmployees: false, specificEmail: "security@example.com", oneTimePerMonthToday: true));
+            // A monthly report due later today waits for its minute.
+            string laterAlert = AddAlert(ReportsAvailaible, "5", sendToEmployees: false, specificEmail: "later@example.com", oneTimePerMonthToday: true);
+            Set("Alerts", laterAlert, "time", DateTime.Now.AddMinutes(30).ToString("HH:mm"));
+            string laterReport = AddEmployeeAlert(idEmployee, laterAlert);
 
             Call(NewService(), "CheckAlerts");
 
@@ -193,6 +199,7 @@ namespace timetrack.Tests
             Assert.Equal("security@example.com", accessMail["emailsToSend"]);
             using (var workbook = new XLWorkbook(accessMail["attachPath"].ToString()))
                 Assert.Equal(new[] { "08:58:00", "13:01:00", "14:00:00" }, workbook.Worksheet(1).RangeUsed().Rows().Skip(1).Select(row => row.Cell(5).GetString()).ToArray());
+            Assert.Empty(TestDatabase.Query("SELECT emailsToSend FROM AlertsEmail WHERE idEmployeesAlerts = @id", new SqlParameter("@id", laterReport)).Rows);
         }
 
         [Fact]
