@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.Drawing.Imaging;
+using System.Text.RegularExpressions;
 using System.ServiceProcess;
 using System.Timers;
 using time.track.logic;
@@ -651,21 +652,21 @@ namespace time.track
                                     DataTable dt = Logic.DbMethods.getEmployee(idEmployee, true);
                                     if (dt != null && dt.Rows.Count > 0)
                                     {
-                                        if (properties.Contains("1"))
+                                        if (HasPropertyCode(properties, "1"))
                                         { 
                                             if (dt.Rows[0]["fiscalNumber"].ToString() == "")
                                             {
                                                 NeedToSendEmails(drEmployeesAlerts, DateTime.Now, "", "", "", "", "", false, false, "NIF");
                                             }
                                         }
-                                        if (properties.Contains("2"))
+                                        if (HasPropertyCode(properties, "2"))
                                         {
                                             if (dt.Rows[0]["identityTicket"].ToString() == "")
                                             {
                                                 NeedToSendEmails(drEmployeesAlerts, DateTime.Now, "", "", "", "", "", false, false, "CC/BI");
                                             }
                                         }
-                                        if (properties.Contains("3"))
+                                        if (HasPropertyCode(properties, "3"))
                                         {
                                             if (dt.Rows[0]["passportNumber"].ToString() == "")
                                             {
@@ -830,7 +831,7 @@ namespace time.track
                                 {
                                     if (Logic.Parameters.VacationsAlertsWhenMovements)
                                     {
-                                        needAlertMovementsFailureSafeDay = true;
+                                        needAlertMovementsFailureSafeDay = false;
                                         DataTable dtVacations = Logic.DbMethods.getEmployeeVacationsByPeriod(idEmployee, startOfDay, endOfDay);
                                         if (dtVacations != null && dtVacations.Rows.Count > 0)
                                         {
@@ -1070,6 +1071,11 @@ namespace time.track
             {
                 time.track.utils.Shared.Log.Error((UseCloud ? ClientId : "") + " Error process alerts: " + exc.Message, exc);
             }
+        }
+
+        private static bool HasPropertyCode(string properties, string code)
+        {
+            return Regex.IsMatch(properties, @"(?<!\d)" + Regex.Escape(code) + @"(?!\d)");
         }
     }
 }
