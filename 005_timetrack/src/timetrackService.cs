@@ -196,30 +196,36 @@ namespace time.track
                     {
                         bool automaticRecalcData = Logic.Parameters.AutomaticRecalcData;
                         Logic.Parameters.AutomaticRecalcData = false;
-                        foreach (DataRow r in movs.Rows)
+                        try
                         {
-                            string idDevice = r["device"].ToString();
-                            int verifyMethod = 0;
-                            DateTime date = Convert.ToDateTime(r["date"]);
-                            int enrollNumber = Convert.ToInt32(r["number"]);
-                            int attState = 0;
-                            string workCode = r["workCode"].ToString();
-
-                            if (!Convert.ToBoolean(r["manualyClassified"]))
+                            foreach (DataRow r in movs.Rows)
                             {
-                                Shared.Log.Debug((UseCloud ? ClientId : "") + " main.Core.NewMoviment(idDevice, verifyMethod, date, enrollNumber, attState, false, workCode, true);");
-                                Shared.Log.Debug((UseCloud ? ClientId : "") + " " + idDevice + " " + verifyMethod.ToString() + " " + date.ToString() + " " + enrollNumber.ToString() + " " + attState.ToString() + " " + false.ToString() + " " + workCode + " " + true.ToString());
-                                Logic.Core.NewMoviment(idDevice, verifyMethod, date, enrollNumber, attState, false, workCode, true, -1, r["idEmployees"].ToString(), r["name"].ToString());
-                            }
-                            else
-                            {
-                                Logic.Core.CheckMovementsParameters(r["idEmployees"].ToString(), workCode, date, idDevice, r["latitude"].ToString(), r["longitude"].ToString(), null, true);
+                                string idDevice = r["device"].ToString();
+                                int verifyMethod = 0;
+                                DateTime date = Convert.ToDateTime(r["date"]);
+                                int enrollNumber = Convert.ToInt32(r["number"]);
+                                int attState = 0;
+                                string workCode = r["workCode"].ToString();
 
-                                Shared.Log.Debug((UseCloud ? ClientId : "") + " Moviment manualyClassified");
-                                Shared.Log.Debug((UseCloud?ClientId : "") + " idDevice: " + idDevice + " verifyMethod: " + verifyMethod.ToString() + " date: " + date.ToString() + " enrollNumber: " + enrollNumber.ToString() + " attState: " + attState.ToString());
+                                if (!Convert.ToBoolean(r["manualyClassified"]))
+                                {
+                                    Shared.Log.Debug((UseCloud ? ClientId : "") + " main.Core.NewMoviment(idDevice, verifyMethod, date, enrollNumber, attState, false, workCode, true);");
+                                    Shared.Log.Debug((UseCloud ? ClientId : "") + " " + idDevice + " " + verifyMethod.ToString() + " " + date.ToString() + " " + enrollNumber.ToString() + " " + attState.ToString() + " " + false.ToString() + " " + workCode + " " + true.ToString());
+                                    Logic.Core.NewMoviment(idDevice, verifyMethod, date, enrollNumber, attState, false, workCode, true, -1, r["idEmployees"].ToString(), r["name"].ToString());
+                                }
+                                else
+                                {
+                                    Logic.Core.CheckMovementsParameters(r["idEmployees"].ToString(), workCode, date, idDevice, r["latitude"].ToString(), r["longitude"].ToString(), null, true);
+
+                                    Shared.Log.Debug((UseCloud ? ClientId : "") + " Moviment manualyClassified");
+                                    Shared.Log.Debug((UseCloud?ClientId : "") + " idDevice: " + idDevice + " verifyMethod: " + verifyMethod.ToString() + " date: " + date.ToString() + " enrollNumber: " + enrollNumber.ToString() + " attState: " + attState.ToString());
+                                }
                             }
                         }
-                        Logic.Parameters.AutomaticRecalcData = automaticRecalcData;
+                        finally
+                        {
+                            Logic.Parameters.AutomaticRecalcData = automaticRecalcData;
+                        }
                     }
                 }
             }
@@ -283,12 +289,12 @@ namespace time.track
 
             try
             {
-                Shared.Log.Debug((UseCloud ? ClientId : "") + " dtAllEmployees: " + dtAllEmployees.Rows.Count.ToString());
-
                 if (dtAllEmployees == null)
                 {
                     return htEmployeesTime;
                 }
+
+                Shared.Log.Debug((UseCloud ? ClientId : "") + " dtAllEmployees: " + dtAllEmployees.Rows.Count.ToString());
                 foreach (DataRow r in dtAllEmployees.Rows)
                 {
                     try
@@ -449,6 +455,7 @@ namespace time.track
                             minDate = minDate.AddDays(-Logic.Parameters.TimeToCheckOnStart);
 
                             int count = 0;
+                            bool batchFailed = false;
                             DataRow[] result = deviceMovs.Select(string.Format("dwDate > '{0}'", Utils.DateTimeToString(minDate)));
                             string strRun = "SET DATEFORMAT ymd ";
                             foreach (DataRow row in result)
@@ -466,14 +473,15 @@ namespace time.track
                                     count += 1;
                                     if (count >= 100)
                                     {
-                                        Logic.DbMethods.ExecuteQueries(strRun, true);
+                                        if (Logic.DbMethods.ExecuteQueries(strRun, true) < 0)
+                                            batchFailed = true;
                                         count = 0;
                                         strRun = "SET DATEFORMAT ymd ";
                                     }
                                 }
                             }
                             //executa os que restaram
-                            if (Logic.DbMethods.ExecuteQueries(strRun, true) >= 0)
+                            if (Logic.DbMethods.ExecuteQueries(strRun, true) >= 0 && !batchFailed)
                             {
                                 if (device.DeleteMovimentsAfterImport)
                                 {
@@ -520,7 +528,7 @@ namespace time.track
                                 lastMovDate = DateTime.Now;
 
                             lastMovDate = lastMovDate.AddDays(-Logic.Parameters.TimeToCheckOnStart);
-                            string strSQL = string.Format("dwDate > '{0}'", lastMovDate.AddDays(-Logic.Parameters.TimeToCheckOnStart).ToString("yyyy-MM-dd HH:mm:ss"));
+                            string strSQL = string.Format("dwDate > '{0}'", lastMovDate.ToString("yyyy-MM-dd HH:mm:ss"));
                             Shared.Log.Debug((UseCloud ? ClientId : "") + " strSQL to verifyNewMovsDevices : " + strSQL);
 
                             if (deviceMovs != null && deviceMovs.Rows.Count > 0)
