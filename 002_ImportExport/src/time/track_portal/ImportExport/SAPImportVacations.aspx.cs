@@ -223,6 +223,10 @@ namespace time.track_portal.ImportExport
             catch (Exception ex)
             {
                 Shared.Log.Error("Error import employees from SAP: " + ex.Message, ex);
+                dtExcel15 = null;
+                ButtonImport.Enabled = false;
+                ASPxGridView1.Visible = false;
+                ShowAlertBox(Resources.Localization.Resx.ErrorImportingFile, "Error", "");
             }
         }
     }
