@@ -15,7 +15,7 @@ namespace time.track
     }
 }
 
-// The data-object namespace timetrackService.3.cs imports (no type of it is used).
+// The data-object namespace timetrackService.CheckAlerts.cs imports (no type of it is used).
 namespace DataObj
 {
 }
