@@ -1,5 +1,5 @@
 #!/usr/bin/env bash
-# Creates the project's database on the local MariaDB (SQL Server stand-in) and loads 004_Data/schema.sql into it.
+# Creates the project's database on the local MariaDB (SQL Server stand-in) and loads Data/schema.sql into it.
 # Usage: scripts/db.sh [database]   (default timetrack; the tests use timetrack_test)
 # Connection string for the project: Data Source=127.0.0.1;Initial Catalog=<database>;User ID=timetrack;Password=timetrack
 set -euo pipefail
@@ -41,5 +41,5 @@ sqlcmd=stubs/sqlcmd/bin/Debug/net48/sqlcmd.exe
 if [ ! -f "$sqlcmd" ] || [ -n "$(find stubs/sqlcmd stubs/Microsoft.ApplicationBlocks.Data -name '*.cs' -newer "$sqlcmd")" ]; then
   dotnet build stubs/sqlcmd/sqlcmd.csproj -v q -nologo >/dev/null
 fi
-mono "$sqlcmd" -S 127.0.0.1 -d "$db" -U timetrack -P timetrack -i 004_Data/schema.sql -b >/dev/null
+mono "$sqlcmd" -S 127.0.0.1 -d "$db" -U timetrack -P timetrack -i Data/schema.sql -b >/dev/null
 echo "db.sh: database $db ready"

@@ -1,5 +1,5 @@
 #!/usr/bin/env bash
-# Serves the WebForms pages of 002_ImportExport on http://127.0.0.1:${WEB_PORT:-8080}/ : nginx in front of Mono's
+# Serves the WebForms pages of ImportExport on http://127.0.0.1:${WEB_PORT:-8080}/ : nginx in front of Mono's
 # FastCGI server (mono-fastcgi-server4), against the database timetrack of the local MariaDB.
 # Usage: scripts/web.sh [--db]   builds the pages, starts MariaDB, FastCGI and nginx (restarting them if running);
 #                                the database timetrack is created from the schema (scripts/db.sh timetrack) when it is
@@ -8,7 +8,7 @@
 # Sign in at /Login.aspx (a stand-in: choose a user of the Users table).
 set -euo pipefail
 cd "$(dirname "$0")/.."
-root="$PWD/002_ImportExport"
+root="$PWD/ImportExport"
 run="${TMPDIR:-/tmp}/timetrack-web"
 web_port="${WEB_PORT:-8080}"
 fastcgi_port="${FASTCGI_PORT:-9000}"
@@ -39,7 +39,7 @@ else
   sql -N -e "SHOW DATABASES LIKE 'timetrack'" | grep -qx timetrack || scripts/db.sh timetrack
 fi
 
-dotnet build 002_ImportExport/ImportExport.csproj -v q -nologo
+dotnet build ImportExport/ImportExport.csproj -v q -nologo
 
 stop
 # The pages name their folders with "\" (Windows paths): MONO_IOMAP maps them.

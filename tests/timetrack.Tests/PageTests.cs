@@ -17,7 +17,7 @@ using SapConsole = time.track_portal.ImportExport.SAP;
 
 namespace timetrack.Tests
 {
-    // The pages (002_ImportExport) as ASP.NET runs them: a copy of the web folder on the test database, served in-process by
+    // The pages (ImportExport) as ASP.NET runs them: a copy of the web folder on the test database, served in-process by
     // System.Web's hosting (the markup compiled, the page life cycle, postbacks); and the import code behind the SAP pages'
     // licence check, through the page classes and time.track.logic.SAP.
     public class PageTests : IClassFixture<PageTests.Site>
@@ -283,15 +283,15 @@ namespace timetrack.Tests
             public byte[] Content { get; private set; }
         }
 
-        // A copy of 002_ImportExport (markup, Web.config on the test database, bin) served by System.Web's hosting in its own application domain.
+        // A copy of ImportExport (markup, Web.config on the test database, bin) served by System.Web's hosting in its own application domain.
         public class Site : IDisposable
         {
             public Site()
             {
                 string repository = AppDomain.CurrentDomain.BaseDirectory;
-                while (!Directory.Exists(Path.Combine(repository, "002_ImportExport")))
+                while (!Directory.Exists(Path.Combine(repository, "ImportExport")))
                     repository = Path.GetDirectoryName(repository.TrimEnd(Path.DirectorySeparatorChar));
-                string web = Path.Combine(repository, "002_ImportExport");
+                string web = Path.Combine(repository, "ImportExport");
 
                 Root = Path.Combine(Path.GetTempPath(), "timetrack-pages-" + Guid.NewGuid().ToString("N"));
                 Directory.CreateDirectory(Path.Combine(Root, "bin"));
