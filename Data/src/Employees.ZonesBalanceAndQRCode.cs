@@ -499,12 +499,11 @@ WHERE p.idProfile = emp.idProfile AND emp.idEmployees <> '2f890c23-f934-4b95-ad6
 
         public string UpdatePlate(string plate, string idEmployee, string idPlates)
         {
-            string idPlate = idPlates;
             string sql = string.Format(@"UPDATE Plates SET idEmployees = '{0}', plate = '{1}' WHERE idPlates = '{2}'", EscapeSqlLiteral(idEmployee), EscapeSqlLiteral(plate.ToUpper()), EscapeSqlLiteral(idPlates));
 
             if (ExecuteScalar(sql) >= 0)
             {
-                return idPlate;
+                return idPlates;
             }
             else
             {

@@ -831,7 +831,6 @@ namespace time.track
                                 {
                                     if (Logic.Parameters.VacationsAlertsWhenMovements)
                                     {
-                                        needAlertMovementsFailureSafeDay = false;
                                         DataTable dtVacations = Logic.DbMethods.getEmployeeVacationsByPeriod(idEmployee, startOfDay, endOfDay);
                                         if (dtVacations != null && dtVacations.Rows.Count > 0)
                                         {
