@@ -13,6 +13,7 @@ namespace timetrack.Tests
         public const string TaskEntry = "9143b070-d77b-4109-9998-0f3fa0d3e3f6";
         public const string LateReason = "de0032ab-357b-42e9-9188-d61592dbe2c5";
         public const string EarlyExitReason = "64696ecc-4ffd-4e76-b646-67b947444cbe";
+        public const string MissingTimeReason = "64696ecc-4ffd-4e76-b646-67b947444cbb";
         public const string NightExtraHours = "20bc091b-dfce-43d9-b09d-d45a989ff210";
         public const string HolidayExtraHours = "20bc091b-dfce-43d9-b09d-d45a989ff214";
         public const string Device = "1b427d1e-48e0-43b4-b960-30020af78eaa";

@@ -203,6 +203,25 @@ namespace timetrack.Tests
                 Column(absences, row => row["idReason"] + " " + Convert.ToDateTime(row["startDate"]).ToString("HH:mm") + "-" + Convert.ToDateTime(row["endDate"]).ToString("HH:mm")));
         }
 
+        // Work short of the expected time becomes a fault for what no absence covers. An absence that discounts its time from the expected
+        // hours (16:00-17:00) has already lowered them to 7 h, so only 17:00-18:00 is missing.
+        [Fact]
+        public void ShortWorkBecomesAFaultForTheTimeNoAbsenceCovers()
+        {
+            Logic logic = NewLogic("AbsenceInNotFullWork", "True", "AutomaticApproveSystemFaults", "True");
+            string idEmployee = AddScheduledEmployee(AddSchedule(), Monday);
+            AddPunches(idEmployee, Monday, "09:00", "13:00", "14:00", "16:00");
+            string idReason = AddReasonDiscountingTheExpectedHours();
+            logic.Core.ProcessAbsencesToDB(idEmployee, Monday.AddHours(16), Monday.AddHours(17), idReason, "", true, true, "-1", false, "", true, false, out string idAbsences);
+
+            DataRow day = Recalc(logic, idEmployee, Monday);
+
+            Assert.Equal("7:00", HoursMinutes(day["expectedWorkHours"]));
+            DataTable absences = logic.DbMethods.GetEmployeeAbsencesFromDate(idEmployee, Monday);
+            Assert.Equal(new[] { idReason + " 16:00-17:00", MissingTimeReason + " 17:00-18:00" },
+                Column(absences, row => row["idReason"] + " " + Convert.ToDateTime(row["startDate"]).ToString("HH:mm") + "-" + Convert.ToDateTime(row["endDate"]).ToString("HH:mm")));
+        }
+
         // A half-day holiday halves the expected time, a holiday or a vacation day clears it: the rest of 5 h of work is extra time.
         [Theory]
         [InlineData("half-day holiday", "4:00", "4:00", "1:00")]
@@ -232,8 +251,7 @@ namespace timetrack.Tests
             Logic logic = NewLogic();
             DateTime[] days = { Monday, Monday.AddDays(1), Monday.AddDays(2) };
             string idEmployee = AddScheduledEmployee(AddSchedule(), days);
-            string idReason = TestDatabase.NewId();
-            TestDatabase.Execute("INSERT INTO Reasons (idReasons, code, name, discountFromExpectedHours) VALUES (@id, @code, @id, 1)", new SqlParameter("@id", idReason), new SqlParameter("@code", idReason.Substring(0, 8)));
+            string idReason = AddReasonDiscountingTheExpectedHours();
 
             logic.Core.ProcessAbsencesToDB(idEmployee, Monday.AddHours(9), days[2].AddHours(18), idReason, "", true, true, "-1", false, "", true, false, out string idAbsences);
             DataRow tuesday = Recalc(logic, idEmployee, Monday, days[2], days[1]);
@@ -299,6 +317,13 @@ namespace timetrack.Tests
 
             Assert.Equal(bankedMinutes.ToString(), Scalar("SELECT total FROM HoursPackageResume WHERE deletedAt IS NULL AND idEmployee = @id AND day = @day AND month = @month",
                 new SqlParameter("@id", idEmployee), new SqlParameter("@day", periodEnd.Day), new SqlParameter("@month", periodEnd.Month)));
+        }
+
+        private static string AddReasonDiscountingTheExpectedHours()
+        {
+            string idReason = TestDatabase.NewId();
+            TestDatabase.Execute("INSERT INTO Reasons (idReasons, code, name, discountFromExpectedHours) VALUES (@id, @code, @id, 1)", new SqlParameter("@id", idReason), new SqlParameter("@code", idReason.Substring(0, 8)));
+            return idReason;
         }
     }
 }
