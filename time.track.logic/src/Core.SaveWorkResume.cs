@@ -1042,12 +1042,6 @@ namespace time.track.logic
                                             if (TotalSpentMinutes > durationTotalMinutes)
                                             {
                                                 var timeToDiscountFromExtraHours = TotalSpentMinutes - durationTotalMinutes;
-                                                extraHours = extraHours.Add(-timeToDiscountFromExtraHours);
-
-                                                if (extraHours.TotalMinutes < 0)
-                                                {
-                                                    extraHours = new TimeSpan(0, 0, 0);
-                                                }
 
                                                 tsFullEffectiveWorkHours = tsFullEffectiveWorkHours.Add(-timeToDiscountFromExtraHours);
 
