@@ -378,7 +378,7 @@ namespace Data
             DateTime b = new DateTime(date.Year, date.Month, date.Day, 23, 59, 59);
             string query = string.Format("SET DATEFORMAT ymd " +
                 "SELECT ev.idEmployees FROM EmployeeVacations as ev, Vacations as v, Employees as e WHERE ev.deletedAt IS NULL AND v.deletedAt IS NULL AND ev.idVacations =" +
-                "v.idVacations AND v.startDate >= '{0}' AND v.endDate <= '{1}' AND v.approved  = 1 AND approvedBySuperior = 1 AND e.idEmployees = ev.idEmployees AND e.enable = 1 AND (typeOfApproval = 0 OR typeOfApproval = 3 OR typeOfApproval = 4) ", Parameters.DateTimeToString(a, false),
+                "v.idVacations AND v.startDate <= '{1}' AND v.endDate >= '{0}' AND v.approved  = 1 AND approvedBySuperior = 1 AND e.idEmployees = ev.idEmployees AND e.enable = 1 AND (typeOfApproval = 0 OR typeOfApproval = 3 OR typeOfApproval = 4) ", Parameters.DateTimeToString(a, false),
                 Parameters.DateTimeToString(b, false));
             if (!all)
             {

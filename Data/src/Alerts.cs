@@ -2,6 +2,7 @@ namespace Data
 {
     using System;
     using System.Data;
+    using System.Data.SqlClient;
     using time.track.utils;
 
     public class Alerts : MainObject
@@ -19,14 +20,14 @@ namespace Data
                 try
                 {
                     string id = Guid.NewGuid().ToString();
-                    string strStatement = string.Format("SET DATEFORMAT ymd " +
+                    string strStatement = "SET DATEFORMAT ymd " +
                     "INSERT INTO Alerts (" +
                     "idAlerts, idAlertType, name, time, date, active, repeat, daysToRepeat, sendToEmployees, employeesSubjectTemplate, employeesBodyTemplate, sendToSuperior, superiorSubjectTemplate, superiorBodyTemplate, oneTimePerMonth, dayOfMonth, properties, lastProcess, createdAt, sendToSpecificEmail, sendToSpecificSMS, sendToEmployeesSMS, sendToSuperiorSMS, associateWithNewEmployees, onlySendIfEmployeeHasFingerPrint, onlySendOnScheduledTime, mergeEmailsIntoOne" +
                     ") Values(" +
-                    "'{0}', '{1}', '{2}', '{3}', '{4}', '{5}', '{6}', '{7}', '{8}', '{9}', '{10}', '{11}', '{12}', '{13}', '{14}', '{15}', '{16}', '{17}', '{18}', '{19}', '{20}', '{21}', '{22}', '{23}', '{24}', '{25}', '{26}'" +
-                    ")", id, idAlertType, name, strTime, Parameters.DateTimeToString(date), active, repeat, daysToRepeat, sendToEmployees, employeesSubjectTemplate,
-                    employeesBodyTemplate, sendToSuperior, superiorSubjectTemplate, superiorBodyTemplate, oneTimePerMonth, dayOfMonth, properties, Parameters.DateTimeToString(lastProcess), Parameters.DateTimeNowToString(), sendToSpecificEmail, sendToSpecificSMS, sendToEmployeesSMS, sendToSuperiorSMS, Parameters.BoolToInt(associateWithNewEmployees), Parameters.BoolToInt(onlySendIfEmployeeHasFingerPrint), Parameters.BoolToInt(onlySendOnScheduledTime), Parameters.BoolToInt(mergeEmailsIntoOne));
-                    ExecuteScalar(strStatement);
+                    "@idAlerts, @idAlertType, @name, @time, @date, @active, @repeat, @daysToRepeat, @sendToEmployees, @employeesSubjectTemplate, @employeesBodyTemplate, @sendToSuperior, @superiorSubjectTemplate, @superiorBodyTemplate, @oneTimePerMonth, @dayOfMonth, @properties, @lastProcess, @createdAt, @sendToSpecificEmail, @sendToSpecificSMS, @sendToEmployeesSMS, @sendToSuperiorSMS, @associateWithNewEmployees, @onlySendIfEmployeeHasFingerPrint, @onlySendOnScheduledTime, @mergeEmailsIntoOne" +
+                    ")";
+                    ExecuteScalar(strStatement, AlertParameters(idAlertType, name, strTime, date, active, repeat, daysToRepeat, sendToEmployees, employeesSubjectTemplate, employeesBodyTemplate, sendToSuperior, superiorSubjectTemplate, superiorBodyTemplate, oneTimePerMonth, dayOfMonth, properties, sendToSpecificEmail, sendToSpecificSMS, sendToEmployeesSMS, sendToSuperiorSMS, associateWithNewEmployees, onlySendIfEmployeeHasFingerPrint, onlySendOnScheduledTime, mergeEmailsIntoOne,
+                        new SqlParameter("@idAlerts", id), new SqlParameter("@lastProcess", Parameters.DateTimeToString(lastProcess)), new SqlParameter("@createdAt", Parameters.DateTimeNowToString())));
                     return id;
                 }
                 catch (Exception e)
@@ -40,10 +41,10 @@ namespace Data
             {
                 try
                 {
-                    string strStatement = string.Format("SET DATEFORMAT ymd " +
-                        "UPDATE Alerts SET name = '{0}', time = '{1}', date = '{2}', active = '{3}', repeat = '{4}', daysToRepeat = '{5}', sendToEmployees = '{6}', employeesSubjectTemplate = '{7}', employeesBodyTemplate = '{8}', sendToSuperior = '{9}', superiorSubjectTemplate = '{10}', superiorBodyTemplate = '{11}', oneTimePerMonth = '{12}', properties = '{13}', updatedAt = '{14}', idAlertType = '{16}', dayOfMonth = '{17}', sendToSpecificEmail = '{18}', sendToSpecificSMS = '{19}', sendToEmployeesSMS = '{20}', sendToSuperiorSMS = '{21}', associateWithNewEmployees = '{22}', onlySendIfEmployeeHasFingerPrint = '{23}', onlySendOnScheduledTime = '{24}', mergeEmailsIntoOne = '{25}' WHERE idAlerts = '{15}'",
-                        name, strTime, Parameters.DateTimeToString(date), active, repeat, daysToRepeat, sendToEmployees, employeesSubjectTemplate, employeesBodyTemplate, sendToSuperior, superiorSubjectTemplate, superiorBodyTemplate, oneTimePerMonth, properties, Parameters.DateTimeNowToString(), idAlerts, idAlertType, dayOfMonth, sendToSpecificEmail, sendToSpecificSMS, sendToEmployeesSMS, sendToSuperiorSMS, Parameters.BoolToInt(associateWithNewEmployees), Parameters.BoolToInt(onlySendIfEmployeeHasFingerPrint), Parameters.BoolToInt(onlySendOnScheduledTime), Parameters.BoolToInt(mergeEmailsIntoOne));
-                    ExecuteScalar(strStatement);
+                    string strStatement = "SET DATEFORMAT ymd " +
+                        "UPDATE Alerts SET name = @name, time = @time, date = @date, active = @active, repeat = @repeat, daysToRepeat = @daysToRepeat, sendToEmployees = @sendToEmployees, employeesSubjectTemplate = @employeesSubjectTemplate, employeesBodyTemplate = @employeesBodyTemplate, sendToSuperior = @sendToSuperior, superiorSubjectTemplate = @superiorSubjectTemplate, superiorBodyTemplate = @superiorBodyTemplate, oneTimePerMonth = @oneTimePerMonth, properties = @properties, updatedAt = @updatedAt, idAlertType = @idAlertType, dayOfMonth = @dayOfMonth, sendToSpecificEmail = @sendToSpecificEmail, sendToSpecificSMS = @sendToSpecificSMS, sendToEmployeesSMS = @sendToEmployeesSMS, sendToSuperiorSMS = @sendToSuperiorSMS, associateWithNewEmployees = @associateWithNewEmployees, onlySendIfEmployeeHasFingerPrint = @onlySendIfEmployeeHasFingerPrint, onlySendOnScheduledTime = @onlySendOnScheduledTime, mergeEmailsIntoOne = @mergeEmailsIntoOne WHERE idAlerts = @idAlerts";
+                    ExecuteScalar(strStatement, AlertParameters(idAlertType, name, strTime, date, active, repeat, daysToRepeat, sendToEmployees, employeesSubjectTemplate, employeesBodyTemplate, sendToSuperior, superiorSubjectTemplate, superiorBodyTemplate, oneTimePerMonth, dayOfMonth, properties, sendToSpecificEmail, sendToSpecificSMS, sendToEmployeesSMS, sendToSuperiorSMS, associateWithNewEmployees, onlySendIfEmployeeHasFingerPrint, onlySendOnScheduledTime, mergeEmailsIntoOne,
+                        new SqlParameter("@idAlerts", idAlerts), new SqlParameter("@updatedAt", Parameters.DateTimeNowToString())));
                 }
                 catch (Exception e)
                 {
@@ -54,6 +55,22 @@ namespace Data
             }
 
 
+        }
+
+        // The values that the insert and the update of an alert both write, then the given ones (ids and stamps).
+        private static SqlParameter[] AlertParameters(string idAlertType, string name, string strTime, DateTime date, int active, int repeat, string daysToRepeat, bool sendToEmployees, string employeesSubjectTemplate, string employeesBodyTemplate, bool sendToSuperior, string superiorSubjectTemplate, string superiorBodyTemplate, bool oneTimePerMonth, int dayOfMonth, string properties, string sendToSpecificEmail, string sendToSpecificSMS, bool sendToEmployeesSMS, bool sendToSuperiorSMS, bool associateWithNewEmployees, bool onlySendIfEmployeeHasFingerPrint, bool onlySendOnScheduledTime, bool mergeEmailsIntoOne, params SqlParameter[] more)
+        {
+            var parameters = new System.Collections.Generic.List<SqlParameter> {
+                new SqlParameter("@idAlertType", idAlertType ?? ""), new SqlParameter("@name", name ?? ""), new SqlParameter("@time", strTime ?? ""), new SqlParameter("@date", Parameters.DateTimeToString(date)),
+                new SqlParameter("@active", active), new SqlParameter("@repeat", repeat), new SqlParameter("@daysToRepeat", daysToRepeat ?? ""), new SqlParameter("@sendToEmployees", sendToEmployees),
+                new SqlParameter("@employeesSubjectTemplate", employeesSubjectTemplate ?? ""), new SqlParameter("@employeesBodyTemplate", employeesBodyTemplate ?? ""), new SqlParameter("@sendToSuperior", sendToSuperior),
+                new SqlParameter("@superiorSubjectTemplate", superiorSubjectTemplate ?? ""), new SqlParameter("@superiorBodyTemplate", superiorBodyTemplate ?? ""), new SqlParameter("@oneTimePerMonth", oneTimePerMonth),
+                new SqlParameter("@dayOfMonth", dayOfMonth), new SqlParameter("@properties", properties ?? ""), new SqlParameter("@sendToSpecificEmail", sendToSpecificEmail ?? ""), new SqlParameter("@sendToSpecificSMS", sendToSpecificSMS ?? ""),
+                new SqlParameter("@sendToEmployeesSMS", sendToEmployeesSMS), new SqlParameter("@sendToSuperiorSMS", sendToSuperiorSMS), new SqlParameter("@associateWithNewEmployees", Parameters.BoolToInt(associateWithNewEmployees)),
+                new SqlParameter("@onlySendIfEmployeeHasFingerPrint", Parameters.BoolToInt(onlySendIfEmployeeHasFingerPrint)), new SqlParameter("@onlySendOnScheduledTime", Parameters.BoolToInt(onlySendOnScheduledTime)),
+                new SqlParameter("@mergeEmailsIntoOne", Parameters.BoolToInt(mergeEmailsIntoOne)) };
+            parameters.AddRange(more);
+            return parameters.ToArray();
         }
 
         public DataTable getAlertsById(string idAlerts)
@@ -85,8 +102,8 @@ namespace Data
 
         public DataTable getAlertsByName(string name)
         {
-            return GetFromDBDataTable(string.Format("SET DATEFORMAT ymd " +
-                "SELECT * FROM Alerts WHERE name = '{0}' AND deletedAt IS NULL", name));
+            return GetFromDBDataTable("SET DATEFORMAT ymd " +
+                "SELECT * FROM Alerts WHERE name = @name AND deletedAt IS NULL", 0, new SqlParameter("@name", name));
         }
 
         public DataTable getAllAlerts()
@@ -244,8 +261,9 @@ namespace Data
 
                 if (existingResult != null && existingResult.Rows.Count > 0)
                 {
-                    string updatedBodyToSend = Convert.ToString(existingResult.Rows[0]["bodyToSend"]).Replace("'", "''") + " " + bodyToSend;
-                    return ExecuteScalar(string.Format("UPDATE AlertsEmail SET bodyToSend = '{0}' WHERE idAlertsEmail = '{1}' ", updatedBodyToSend, existingResult.Rows[0]["idAlertsEmail"]));
+                    string updatedBodyToSend = Convert.ToString(existingResult.Rows[0]["bodyToSend"]) + " " + bodyToSend;
+                    return ExecuteScalar("UPDATE AlertsEmail SET bodyToSend = @bodyToSend WHERE idAlertsEmail = @idAlertsEmail ",
+                        new SqlParameter("@bodyToSend", updatedBodyToSend), new SqlParameter("@idAlertsEmail", existingResult.Rows[0]["idAlertsEmail"].ToString()));
                 }
             }
 
@@ -257,14 +275,15 @@ namespace Data
             }
 
             string id = Guid.NewGuid().ToString();
-            string strStatement = string.Format("SET DATEFORMAT ymd " +
+            string strStatement = "SET DATEFORMAT ymd " +
                 "INSERT INTO AlertsEmail (" +
                 "idAlertsEmail, idEmployeesAlerts, emailsToSend, subjecToSend, bodyToSend, createdAt, attachPath" +
                 ") Values(" +
-                "'{0}', '{1}', '{2}', '{3}', '{4}', '{5}', '{6}'" +
-                ")", id, idEmployeesAlerts, emailsToSend, subjecToSend, bodyToSend, Parameters.DateTimeNowToString(), attachPath);
+                "@idAlertsEmail, @idEmployeesAlerts, @emailsToSend, @subjecToSend, @bodyToSend, @createdAt, @attachPath" +
+                ")";
 
-            ExecuteScalar(strStatement);
+            ExecuteScalar(strStatement, new SqlParameter("@idAlertsEmail", id), new SqlParameter("@idEmployeesAlerts", idEmployeesAlerts), new SqlParameter("@emailsToSend", emailsToSend),
+                new SqlParameter("@subjecToSend", subjecToSend), new SqlParameter("@bodyToSend", bodyToSend), new SqlParameter("@createdAt", Parameters.DateTimeNowToString()), new SqlParameter("@attachPath", attachPath ?? ""));
             return 0;
         }
 
@@ -296,24 +315,22 @@ namespace Data
             string statement;
             if (checkOnlyEmail)
             {
-                statement = string.Format("SET DATEFORMAT ymd " +
-                "SELECT * FROM AlertsEmail WHERE deletedAt IS NULL AND emailsToSend = '{0}' AND dateSend IS NULL ",
-                    emailsToSend);
+                statement = "SET DATEFORMAT ymd " +
+                "SELECT * FROM AlertsEmail WHERE deletedAt IS NULL AND emailsToSend = @emailsToSend AND dateSend IS NULL ";
             }
             else if (checkEmailSendOnDate)
             {
-                statement = string.Format("SET DATEFORMAT ymd " +
-                "SELECT * FROM AlertsEmail WHERE deletedAt IS NULL AND emailsToSend = '{0}' AND subjecToSend = '{1}' AND bodyToSend = '{2}' AND CAST(createdAt as DATE) = CAST('{3}' as DATE) ",
-                    emailsToSend, subjecToSend, bodyToSend, DateTime.Now.ToString("yyyy-MM-dd"));
+                statement = "SET DATEFORMAT ymd " +
+                "SELECT * FROM AlertsEmail WHERE deletedAt IS NULL AND emailsToSend = @emailsToSend AND subjecToSend = @subjecToSend AND bodyToSend = @bodyToSend AND CAST(createdAt as DATE) = CAST(@today as DATE) ";
             }
             else
             {
-                statement = string.Format("SET DATEFORMAT ymd " +
-                "SELECT * FROM AlertsEmail WHERE deletedAt IS NULL AND emailsToSend = '{0}' AND subjecToSend = '{1}' AND bodyToSend = '{2}' AND dateSend IS NULL ",
-                    emailsToSend, subjecToSend, bodyToSend);
+                statement = "SET DATEFORMAT ymd " +
+                "SELECT * FROM AlertsEmail WHERE deletedAt IS NULL AND emailsToSend = @emailsToSend AND subjecToSend = @subjecToSend AND bodyToSend = @bodyToSend AND dateSend IS NULL ";
             }
 
-            return GetFromDBDataTable(statement);
+            return GetFromDBDataTable(statement, 0, new SqlParameter("@emailsToSend", emailsToSend), new SqlParameter("@subjecToSend", subjecToSend), new SqlParameter("@bodyToSend", bodyToSend),
+                new SqlParameter("@today", DateTime.Now.ToString("yyyy-MM-dd")));
         }
 
 
@@ -348,11 +365,10 @@ namespace Data
 
         public DataTable CheckDuplicateMailBox(string message)
         {
-            string statement = string.Format("SET DATEFORMAT ymd " +
-                "SELECT * FROM MailBox WHERE deletedAt IS NULL AND message = '{0}' AND readed = '0' ",
-                message);
+            string statement = "SET DATEFORMAT ymd " +
+                "SELECT * FROM MailBox WHERE deletedAt IS NULL AND message = @message AND readed = '0' ";
 
-            return GetFromDBDataTable(statement);
+            return GetFromDBDataTable(statement, 0, new SqlParameter("@message", message));
         }
 
         public int AddMailBox(string idEmployees, string typeMailBox, DateTime occurrenceDate, string message, bool toSuperior)
@@ -360,23 +376,23 @@ namespace Data
             //id not needed, defined in database
             if (toSuperior)
             {
-                string strStatement = string.Format("SET DATEFORMAT ymd " +
+                string strStatement = "SET DATEFORMAT ymd " +
                 "INSERT INTO MailBox (idEmployees, idEmployeesSuperior, typeMailBox, occurrenceDate, message, readed, createdAt) " +
-                "SELECT '{0}' as idEmployees, idEmployees as idEmployeesSuperior, '{1}' as typeMailBox, '{2}' as occurrenceDate, '{3}' as message, 0 as readed, '{4}' as createdAt " +
+                "SELECT @idEmployees as idEmployees, idEmployees as idEmployeesSuperior, @typeMailBox as typeMailBox, @occurrenceDate as occurrenceDate, @message as message, 0 as readed, @createdAt as createdAt " +
                 "FROM Employees " +
-                "WHERE idEmployees in (SELECT idEmployeesSuperior FROM EmployeeSuperior WHERE idEmployees = '{0}' AND deletedAt IS NULL);" +
-                "", idEmployees, typeMailBox, Parameters.DateTimeToString(occurrenceDate), message, Parameters.DateTimeNowToString());
-                return ExecuteScalar(strStatement, false);
+                "WHERE idEmployees in (SELECT idEmployeesSuperior FROM EmployeeSuperior WHERE idEmployees = @idEmployees AND deletedAt IS NULL);";
+                return ExecuteScalar(strStatement, new SqlParameter("@idEmployees", idEmployees), new SqlParameter("@typeMailBox", typeMailBox), new SqlParameter("@occurrenceDate", Parameters.DateTimeToString(occurrenceDate)),
+                    new SqlParameter("@message", message), new SqlParameter("@createdAt", Parameters.DateTimeNowToString()));
             }
             else
             {
                 string id = Guid.NewGuid().ToString();
-                string strStatement = string.Format("SET DATEFORMAT ymd " +
+                string strStatement = "SET DATEFORMAT ymd " +
                     "INSERT INTO MailBox (idMailBox, idEmployees, idEmployeesSuperior, typeMailBox, occurrenceDate, message, readed, createdAt) " +
-                    "VALUES ('{0}', '{1}', '{1}', '{2}', '{3}', '{4}', 0, '{5}');",
-                    id, idEmployees, typeMailBox, Parameters.DateTimeToString(occurrenceDate), message, Parameters.DateTimeNowToString());
+                    "VALUES (@idMailBox, @idEmployees, @idEmployees, @typeMailBox, @occurrenceDate, @message, 0, @createdAt);";
 
-                return ExecuteScalar(strStatement, false);
+                return ExecuteScalar(strStatement, new SqlParameter("@idMailBox", id), new SqlParameter("@idEmployees", idEmployees), new SqlParameter("@typeMailBox", typeMailBox),
+                    new SqlParameter("@occurrenceDate", Parameters.DateTimeToString(occurrenceDate)), new SqlParameter("@message", message), new SqlParameter("@createdAt", Parameters.DateTimeNowToString()));
             }
 
 
@@ -395,17 +411,15 @@ namespace Data
 
             int minutes = -30;
 
-            string statement = string.Format("SET DATEFORMAT ymd " +
-            "SELECT * FROM AlertsSMS WHERE deletedAt IS NULL AND numberToSend = '{0}' AND messageToSend = '{1}' AND (dateSend IS NULL OR dateSend > '{2}') ",
-                numberToSend, messageToSend, Parameters.DateTimeToString(DateTime.Now.AddMinutes(minutes)));
+            string statement = "SET DATEFORMAT ymd " +
+            "SELECT * FROM AlertsSMS WHERE deletedAt IS NULL AND numberToSend = @numberToSend AND messageToSend = @messageToSend AND (dateSend IS NULL OR dateSend > @sentAfter) ";
 
             try
             {
                 if (checkSMSSendOnDate)
                 {
-                    statement = string.Format("SET DATEFORMAT ymd " +
-                "SELECT * FROM AlertsSMS WHERE deletedAt IS NULL AND numberToSend = '{0}' AND messageToSend = '{1}' AND CAST(createdAt as DATE) = CAST('{2}' as DATE) ",
-                    numberToSend, messageToSend, DateTime.Now.ToString("yyyy-MM-dd"));
+                    statement = "SET DATEFORMAT ymd " +
+                "SELECT * FROM AlertsSMS WHERE deletedAt IS NULL AND numberToSend = @numberToSend AND messageToSend = @messageToSend AND CAST(createdAt as DATE) = CAST(@today as DATE) ";
                 }
             }
             catch (Exception ex)
@@ -413,7 +427,8 @@ namespace Data
                 Shared.Log.Error("", ex);
             }
 
-            return GetFromDBDataTable(statement);
+            return GetFromDBDataTable(statement, 0, new SqlParameter("@numberToSend", numberToSend), new SqlParameter("@messageToSend", messageToSend),
+                new SqlParameter("@sentAfter", Parameters.DateTimeToString(DateTime.Now.AddMinutes(minutes))), new SqlParameter("@today", DateTime.Now.ToString("yyyy-MM-dd")));
         }
 
         public int AddAlertsSMS(string idEmployeesAlerts, string numberToSend, string messageToSend, bool checkSMSSendOnDate)
@@ -426,14 +441,15 @@ namespace Data
             }
 
             string id = Guid.NewGuid().ToString();
-            string strStatement = string.Format("SET DATEFORMAT ymd " +
+            string strStatement = "SET DATEFORMAT ymd " +
                 "INSERT INTO AlertsSMS (" +
                 "idAlertsSMS, idEmployeesAlerts, numberToSend, messageToSend, createdAt" +
                 ") Values(" +
-                "'{0}', '{1}', '{2}', '{3}', '{4}'" +
-                ")", id, idEmployeesAlerts, numberToSend, messageToSend, Parameters.DateTimeNowToString());
+                "@idAlertsSMS, @idEmployeesAlerts, @numberToSend, @messageToSend, @createdAt" +
+                ")";
 
-            ExecuteScalar(strStatement);
+            ExecuteScalar(strStatement, new SqlParameter("@idAlertsSMS", id), new SqlParameter("@idEmployeesAlerts", idEmployeesAlerts), new SqlParameter("@numberToSend", numberToSend),
+                new SqlParameter("@messageToSend", messageToSend), new SqlParameter("@createdAt", Parameters.DateTimeNowToString()));
             return 0;
         }
 
@@ -553,14 +569,15 @@ namespace Data
         public int AddManualSMSResponses(string idManualSMS, string number, string message, DateTime dateReceived)
         {
             string id = Guid.NewGuid().ToString();
-            string strStatement = string.Format("SET DATEFORMAT ymd " +
+            string strStatement = "SET DATEFORMAT ymd " +
                 "INSERT INTO ManualSMSResponses (" +
                 "idManualSMSResponses, idManualSMS, number, message, dateReceived, createdAt" +
                 ") Values(" +
-                "'{0}', '{1}', '{2}', '{3}', '{4}', '{5}'" +
-                ")", id, idManualSMS, number, message, Parameters.DateTimeToString(dateReceived), Parameters.DateTimeNowToString());
+                "@idManualSMSResponses, @idManualSMS, @number, @message, @dateReceived, @createdAt" +
+                ")";
 
-            return ExecuteScalar(strStatement);
+            return ExecuteScalar(strStatement, new SqlParameter("@idManualSMSResponses", id), new SqlParameter("@idManualSMS", idManualSMS), new SqlParameter("@number", number),
+                new SqlParameter("@message", message), new SqlParameter("@dateReceived", Parameters.DateTimeToString(dateReceived)), new SqlParameter("@createdAt", Parameters.DateTimeNowToString()));
         }
 
         public DataTable GetAlertsToAssociateWithNewEmployees()

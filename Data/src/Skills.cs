@@ -112,7 +112,7 @@ namespace Data
 
         public DataTable GetEmployeeNotWorkingSkill(string idSkill, DateTime date)
         {
-            string sql = "SELECT distinct(e.idEmployees),number,name,idDepartment,idProfile,initials, e.id_ScalesServices,idSuperior FROM Employees e, EmployeeSkill es WHERE es.deletedAt IS NULL AND e.idEmployees=es.idEmployee AND es.idSkill= '{0}'";
+            string sql = "SELECT distinct(e.idEmployees),number,name,idDepartment,idProfile,initials, e.id_ScalesServices,idSuperior FROM Employees e, EmployeeSkill es WHERE es.deletedAt IS NULL AND e.idEmployees=es.idEmployee AND es.idSkill= '{0}' AND e.idEmployees NOT IN (SELECT sc.idEmployees FROM Scale sc WHERE sc.deletedAt IS NULL AND sc.date = '{1}')";
             sql = string.Format(sql, SqlText(idSkill), Parameters.DateTimeToString(date, false));
 
             DataSet ds = GetFromDB(sql);

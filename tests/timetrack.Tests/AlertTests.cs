@@ -137,9 +137,10 @@ namespace timetrack.Tests
         [Fact]
         public void CheckAlertsQueuesTheMailsAndSmsOfEmployeeVisitorAndImmediateAlerts()
         {
-            // Employee alert: 90 extra minutes yesterday over a limit of 60, to the employee and his superior.
+            // Employee alert: 90 extra minutes yesterday over a limit of 60, to the employee (a name with a quote) and his superior.
             string idAlert = AddAlert(DayExtraHours, "60", sendToSuperior: true);
             string idEmployee = AddEmployeeWithAlert("worker@example.com", idAlert, out string idEmployeesAlerts);
+            Set("Employees", idEmployee, "name", "employee's " + idEmployee);
             AddSuperior(idEmployee, AddEmployeeWithEmail("boss@example.com"));
             AddExtraHours(idEmployee, Yesterday.AddHours(19), 90);
             // Visitor alert: the visitor's birthday is today.
@@ -156,7 +157,7 @@ namespace timetrack.Tests
 
             Call(NewService(), "CheckAlerts");
 
-            Assert.Equal(new[] { "boss@example.com;: employee " + idEmployee + " limit 60 total 90 ", "worker@example.com: employee " + idEmployee + " limit 60 total 90 " }, Queued(idEmployeesAlerts));
+            Assert.Equal(new[] { "boss@example.com;: employee's " + idEmployee + " limit 60 total 90 ", "worker@example.com: employee's " + idEmployee + " limit 60 total 90 " }, Queued(idEmployeesAlerts));
             Assert.Equal(new[] { "visitor@example.com: visitor limit  total  " }, Queued(idVisitorsAlerts));
             Assert.Single(Queued(idDeviceAlert));
             Assert.Equal(phone, TestDatabase.Query("SELECT numberToSend FROM AlertsSMS WHERE idEmployeesAlerts = @id", new SqlParameter("@id", idDeviceAlert)).Rows[0][0]);
@@ -232,7 +233,7 @@ namespace timetrack.Tests
             string idManualSMS = TestDatabase.NewId();
             TestDatabase.Execute("INSERT INTO ManualSMS (idManualSMS, id, number, message, dateSend, createdAt) VALUES (@id, @gatewayId, '912000002', 'Are you coming?', @now, @now)",
                 new SqlParameter("@id", idManualSMS), new SqlParameter("@gatewayId", sent.Id.ToString()), new SqlParameter("@now", DateTime.Now));
-            SmsGateway.Gateway.AddReply("912000002", "Yes");
+            SmsGateway.Gateway.AddReply("912000002", "Yes, I'm coming");
 
             Call(service, "CheckSMS");
 
@@ -240,7 +241,7 @@ namespace timetrack.Tests
             Assert.NotEqual(DBNull.Value, TestDatabase.Query("SELECT deletedAt FROM AlertsSMS WHERE idEmployeesAlerts = @id", new SqlParameter("@id", idAlert)).Rows[0][0]);
             Assert.Single(SmsGateway.Gateway.GetAllSent());
             Assert.NotEqual(DBNull.Value, TestDatabase.Query("SELECT dateConfirmation FROM ManualSMS WHERE idManualSMS = @id", new SqlParameter("@id", idManualSMS)).Rows[0][0]);
-            Assert.Equal("Yes", TestDatabase.Query("SELECT message FROM ManualSMSResponses WHERE idManualSMS = @id", new SqlParameter("@id", idManualSMS)).Rows[0][0]);
+            Assert.Equal("Yes, I'm coming", TestDatabase.Query("SELECT message FROM ManualSMSResponses WHERE idManualSMS = @id", new SqlParameter("@id", idManualSMS)).Rows[0][0]);
             Assert.Empty(SmsGateway.Gateway.GetReceived());
         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Linq;
 using System.Data.SqlClient;
 using Data;
 using Xunit;
@@ -120,6 +121,43 @@ namespace timetrack.Tests
             TestDatabase.Execute("INSERT INTO EmployeeAbsences (idEmployeeAbsences, idEmployee, idAbsences) VALUES (@id, @idEmployee, @idAbsences)",
                 new SqlParameter("@id", TestDatabase.NewId()), new SqlParameter("@idEmployee", idEmployee), new SqlParameter("@idAbsences", idAbsences));
             return idAbsences;
+        }
+
+        // Text with a quote (an alert's name and template, a mailbox message) is stored and found as typed.
+        [Fact]
+        public void TextWithAQuoteIsStoredInTheAlertsAndTheMailBox()
+        {
+            var alerts = new Alerts(TestDatabase.ConnectionString);
+            string name = "Employee's late " + TestDatabase.NewId(), idAlertType = TestDatabase.NewId();
+            string idAlerts = alerts.newOrUpdateAlerts("-1", idAlertType, name, "08:00", new DateTime(2024, 1, 2), 1, 0, "", true, "Late", "{name} didn't punch", false, "", "", false, 0, "",
+                new DateTime(2024, 1, 1), "", "", false, false, false, false, false, false);
+            Assert.Equal("{name} didn't punch", alerts.getAlertsByName(name).Rows[0]["employeesBodyTemplate"].ToString());
+
+            Assert.Equal("0", alerts.newOrUpdateAlerts(idAlerts, idAlertType, name + " (O'Neill)", "08:00", new DateTime(2024, 1, 2), 1, 0, "", true, "Late", "", false, "", "", false, 0, "",
+                new DateTime(2024, 1, 1), "", "", false, false, false, false, false, false));
+            Assert.Equal(idAlerts, alerts.getAlertsByName(name + " (O'Neill)").Rows[0]["idAlerts"].ToString());
+
+            string message = "Request of O'Neill " + TestDatabase.NewId();
+            Assert.Equal(1, alerts.AddMailBox(TestDatabase.NewId(), TestDatabase.NewId(), DateTime.Now, message, false));
+            Assert.Single(alerts.CheckDuplicateMailBox(message).Rows);
+        }
+
+        // Of the employees with a skill, those on the scale of the day are working.
+        [Fact]
+        public void EmployeesOfASkillNotWorkingLeaveOutThoseOnTheScaleOfTheDay()
+        {
+            string idSkill = TestDatabase.NewId(), idDepartment = TestDatabase.AddDepartment();
+            string free = TestDatabase.AddEmployee(idDepartment), working = TestDatabase.AddEmployee(idDepartment);
+            foreach (string idEmployee in new[] { free, working })
+                TestDatabase.Execute("INSERT INTO EmployeeSkill (idEmployeeSkill, idEmployee, idSkill) VALUES (@id, @idEmployee, @idSkill)",
+                    new SqlParameter("@id", TestDatabase.NewId()), new SqlParameter("@idEmployee", idEmployee), new SqlParameter("@idSkill", idSkill));
+            var day = new DateTime(2024, 3, 4);
+            TestDatabase.Execute("INSERT INTO Scale (idScale, idEmployees, date) VALUES (@id, @idEmployee, @date)",
+                new SqlParameter("@id", TestDatabase.NewId()), new SqlParameter("@idEmployee", working), new SqlParameter("@date", day));
+
+            DataTable notWorking = new Skills(TestDatabase.ConnectionString).GetEmployeeNotWorkingSkill(idSkill, day);
+
+            Assert.Equal(free, notWorking.Rows.Cast<DataRow>().Single()[0].ToString());
         }
 
         [Fact]

@@ -86,15 +86,16 @@ namespace timetrack.Tests
         }
 
         // A schedule entry-exit of minWork hours: punches from 1 h before the entry to 4 h after the exit, 10 min tolerance after the entry
-        // and before the exit, a break breakStart-breakEnd (none when null); the day changes at midnight.
-        public static string AddSchedule(string entry = "09:00", string exit = "18:00", string minWork = "08:00", string breakStart = "13:00", string breakEnd = "14:00")
+        // and before the exit, a break breakStart-breakEnd (none when null); the day changes at dayChange (of the day before when startPreviousDay).
+        public static string AddSchedule(string entry = "09:00", string exit = "18:00", string minWork = "08:00", string breakStart = "13:00", string breakEnd = "14:00", string dayChange = "00:00", bool startPreviousDay = false)
         {
             string idSchedule = TestDatabase.NewId();
             TestDatabase.Execute(@"INSERT INTO Schedules (idSchedules, name, entryHour, exitHour, startEntryHour, stopEntryHour, startExitHour, stopExitHour, minWorkHours,
                 hourToChangeDay, startPreviousDay, notDiscountBreakIfWorkLessThan, isento, weekSchedule, monthIsento, enabled)
-                VALUES (@id, @id, @entry, @exit, @before, @tolerance, @tolerance, @after, @minWork, @midnight, 0, @midnight, 0, 0, 0, 1)",
+                VALUES (@id, @id, @entry, @exit, @before, @tolerance, @tolerance, @after, @minWork, @dayChange, @startPreviousDay, @midnight, 0, 0, 0, 1)",
                 new SqlParameter("@id", idSchedule), new SqlParameter("@entry", Time(entry)), new SqlParameter("@exit", Time(exit)), new SqlParameter("@before", Time("01:00")),
-                new SqlParameter("@tolerance", Time("00:10")), new SqlParameter("@after", Time("04:00")), new SqlParameter("@minWork", Time(minWork)), new SqlParameter("@midnight", Time("00:00")));
+                new SqlParameter("@tolerance", Time("00:10")), new SqlParameter("@after", Time("04:00")), new SqlParameter("@minWork", Time(minWork)), new SqlParameter("@midnight", Time("00:00")),
+                new SqlParameter("@dayChange", Time(dayChange)), new SqlParameter("@startPreviousDay", startPreviousDay));
             if (breakStart != null)
                 TestDatabase.Execute(@"INSERT INTO SchedulesBreaks (idSchedulesBreaks, idSchedules, entryHour, exitHour, duration, startEntryHour, stopEntryHour, startExitHour, stopExitHour, countToRemoveLunchHour)
                     VALUES (@id, @idSchedules, @entry, @exit, @duration, @tolerance, @tolerance, @tolerance, @tolerance, 1)",
@@ -174,11 +175,19 @@ namespace timetrack.Tests
         // A monthly quota (in hours) of the employee made of the extra hours he works (calcValues 4), from start for a month.
         public static void AddExtraHoursQuota(string idEmployee, DateTime start)
         {
-            string idContingent = TestDatabase.NewId();
+            AddQuota(idEmployee, start, 4, 0);
+        }
+
+        // A monthly quota of the employee, of the kind calcValues (fixedValue for kinds 1 and 6), from start for a month; returns its id.
+        public static string AddQuota(string idEmployee, DateTime start, int calcValues, int fixedValue)
+        {
+            string idContingent = TestDatabase.NewId(), idEmployeesContingent = TestDatabase.NewId();
             TestDatabase.Execute("INSERT INTO Contingent (idContingent, name) VALUES (@id, @id)", new SqlParameter("@id", idContingent));
             TestDatabase.Execute(@"INSERT INTO EmployeesContingent (idEmployeesContingent, idEmployees, idContingent, startDate, endDate, calcValues, fixedValue, period, daysOrHours)
-                VALUES (@id, @idEmployee, @idContingent, @start, @end, 4, 0, 1, 2)", new SqlParameter("@id", TestDatabase.NewId()), new SqlParameter("@idEmployee", idEmployee),
-                new SqlParameter("@idContingent", idContingent), new SqlParameter("@start", start), new SqlParameter("@end", start.AddMonths(1)));
+                VALUES (@id, @idEmployee, @idContingent, @start, @end, @calcValues, @fixedValue, 1, 2)", new SqlParameter("@id", idEmployeesContingent), new SqlParameter("@idEmployee", idEmployee),
+                new SqlParameter("@idContingent", idContingent), new SqlParameter("@start", start), new SqlParameter("@end", start.AddMonths(1)),
+                new SqlParameter("@calcValues", calcValues), new SqlParameter("@fixedValue", fixedValue));
+            return idEmployeesContingent;
         }
 
         public static void AddHoliday(string idEmployee, DateTime day, bool halfDay)
@@ -188,12 +197,12 @@ namespace timetrack.Tests
                 new SqlParameter("@day", day.Day), new SqlParameter("@month", day.Month), new SqlParameter("@year", day.Year), new SqlParameter("@halfDay", halfDay), new SqlParameter("@idEmployee", idEmployee));
         }
 
-        // An approved vacation of the whole day.
-        public static void AddVacationDay(string idEmployee, DateTime day)
+        // An approved vacation of the whole day (of the days from day on).
+        public static void AddVacationDay(string idEmployee, DateTime day, int days = 1)
         {
             string idVacations = TestDatabase.NewId();
-            TestDatabase.Execute("INSERT INTO Vacations (idVacations, startDate, endDate, approved, approvedBySuperior, numberDays) VALUES (@id, @start, @end, 1, 1, 1)",
-                new SqlParameter("@id", idVacations), new SqlParameter("@start", day.Date), new SqlParameter("@end", day.Date.AddDays(1).AddSeconds(-1)));
+            TestDatabase.Execute("INSERT INTO Vacations (idVacations, startDate, endDate, approved, approvedBySuperior, numberDays) VALUES (@id, @start, @end, 1, 1, @days)",
+                new SqlParameter("@id", idVacations), new SqlParameter("@start", day.Date), new SqlParameter("@end", day.Date.AddDays(days).AddSeconds(-1)), new SqlParameter("@days", days));
             TestDatabase.Execute("INSERT INTO EmployeeVacations (idEmployeeVacations, idEmployees, idVacations) VALUES (@id, @idEmployee, @idVacations)",
                 new SqlParameter("@id", TestDatabase.NewId()), new SqlParameter("@idEmployee", idEmployee), new SqlParameter("@idVacations", idVacations));
         }

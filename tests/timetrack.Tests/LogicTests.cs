@@ -111,15 +111,19 @@ namespace timetrack.Tests
             Assert.Equal("1", Scalar("SELECT status FROM TaskManagementMoviments WHERE idTaskManagementMoviments = @id", new SqlParameter("@id", idTaskMovement)));
         }
 
+        // A vacation of today alone and one of three days around today.
         [Fact]
         public void StatisticsOfTodayListTheEmployeesOnVacation()
         {
-            string idEmployee = AddEmployee();
+            string idEmployee = AddEmployee(), idEmployeeOnLongerVacation = AddEmployee();
             AddVacationDay(idEmployee, DateTime.Today);
+            AddVacationDay(idEmployeeOnLongerVacation, DateTime.Today.AddDays(-1), 3);
 
             NewLogic().Core.calcStatistics();
 
-            Assert.Contains(idEmployee, Scalar("SELECT employeesVACANCIES FROM [Statistics] WHERE deletedAt IS NULL AND date >= @today ORDER BY date DESC", new SqlParameter("@today", DateTime.Today)));
+            string onVacation = Scalar("SELECT employeesVACANCIES FROM [Statistics] WHERE deletedAt IS NULL AND date >= @today ORDER BY date DESC", new SqlParameter("@today", DateTime.Today));
+            Assert.Contains(idEmployee, onVacation);
+            Assert.Contains(idEmployeeOnLongerVacation, onVacation);
         }
 
         [Fact]
@@ -277,6 +281,68 @@ namespace timetrack.Tests
 
             Assert.Equal(hours.ToString("0.00"), Scalar("SELECT quantity FROM ExtraHours WHERE deletedAt IS NULL AND idEmployees = @id AND idTypeExtraHours = @type",
                 new SqlParameter("@id", idEmployee), new SqlParameter("@type", type)));
+        }
+
+        // A night shift 22:00-06:00 belongs to the day it ends, which runs from 12:00 of the day before: its hours fall in the schedule.
+        [Fact]
+        public void NightShiftStartedTheDayBeforeCountsWhenOnlyTheScheduleTimeCounts()
+        {
+            string idEmployee = AddScheduledEmployee(AddSchedule("22:00", "06:00", "08:00", null, null, "12:00", true), Monday);
+            AddPunchesOfType(idEmployee, Monday.AddDays(-1), Entry, "22:00");
+            AddPunchesOfType(idEmployee, Monday, Exit, "06:00");
+
+            DataRow day = Recalc(NewLogic("WorkHoursOnlyInScheduleTime", "True"), idEmployee, Monday);
+
+            Assert.Equal("8:00", HoursMinutes(day["efectiveWorkHours"]));
+        }
+
+        // A locked day of an absence is left out, and the day after it still gets its part.
+        [Fact]
+        public void AbsenceOverALockedDayStillCoversTheDayAfter()
+        {
+            Logic logic = NewLogic();
+            DateTime[] days = { Monday, Monday.AddDays(1), Monday.AddDays(2) };
+            string idEmployee = AddScheduledEmployee(AddSchedule(), days);
+            TestDatabase.Execute("INSERT INTO WorkResume (idWorkResume, idEmployee, date, closed) VALUES (@id, @idEmployee, @date, 1)",
+                new SqlParameter("@id", TestDatabase.NewId()), new SqlParameter("@idEmployee", idEmployee), new SqlParameter("@date", Monday));
+
+            var result = logic.Core.ProcessAbsencesToDB(idEmployee, Monday.AddHours(9), days[2].AddHours(18), AddReasonDiscountingTheExpectedHours(), "", true, true, "-1", false, "", true, false, out string idAbsences);
+
+            Assert.Contains(-6, result.ToArray());
+            Assert.Equal(2, idAbsences.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries).Length);
+            Assert.Single(logic.DbMethods.GetEmployeeAbsencesFromDate(idEmployee, days[1]).Rows);
+        }
+
+        // A past week of a week schedule short of its 40 h books the missing time as faults, 8 h a day from its last scheduled day back.
+        [Fact]
+        public void PastWeekShortOfItsHoursBooksTheMissingTimeAsFaults()
+        {
+            Logic logic = NewLogic("AutomaticApproveSystemFaults", "True");
+            string idSchedule = AddSchedule();
+            Set("Schedules", idSchedule, "minWeekWorkHours", new DateTime(2001, 1, 1).AddHours(40));
+            string idEmployee = AddScheduledEmployee(idSchedule, Monday, Monday.AddDays(1), Monday.AddDays(2), Monday.AddDays(3), Monday.AddDays(4));
+            logic.Core.HasEmployeeSchedule(idEmployee, Monday, out DataTable dtSchedule, out _, out _);
+
+            logic.Core.CheckAbsencesAndExtraHoursOnWeekSchedule(idEmployee, Monday, dtSchedule, logic.DbMethods.getEmployee(idEmployee));
+
+            Assert.Equal(new[] { MissingTimeReason }, Column(logic.DbMethods.GetEmployeeAbsencesFromDate(idEmployee, Monday.AddDays(4)), row => row["idReason"].ToString()));
+        }
+
+        // A quota of kind 6 given in the last 90 days is left as it is, and the quotas after it are still worked out.
+        [Fact]
+        public void QuotaGivenInTheLastNinetyDaysLeavesTheNextQuotasWorkedOut()
+        {
+            string idEmployee = AddEmployee();
+            Set("Employees", idEmployee, "humanResourcesArea", "HR");
+            string given = AddQuota(idEmployee, Monday.AddDays(-21), 6, 2);
+            TestDatabase.Execute(@"INSERT INTO EmployeesContingentValues (idEmployeesContingentValues, idEmployeesContingent, idEmployees, idContingent, startDate, endDate)
+                SELECT @id, idEmployeesContingent, idEmployees, idContingent, @start, @start FROM EmployeesContingent WHERE idEmployeesContingent = @given",
+                new SqlParameter("@id", TestDatabase.NewId()), new SqlParameter("@given", given), new SqlParameter("@start", Monday.AddDays(-10)));
+            string fixedQuota = AddQuota(idEmployee, Monday.AddDays(-20), 1, 3);
+
+            NewLogic().Core.CalcEmployeeContingent(idEmployee, null, Monday);
+
+            Assert.Equal("3.00", Scalar("SELECT balanceHours FROM EmployeesContingentValues WHERE deletedAt IS NULL AND idEmployeesContingent = @id", new SqlParameter("@id", fixedQuota)));
         }
 
         // Extra hours over the week's cap are cut to nothing once the days before have used it up.

@@ -164,12 +164,12 @@ namespace time.track.logic
                         endTimeScheduleNormal = endTimeScheduleNormal.AddDays(1);
                     }
 
-                    if (startTimeScheduleNormal < startDay)
+                    if (startTimeScheduleNormal > endDay)
                     {
                         startTimeScheduleNormal = startTimeScheduleNormal.AddDays(-1);
                         endTimeScheduleNormal = endTimeScheduleNormal.AddDays(-1);
                     }
-                    if (startTimeScheduleNormal > endDay)
+                    if (startTimeScheduleNormal < startDay)
                     {
                         startTimeScheduleNormal = startTimeScheduleNormal.AddDays(1);
                         endTimeScheduleNormal = endTimeScheduleNormal.AddDays(1);
@@ -205,14 +205,14 @@ namespace time.track.logic
                         endBreakTimeSchedule = endBreakTimeSchedule.AddDays(1);
                     }
 
-                    if (stopTolerance < startDay)
+                    if (stopTolerance > endDay)
                     {
                         stopTolerance = stopTolerance.AddDays(-1);
                         startTolerance = startTolerance.AddDays(-1);
                         startBreakTimeSchedule = startBreakTimeSchedule.AddDays(-1);
                         endBreakTimeSchedule = endBreakTimeSchedule.AddDays(-1);
                     }
-                    if (stopTolerance > endDay)
+                    if (stopTolerance < startDay)
                     {
                         stopTolerance = stopTolerance.AddDays(1);
                         startTolerance = startTolerance.AddDays(1);
@@ -238,12 +238,12 @@ namespace time.track.logic
                             endTimeSchedule = endTimeSchedule.AddDays(1);
                         }
 
-                        if (startTimeSchedule < startDay)
+                        if (startTimeSchedule > endDay)
                         {
                             startTimeSchedule = startTimeSchedule.AddDays(-1);
                             endTimeSchedule = endTimeSchedule.AddDays(-1);
                         }
-                        if (startTimeSchedule > endDay)
+                        if (startTimeSchedule < startDay)
                         {
                             startTimeSchedule = startTimeSchedule.AddDays(1);
                             endTimeSchedule = endTimeSchedule.AddDays(1);

@@ -152,7 +152,7 @@ public partial class Core {
 
         if (tsDiff < 0) {
             //retirar do ultimo dia e se necessario, dos anteriores, as horas em falta - falta injustificada - quando negativo
-            if (endDate > DateTime.Now) {
+            if (endDate < DateTime.Now) {
                 tsDiff = tsDiff * -1;
                 var minPerDay = (int)(dailyHours * 60);
 

@@ -252,6 +252,8 @@ namespace time.track.logic
 					result.Add(-6); //Day locked
 
 					tempDate = tempDate.AddDays(1);
+
+					continue;
 				}
 				else if (correctDay)
 				{

@@ -552,7 +552,7 @@ namespace time.track.logic
                                     if (dtStartCheck < sDatec)
                                         dtStartCheck = sDatec;
                                     if (dtEmployeeContigentValuesByIdEmployeesContingent.Select(string.Format("startDate >= '{0}' AND startDate <= '{1}'", dtStartCheck, dateCalc)).Length != 0)//Caso já exista num dos últimos períodos ignoramos
-                                        return;
+                                        continue;
                                     DataTable dtSeach = _logic.DbMethods.GetDeviceMovementsLocation(idEmployee, dtStartCheck, dateCalc.Date.AddDays(1).AddSeconds(-1));
 
                                     if (dtSeach != null && dtSeach.Rows.Count > 0 && dtSeach.Select("location = '" + humanResource + "'").Length == 0 && Convert.ToDateTime(dtSeach.Rows[0]["date"]) < dtStartCheck.AddDays(1))
