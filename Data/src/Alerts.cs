@@ -1,6 +1,7 @@
 namespace Data
 {
     using System;
+    using System.Collections.Generic;
     using System.Data;
     using System.Data.SqlClient;
     using time.track.utils;
@@ -15,6 +16,17 @@ namespace Data
 
         public string newOrUpdateAlerts(string idAlerts, string idAlertType, string name, string strTime, DateTime date, int active, int repeat, string daysToRepeat, bool sendToEmployees, string employeesSubjectTemplate, string employeesBodyTemplate, bool sendToSuperior, string superiorSubjectTemplate, string superiorBodyTemplate, bool oneTimePerMonth, int dayOfMonth, string properties, DateTime lastProcess, string sendToSpecificEmail, string sendToSpecificSMS, bool sendToEmployeesSMS, bool sendToSuperiorSMS, bool associateWithNewEmployees, bool onlySendIfEmployeeHasFingerPrint, bool onlySendOnScheduledTime, bool mergeEmailsIntoOne)
         {
+            // The values that the insert and the update both write (the update leaves lastProcess as it is).
+            var parameters = new List<SqlParameter> {
+                new SqlParameter("@idAlertType", idAlertType ?? ""), new SqlParameter("@name", name ?? ""), new SqlParameter("@time", strTime ?? ""), new SqlParameter("@date", Parameters.DateTimeToString(date)),
+                new SqlParameter("@active", active), new SqlParameter("@repeat", repeat), new SqlParameter("@daysToRepeat", daysToRepeat ?? ""), new SqlParameter("@sendToEmployees", sendToEmployees),
+                new SqlParameter("@employeesSubjectTemplate", employeesSubjectTemplate ?? ""), new SqlParameter("@employeesBodyTemplate", employeesBodyTemplate ?? ""), new SqlParameter("@sendToSuperior", sendToSuperior),
+                new SqlParameter("@superiorSubjectTemplate", superiorSubjectTemplate ?? ""), new SqlParameter("@superiorBodyTemplate", superiorBodyTemplate ?? ""), new SqlParameter("@oneTimePerMonth", oneTimePerMonth),
+                new SqlParameter("@dayOfMonth", dayOfMonth), new SqlParameter("@properties", properties ?? ""), new SqlParameter("@sendToSpecificEmail", sendToSpecificEmail ?? ""), new SqlParameter("@sendToSpecificSMS", sendToSpecificSMS ?? ""),
+                new SqlParameter("@sendToEmployeesSMS", sendToEmployeesSMS), new SqlParameter("@sendToSuperiorSMS", sendToSuperiorSMS), new SqlParameter("@associateWithNewEmployees", Parameters.BoolToInt(associateWithNewEmployees)),
+                new SqlParameter("@onlySendIfEmployeeHasFingerPrint", Parameters.BoolToInt(onlySendIfEmployeeHasFingerPrint)), new SqlParameter("@onlySendOnScheduledTime", Parameters.BoolToInt(onlySendOnScheduledTime)),
+                new SqlParameter("@mergeEmailsIntoOne", Parameters.BoolToInt(mergeEmailsIntoOne)), new SqlParameter("@lastProcess", Parameters.DateTimeToString(lastProcess)), new SqlParameter("@now", Parameters.DateTimeNowToString()) };
+
             if (idAlerts == "-1")
             {
                 try
@@ -24,10 +36,10 @@ namespace Data
                     "INSERT INTO Alerts (" +
                     "idAlerts, idAlertType, name, time, date, active, repeat, daysToRepeat, sendToEmployees, employeesSubjectTemplate, employeesBodyTemplate, sendToSuperior, superiorSubjectTemplate, superiorBodyTemplate, oneTimePerMonth, dayOfMonth, properties, lastProcess, createdAt, sendToSpecificEmail, sendToSpecificSMS, sendToEmployeesSMS, sendToSuperiorSMS, associateWithNewEmployees, onlySendIfEmployeeHasFingerPrint, onlySendOnScheduledTime, mergeEmailsIntoOne" +
                     ") Values(" +
-                    "@idAlerts, @idAlertType, @name, @time, @date, @active, @repeat, @daysToRepeat, @sendToEmployees, @employeesSubjectTemplate, @employeesBodyTemplate, @sendToSuperior, @superiorSubjectTemplate, @superiorBodyTemplate, @oneTimePerMonth, @dayOfMonth, @properties, @lastProcess, @createdAt, @sendToSpecificEmail, @sendToSpecificSMS, @sendToEmployeesSMS, @sendToSuperiorSMS, @associateWithNewEmployees, @onlySendIfEmployeeHasFingerPrint, @onlySendOnScheduledTime, @mergeEmailsIntoOne" +
+                    "@idAlerts, @idAlertType, @name, @time, @date, @active, @repeat, @daysToRepeat, @sendToEmployees, @employeesSubjectTemplate, @employeesBodyTemplate, @sendToSuperior, @superiorSubjectTemplate, @superiorBodyTemplate, @oneTimePerMonth, @dayOfMonth, @properties, @lastProcess, @now, @sendToSpecificEmail, @sendToSpecificSMS, @sendToEmployeesSMS, @sendToSuperiorSMS, @associateWithNewEmployees, @onlySendIfEmployeeHasFingerPrint, @onlySendOnScheduledTime, @mergeEmailsIntoOne" +
                     ")";
-                    ExecuteScalar(strStatement, AlertParameters(idAlertType, name, strTime, date, active, repeat, daysToRepeat, sendToEmployees, employeesSubjectTemplate, employeesBodyTemplate, sendToSuperior, superiorSubjectTemplate, superiorBodyTemplate, oneTimePerMonth, dayOfMonth, properties, sendToSpecificEmail, sendToSpecificSMS, sendToEmployeesSMS, sendToSuperiorSMS, associateWithNewEmployees, onlySendIfEmployeeHasFingerPrint, onlySendOnScheduledTime, mergeEmailsIntoOne,
-                        new SqlParameter("@idAlerts", id), new SqlParameter("@lastProcess", Parameters.DateTimeToString(lastProcess)), new SqlParameter("@createdAt", Parameters.DateTimeNowToString())));
+                    parameters.Add(new SqlParameter("@idAlerts", id));
+                    ExecuteScalar(strStatement, parameters.ToArray());
                     return id;
                 }
                 catch (Exception e)
@@ -42,9 +54,9 @@ namespace Data
                 try
                 {
                     string strStatement = "SET DATEFORMAT ymd " +
-                        "UPDATE Alerts SET name = @name, time = @time, date = @date, active = @active, repeat = @repeat, daysToRepeat = @daysToRepeat, sendToEmployees = @sendToEmployees, employeesSubjectTemplate = @employeesSubjectTemplate, employeesBodyTemplate = @employeesBodyTemplate, sendToSuperior = @sendToSuperior, superiorSubjectTemplate = @superiorSubjectTemplate, superiorBodyTemplate = @superiorBodyTemplate, oneTimePerMonth = @oneTimePerMonth, properties = @properties, updatedAt = @updatedAt, idAlertType = @idAlertType, dayOfMonth = @dayOfMonth, sendToSpecificEmail = @sendToSpecificEmail, sendToSpecificSMS = @sendToSpecificSMS, sendToEmployeesSMS = @sendToEmployeesSMS, sendToSuperiorSMS = @sendToSuperiorSMS, associateWithNewEmployees = @associateWithNewEmployees, onlySendIfEmployeeHasFingerPrint = @onlySendIfEmployeeHasFingerPrint, onlySendOnScheduledTime = @onlySendOnScheduledTime, mergeEmailsIntoOne = @mergeEmailsIntoOne WHERE idAlerts = @idAlerts";
-                    ExecuteScalar(strStatement, AlertParameters(idAlertType, name, strTime, date, active, repeat, daysToRepeat, sendToEmployees, employeesSubjectTemplate, employeesBodyTemplate, sendToSuperior, superiorSubjectTemplate, superiorBodyTemplate, oneTimePerMonth, dayOfMonth, properties, sendToSpecificEmail, sendToSpecificSMS, sendToEmployeesSMS, sendToSuperiorSMS, associateWithNewEmployees, onlySendIfEmployeeHasFingerPrint, onlySendOnScheduledTime, mergeEmailsIntoOne,
-                        new SqlParameter("@idAlerts", idAlerts), new SqlParameter("@updatedAt", Parameters.DateTimeNowToString())));
+                        "UPDATE Alerts SET name = @name, time = @time, date = @date, active = @active, repeat = @repeat, daysToRepeat = @daysToRepeat, sendToEmployees = @sendToEmployees, employeesSubjectTemplate = @employeesSubjectTemplate, employeesBodyTemplate = @employeesBodyTemplate, sendToSuperior = @sendToSuperior, superiorSubjectTemplate = @superiorSubjectTemplate, superiorBodyTemplate = @superiorBodyTemplate, oneTimePerMonth = @oneTimePerMonth, properties = @properties, updatedAt = @now, idAlertType = @idAlertType, dayOfMonth = @dayOfMonth, sendToSpecificEmail = @sendToSpecificEmail, sendToSpecificSMS = @sendToSpecificSMS, sendToEmployeesSMS = @sendToEmployeesSMS, sendToSuperiorSMS = @sendToSuperiorSMS, associateWithNewEmployees = @associateWithNewEmployees, onlySendIfEmployeeHasFingerPrint = @onlySendIfEmployeeHasFingerPrint, onlySendOnScheduledTime = @onlySendOnScheduledTime, mergeEmailsIntoOne = @mergeEmailsIntoOne WHERE idAlerts = @idAlerts";
+                    parameters.Add(new SqlParameter("@idAlerts", idAlerts));
+                    ExecuteScalar(strStatement, parameters.ToArray());
                 }
                 catch (Exception e)
                 {
@@ -55,22 +67,6 @@ namespace Data
             }
 
 
-        }
-
-        // The values that the insert and the update of an alert both write, then the given ones (ids and stamps).
-        private static SqlParameter[] AlertParameters(string idAlertType, string name, string strTime, DateTime date, int active, int repeat, string daysToRepeat, bool sendToEmployees, string employeesSubjectTemplate, string employeesBodyTemplate, bool sendToSuperior, string superiorSubjectTemplate, string superiorBodyTemplate, bool oneTimePerMonth, int dayOfMonth, string properties, string sendToSpecificEmail, string sendToSpecificSMS, bool sendToEmployeesSMS, bool sendToSuperiorSMS, bool associateWithNewEmployees, bool onlySendIfEmployeeHasFingerPrint, bool onlySendOnScheduledTime, bool mergeEmailsIntoOne, params SqlParameter[] more)
-        {
-            var parameters = new System.Collections.Generic.List<SqlParameter> {
-                new SqlParameter("@idAlertType", idAlertType ?? ""), new SqlParameter("@name", name ?? ""), new SqlParameter("@time", strTime ?? ""), new SqlParameter("@date", Parameters.DateTimeToString(date)),
-                new SqlParameter("@active", active), new SqlParameter("@repeat", repeat), new SqlParameter("@daysToRepeat", daysToRepeat ?? ""), new SqlParameter("@sendToEmployees", sendToEmployees),
-                new SqlParameter("@employeesSubjectTemplate", employeesSubjectTemplate ?? ""), new SqlParameter("@employeesBodyTemplate", employeesBodyTemplate ?? ""), new SqlParameter("@sendToSuperior", sendToSuperior),
-                new SqlParameter("@superiorSubjectTemplate", superiorSubjectTemplate ?? ""), new SqlParameter("@superiorBodyTemplate", superiorBodyTemplate ?? ""), new SqlParameter("@oneTimePerMonth", oneTimePerMonth),
-                new SqlParameter("@dayOfMonth", dayOfMonth), new SqlParameter("@properties", properties ?? ""), new SqlParameter("@sendToSpecificEmail", sendToSpecificEmail ?? ""), new SqlParameter("@sendToSpecificSMS", sendToSpecificSMS ?? ""),
-                new SqlParameter("@sendToEmployeesSMS", sendToEmployeesSMS), new SqlParameter("@sendToSuperiorSMS", sendToSuperiorSMS), new SqlParameter("@associateWithNewEmployees", Parameters.BoolToInt(associateWithNewEmployees)),
-                new SqlParameter("@onlySendIfEmployeeHasFingerPrint", Parameters.BoolToInt(onlySendIfEmployeeHasFingerPrint)), new SqlParameter("@onlySendOnScheduledTime", Parameters.BoolToInt(onlySendOnScheduledTime)),
-                new SqlParameter("@mergeEmailsIntoOne", Parameters.BoolToInt(mergeEmailsIntoOne)) };
-            parameters.AddRange(more);
-            return parameters.ToArray();
         }
 
         public DataTable getAlertsById(string idAlerts)
